@@ -2564,9 +2564,10 @@ public class CourseFollower : MonoBehaviour
             return;
         }
         // Branch road: riding backwards past its entry takes the branch
-        if (gren != null && cur == 0 && dir == -1)
+        if (gren != null && cur == 0 && dir == -1 && !turning)
         {
-            // Only riding backwards on the main track can enter the branch.
+            // Only riding backwards on the main track, and not during a U-turn, can enter the
+            // branch.
             float rg = Mathf.Repeat(distanceMeters, course.TotalLength);
             // grenIn 500 and rg 499.9 after a 0.5 m step give 500.4 before the step, which was
             // above grenIn, so the entry was crossed.
@@ -2617,8 +2618,8 @@ public class CourseFollower : MonoBehaviour
                 float g = (ra - f.gate) * f.outDir;            // > 0 when still ahead: metres to the gate
                 // Crossed this step if the gate was ahead before and is not now: outDir -1, gate
                 // 514, prevS 513.8 and ra 514.1 give 0.2 > 0 and g = -0.1, so Pass gets 0.1 m of
-                // overshoot.
-                if ((prevS - f.gate) * f.outDir > 0f && g <= 0f)
+                // overshoot. A U-turn passes no gate, so no bend is built mid-turn.
+                if (!turning && (prevS - f.gate) * f.outDir > 0f && g <= 0f)
                 {
                     Pass(j, k, -g);
                     return;
@@ -2660,7 +2661,10 @@ public class CourseFollower : MonoBehaviour
         // When the plan names a leg here, it overrides the default highlight.
         int ti = PlanLeg(jn, bl);
         if (ti >= 0)
+        {
             tri = Turn(jn, arrived, jn.legs[ti]);
+            arrowOpt[tri + 1] = jn.legs[ti];   // the planned leg names its arrow, as Pass takes it
+        }
         // Arrows appear only with at least two choices, with their texts taken from ArrowText.
         if (ana >= 2)
             JunctionArrows.Show(arrowHas[0], arrowHas[1], arrowHas[2],
@@ -2928,14 +2932,15 @@ public class CourseFollower : MonoBehaviour
         int choice = arrowJ == j && arrowLeg == l && JunctionArrows.Showing ? JunctionArrows.Choice : arrowJ == j && arrowLeg == l ? pendingDef : 99;
         JunctionArrows.Hide();
         arrowJ = -1;
-        int pick = -1, through = -1, onMain = -1, any = -1;
+        int pick = -1, through = -1, onMain = -1, any = -1, planned = PlanLeg(jn, l);
         for (int i = 0; i < jn.legs.Length; i++)
         {
             if (i == l)
                 continue;
             Leg o = jn.legs[i];
-            // The first leg whose turn matches the choice wins.
-            if (choice != 99 && pick < 0 && Turn(jn, arrived, o) == choice)
+            // The leg the arrows name for the choice wins: the planned leg in its own turn class,
+            // else the last leg whose turn matches the choice.
+            if (choice != 99 && (pick < 0 || pick != planned) && Turn(jn, arrived, o) == choice)
                 pick = i;
             if (o.path == arrived.path && o.outDir == -arrived.outDir)
                 through = i;
@@ -2948,7 +2953,6 @@ public class CourseFollower : MonoBehaviour
         // leg.
         if (pick < 0)
         {
-            int planned = PlanLeg(jn, l);
             if (planned >= 0)
                 pick = planned;
         }

@@ -375,7 +375,7 @@ public class KrydsFoto : MonoBehaviour
         var log = new List<string>();
         var follow = FindFirstObjectByType<CourseFollower>();
         if (follow == null || !follow.PlanRoute(out Vector3[] pts, out float total))
-        { log.Add("ingen fast rute"); File.WriteAllLines(Path.Combine(OutDir, "rutekryds.txt"), log); return list; }
+        { log.Add("ingen fast rute"); Directory.CreateDirectory(OutDir); File.WriteAllLines(Path.Combine(OutDir, "rutekryds.txt"), log); return list; }
 
         // acc holds cumulative horizontal distance along pts: points (0,0), (3,4), (3,10) give 0,
         // 5, 11.

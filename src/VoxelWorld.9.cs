@@ -253,7 +253,7 @@ public partial class VoxelWorld : MonoBehaviour
             var p2 = Pt(s2) + n2 * (course.PavedExtent(Mathf.Repeat(s2, L), -1) + 0.25f);
             float g1 = course.RoadSurfaceY(p1.x, p1.z) + 0.1f;
             float g2 = course.RoadSurfaceY(p2.x, p2.z) + 0.1f;
-            var inner = p1 + n1 * 0.45f, inner2 = p2 + n2 * 0.45f;
+            Vector3 inner = p1 + n1 * 0.45f, inner2 = p2 + n2 * 0.45f;
             float jag = 0.9f + 0.14f * Hash((int)(s * 2f), 3, 7);      // per-run block shade
             var sndst = Col(0.62f, 0.3f, 0.22f, 1f * jag);
 
@@ -313,7 +313,7 @@ public partial class VoxelWorld : MonoBehaviour
                     // u2 is clamped to ah so the square root never sees a negative argument at the
                     // arch end.
                     float h2 = 1.55f + Mathf.Sqrt(Mathf.Max(0f, ah * ah - Mathf.Min(ah, Mathf.Abs(u2)) * Mathf.Min(ah, Mathf.Abs(u2)))) * 0.5f;
-                    var ib1 = p1 - n1 * 0.02f, ib2 = p2 - n2 * 0.02f;
+                    Vector3 ib1 = p1 - n1 * 0.02f, ib2 = p2 - n2 * 0.02f;
                     // The void runs from 0.55 m to at most 2.15 m, so the crown is flat wherever
                     // the curve would rise higher. It sits 0.02 m in front of the outer face only,
                     // so it shows only on that side.
@@ -365,7 +365,7 @@ public partial class VoxelWorld : MonoBehaviour
                 Vector3 p2 = new Vector3(c2.x, 0f, c2.y) + n * off;
                 float g1 = onGround ? GroundAt(p1.x, p1.z) - 0.2f : course.RoadSurfaceY(p1.x, p1.z) + 0.1f;
                 float g2 = onGround ? GroundAt(p2.x, p2.z) - 0.2f : course.RoadSurfaceY(p2.x, p2.z) + 0.1f;
-                var inner = p1 + n * 0.45f, inner2 = p2 + n * 0.45f;
+                Vector3 inner = p1 + n * 0.45f, inner2 = p2 + n * 0.45f;
                 // per-run block shade keyed by the carried length
                 Color32 blk = Col(br, bg, bb, 0.9f + 0.14f * Hash((int)((carried + s) * 2f), 5, 7));
 

@@ -101,7 +101,7 @@ namespace VoxelCycling
         {
             if (!generated || !animate) return;
             phase += cadence * Mathf.PI * 2f / 60f * Time.deltaTime;
-            Pose(phase);
+            Pose(-phase);   // the crank turns with the wheels, as the chain drives them
             var spin = -phase * Mathf.Rad2Deg * 2.7f;
             foreach (var w in wheels) if (w) w.localRotation = Quaternion.AngleAxis(spin, Vector3.forward);
         }

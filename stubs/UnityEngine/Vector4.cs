@@ -1,0 +1,10 @@
+// Stand-in for Unity: Vector4, four floats (the game packs segments, rects and blobs in them).
+namespace UnityEngine
+{
+    public struct Vector4
+    {
+        public float x, y, z, w;
+        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2}, {w:F2})";
+    }
+}
