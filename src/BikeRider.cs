@@ -603,6 +603,9 @@ public class BikeRider : MonoBehaviour
     /// </summary>
     private void Update()
     {
+        // F8 or M swaps the followed rider's model: Python, ChatGPT, Klods. lookFrame keeps it to one swap per
+        // press, also when the build's own Update call comes in the same frame.
+        if (ready && follower != null && lookFrame != Time.frameCount && LookKey()) { lookFrame = Time.frameCount; SetLook((Look)(((int)look + 1) % 3)); }
         // With the avatar look only the cadence and animate flag are computed; wheels and limbs
         // belong to VoxelCyclist.
         if (ready && gpt != null)

@@ -32,11 +32,13 @@ public static class TierenModels
         /// </summary>
         public P(string n, float x, float z, float y) { Name = n; X = x; Z = z; Yaw = y; }
     }
-    public static readonly P[] Place = new P[] { };
+    public static readonly P[] Place = new P[] { new P("TierenGaard", 907.2f, -1005.9f, 114.8f) };
 
     /// <summary>
     /// Puts h unchanged before the Base64 text of b.
     /// </summary>
     static string D(string h, byte[] b) { return h + Convert.ToBase64String(b); }
-    public static readonly string[] Data = new string[] { };
+    public static readonly string[] Data = new string[] {
+        D("TierenGaard|10,11,6|150,45,35,12;70,62,58,8;90,60,35,0;200,205,210,0|", new byte[] { 0, 240, 1, 4, 3, 2, 1, 55, 4, 1, 1, 2, 3, 2, 1, 2, 4, 1, 1, 42, 4, 1, 1, 6, 4, 1, 1, 2, 4, 1, 1, 2, 3, 2, 1, 2, 4, 1, 1, 42, 4, 1, 1, 6, 4, 1, 1, 61, 2, 60, 0, 10, 2, 40, 0, 30, 2, 20 }),
+    };
 }

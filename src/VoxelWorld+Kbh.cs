@@ -218,7 +218,7 @@ public partial class VoxelWorld
                     new Vector3(pc.x, baseY + 0.15f, pc.y), new Vector3(pc.x, baseY - 0.10f, pc.y), n, cWall);
             }
         }
-        Spawn(MakeMesh("GklHeller"), Vector3.zero, Quaternion.identity, parent, "GklHeller", isStatic: true);
+        Spawn(MakeMesh("GklHeller"), Vector3.zero, Quaternion.identity, parent, "GklHeller", true);
 
         // Terminalflade: felter i kote-trin
         V.Clear(); Cc.Clear(); I.Clear();
@@ -264,7 +264,7 @@ public partial class VoxelWorld
                 }
             }
         }
-        Spawn(MakeMesh("FrihedenBusterminal"), Vector3.zero, Quaternion.identity, parent, "FrihedenBusterminal", isStatic: true);
+        Spawn(MakeMesh("FrihedenBusterminal"), Vector3.zero, Quaternion.identity, parent, "FrihedenBusterminal", true);
 
         // Laeskure med glas og staalstolper
         V.Clear(); Cc.Clear(); I.Clear();
@@ -334,7 +334,7 @@ public partial class VoxelWorld
                     new Vector3(p2.x, eaveY + height + 0.12f, p2.y), new Vector3(p2.x, eaveY + height - 0.05f, p2.y), n2, cMetal);
             }
         }
-        Spawn(MakeMesh("FrihedenLaeskure"), Vector3.zero, Quaternion.identity, parent, "FrihedenLaeskure", isStatic: true);
+        Spawn(MakeMesh("FrihedenLaeskure"), Vector3.zero, Quaternion.identity, parent, "FrihedenLaeskure", true);
 
         // Traeer (deterministisk)
         V.Clear(); Cc.Clear(); I.Clear();
@@ -350,7 +350,7 @@ public partial class VoxelWorld
         // below ground.
         for (int k = 0; k + 2 < tr.Length; k += 3)
             Spawn(tMeshes[(k / 3) % tMeshes.Count], new Vector3(tr[k], GroundAt(tr[k], tr[k + 1]) - 0.3f, tr[k + 1]),
-                Quaternion.Euler(0f, (float)rng.NextDouble() * 360f, 0f), parent, "FrihedenTrae", isStatic: true).transform.localScale = Vector3.one * tr[k + 2];
+                Quaternion.Euler(0f, (float)rng.NextDouble() * 360f, 0f), parent, "FrihedenTrae", true).transform.localScale = Vector3.one * tr[k + 2];
     }
 
     // ---- Lukning ved HvS 9588 ----
@@ -437,7 +437,7 @@ public partial class VoxelWorld
         Box(qS, 0.04f, 0.04f, 0.8f, cStl);
         Box(qS + Vector3.up * 0.8f, 0.25f, 0.25f, 0.6f, cTav);
 
-        Spawn(MakeMesh("AeneasLukning"), Vector3.zero, Quaternion.identity, parent, "AeneasLukning", isStatic: true);
+        Spawn(MakeMesh("AeneasLukning"), Vector3.zero, Quaternion.identity, parent, "AeneasLukning", true);
         V.Clear(); Cc.Clear(); I.Clear();
     }
 }

@@ -40,7 +40,7 @@ public partial class VoxelWorld : MonoBehaviour {
                     top = Mathf.Max(top, GroundAt(w.x, w.z));
                 }
             Spawn(m, new Vector3(c.x, top - 3f + 0.5f, c.z), Quaternion.LookRotation(n), root,
-                  nm, staticBatch: true);
+                  nm, true);
             // Records the footprint as centre x and z with half-width along u and half-depth along
             // n, and stores u's XZ direction beside it in r7Dir.
             r7Rects.Add(new Vector4(c.x, c.z, widthM*0.5f, depthM*0.5f));
@@ -64,7 +64,7 @@ public partial class VoxelWorld : MonoBehaviour {
             Vector3 fPtr = fc + fn*(R7Edge(ObjCell + fB) + SmPlazaR);
             Spawn(flag, new Vector3(fPtr.x, GroundAt(fPtr.x, fPtr.z) + 0.5f,
                   fPtr.z), Quaternion.LookRotation(fn), root,
-                  "Flagstang", staticBatch: true);
+                  "Flagstang", true);
         }
 
         place(VolMesh(LibraryVol(), "Bibliotek"), 20f, 22f, 22f, 34f, "Bibliotek");
@@ -123,11 +123,11 @@ public partial class VoxelWorld : MonoBehaviour {
                 // The size check runs once per segment, so a flushed mesh can overshoot 60000 by
                 // up to one segment's cuts.
                 if (V.Count > 60000) { Spawn(MakeMesh("HvPlankevaerk"), Vector3.zero,
-                    Quaternion.identity, parent, "HvPlankevaerk", staticBatch: true); V.Clear(); Cc.Clear(); I.Clear(); }
+                    Quaternion.identity, parent, "HvPlankevaerk", true); V.Clear(); Cc.Clear(); I.Clear(); }
             }
             p += 2*n;
         }
-        if (V.Count > 0) Spawn(MakeMesh("HvPlankevaerk"), Vector3.zero, Quaternion.identity, parent, "HvPlankevaerk", staticBatch: true);
+        if (V.Count > 0) Spawn(MakeMesh("HvPlankevaerk"), Vector3.zero, Quaternion.identity, parent, "HvPlankevaerk", true);
         V.Clear(); Cc.Clear(); I.Clear();
 
         System.Random trng = new System.Random(4150);
@@ -150,7 +150,7 @@ public partial class VoxelWorld : MonoBehaviour {
             // is sunk 0.3 m below the ground.
             Spawn(varieties[j % varieties.Count], new Vector3(trT[j], gh - 0.3f, trT[j + 1]),
                   Quaternion.Euler(0f, (float)trng.NextDouble()*360f, 0f), parent, "HvTrae",
-                  staticBatch: true).transform.localScale = Vector3.one*trT[j + 2];
+                  true).transform.localScale = Vector3.one*trT[j + 2];
         }
         V.Clear(); Cc.Clear(); I.Clear();
 
@@ -180,7 +180,7 @@ public partial class VoxelWorld : MonoBehaviour {
             for (int j = 0; j < 4; j++) { q[j].y = GroundAt(q[j].x, q[j].z) + 0.14f; }
             QN(q[0], q[1], q[2], q[3], pn, arrowMark);
         }
-        if (V.Count > 0) Spawn(MakeMesh("RosenhoejP"), Vector3.zero, Quaternion.identity, parent, "RosenhoejP", staticBatch: true);
+        if (V.Count > 0) Spawn(MakeMesh("RosenhoejP"), Vector3.zero, Quaternion.identity, parent, "RosenhoejP", true);
         V.Clear(); Cc.Clear(); I.Clear();
 
         // Street poplar avenue.
@@ -194,7 +194,7 @@ public partial class VoxelWorld : MonoBehaviour {
         for (int j = 0; j + 1 < pop.Length; j += 2) {
             Spawn(poplarVol, new Vector3(pop[j], GroundAt(pop[j], pop[j + 1]) - 0.3f, pop[j + 1]),
                 Quaternion.Euler(0f, (float)prng.NextDouble()*360f, 0f), parent, "Poppel",
-                staticBatch: true).transform.localScale = new Vector3(0.55f, 2.1f, 0.55f)
+                true).transform.localScale = new Vector3(0.55f, 2.1f, 0.55f)
                     * (0.9f + 0.2f*(float)prng.NextDouble());
         }
     }
@@ -221,7 +221,7 @@ public partial class VoxelWorld : MonoBehaviour {
         System.Action flushHaek = () => {
             if (V.Count == 0) return;
             Spawn(MakeMesh("HvHaek" + parts), Vector3.zero, Quaternion.identity, parent,
-                  "HvHaek" + parts, staticBatch: true);
+                  "HvHaek" + parts, true);
             parts++; V.Clear(); Cc.Clear(); I.Clear();
         };
         // Both arrays are sized 16 to match csN's upper clamp. hl holds the current slice's column
@@ -401,7 +401,7 @@ public partial class VoxelWorld : MonoBehaviour {
         QN(g1, g1 + dir*0.4f, g1 + dir*0.4f + Vector3.up*3f, g1 + Vector3.up*3f, gn, handrail);
         QN(g0 + Vector3.up*2.6f, g1 + Vector3.up*2.6f, g1 + Vector3.up*3f, g0 + Vector3.up*3f, gn, handrail);
         Spawn(MakeMesh("FrihedenTrappe"), Vector3.zero, Quaternion.identity, parent,
-              "FrihedenTrappe", staticBatch: true);
+              "FrihedenTrappe", true);
         V.Clear(); Cc.Clear(); I.Clear();
     }
 
@@ -478,7 +478,7 @@ public partial class VoxelWorld : MonoBehaviour {
             spawned++;
         }
         Spawn(MakeMesh("MotorvejBiler"), Vector3.zero, Quaternion.identity, parent,
-              "MotorvejBiler", staticBatch: true);
+              "MotorvejBiler", true);
         V.Clear(); Cc.Clear(); I.Clear();
     }
 }

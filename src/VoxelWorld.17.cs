@@ -531,4 +531,20 @@ public partial class VoxelWorld : MonoBehaviour
         // søjlen når højst op til 1 m under vejfladen
         if (H > lift) H = lift;
     }
+
+    /// <summary>Højden for en landmodels pivot: laveste terræn af ni punkter over grundplanen (hjørner,
+    /// kantmidter, midte) sænket LM.G klodser, så intet hjørne svæver.</summary>
+    float ModelBaseY(Vol vol, TierenModels.P pl)
+    {
+        Quaternion rot = Quaternion.Euler(0, pl.Yaw, 0);
+        float hx = vol.sx * 0.5f * voxelSize * 0.9f, hz = vol.sz * 0.5f * voxelSize * 0.9f;
+        float gmin = 1e9f;
+        for (int sx = -1; sx <= 1; sx++)
+            for (int sz = -1; sz <= 1; sz++)
+            {
+                Vector3 p = new Vector3(pl.X, 0, pl.Z) + rot * new Vector3(sx * hx, 0, sz * hz);
+                gmin = Mathf.Min(gmin, GroundAt(p.x, p.z));
+            }
+        return gmin - LM.G * voxelSize;
+    }
 }

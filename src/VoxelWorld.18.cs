@@ -5,7 +5,9 @@
  * that queue within a millisecond budget. Drop tears down whatever falls outside the drop radius.
  * BuildFarCull and SplitFar turn the other mesh renderers into FarItems, and UpdateFar enables or
  * disables them from the same focus point. The jobs queue, the live lists and each cell's step
- * counter are shared by all of these, and cell work resumes across calls.
+ * counter are shared by all of these, and cell work resumes across calls. In land mode
+ * BuildLandFinish and BuildLandTrees set up what the cells build (models, tree shapes), and
+ * StampArmChunks measures the land arms for the chunk map and for ArmDistFast.
  */
 using System;
 using System.Collections.Generic;
@@ -18,6 +20,55 @@ using Debug = UnityEngine.Debug;
 
 public partial class VoxelWorld : MonoBehaviour
 {
+    /// <summary>Landbanens huse: modellerne fra LM.Data efter navn og husene i LM.Place ind i 64 m-felterne
+    /// (de bygges, når feltet indlæses). Starter også det, som ellers intet starter: træer og hække ind
+    /// i felterne, K9-bussen og S-toget ved Veksø. Returnerer antal huse med model.</summary>
+    int BuildLandFinish()
+    {
+        bldParent = new GameObject("VoxelHuse").transform;
+        bldParent.SetParent(transform, false);
+        modelData = new Dictionary<string, string>();
+        // Nøglen er navnet foran første '|'; første post med et navn vinder (som FbgModel)
+        foreach (string rec in LM.Data) modelData.TryAdd(rec.Substring(0, rec.IndexOf('|')), rec);
+        int n = 0;
+        for (int i = 0; i < LM.Place.Length; i++)
+        {
+            ObjCellAt(LM.Place[i].X, LM.Place[i].Z).blds.Add(i);
+            if (modelData.ContainsKey(LM.Place[i].Name)) n++;
+        }
+        IndexTreesAndHedges();
+        BuildBusK9(transform);
+        BuildSTog(transform);
+        return n;
+    }
+
+    /// <summary>Træformerne, felterne sætter ud: fem slags (0 løvtræ, 1 busk, 2 fyr, 3 birk, 4 sten) med
+    /// et par varianter hver. Returnerer antal træer i felterne.</summary>
+    int BuildLandTrees()
+    {
+        treeParent = new GameObject("VoxelTraeer").transform;
+        treeParent.SetParent(transform, false);
+        var rng = new System.Random(course.seed * 31 + 5);
+        Color tr = new Color(0.36f, 0.24f, 0.14f), birk = new Color(0.9f, 0.9f, 0.86f);
+        treeKinds = new List<Mesh>[5];
+        for (int k = 0; k < 5; k++) treeKinds[k] = new List<Mesh>();
+        var sommer = new[] {
+            P(0.3f, 0.65f, 0.15f, 0.4f, 0.75f, 0.2f, 0.25f, 0.55f, 0.15f),
+            P(0.55f, 0.8f, 0.2f, 0.45f, 0.75f, 0.15f) };
+        for (int j = 0; j < 4; j++)
+            treeKinds[0].Add(VolMesh(Broadleaf(rng, 9 + rng.Next(5), 7 + rng.Next(3), sommer[j % 2], tr, false), "Loevtrae"));
+        for (int j = 0; j < 3; j++)
+            treeKinds[1].Add(VolMesh(Broadleaf(rng, 0, 3 + rng.Next(2), P(0.35f, 0.7f, 0.2f, 0.45f, 0.78f, 0.25f), tr, false), "Busk"));
+        for (int j = 0; j < 3; j++)
+            treeKinds[2].Add(VolMesh(Pine(rng, 20 + rng.Next(10), 5 + rng.Next(3), P(0.12f, 0.3f, 0.15f, 0.16f, 0.36f, 0.18f, 0.1f, 0.25f, 0.14f), tr), "Fyr"));
+        for (int j = 0; j < 2; j++)
+            treeKinds[3].Add(VolMesh(Broadleaf(rng, 13 + rng.Next(4), 5 + rng.Next(2), P(0.5f, 0.75f, 0.25f, 0.6f, 0.8f, 0.3f), birk, true), "Birk"));
+        for (int j = 0; j < 3; j++) treeKinds[4].Add(VolMesh(Rock(rng, 3 + j * 2), "Sten"));
+        int n = 0;
+        foreach (var oc in objCells.Values) n += oc.trees.Count;
+        return n;
+    }
+
     /// <summary>Træer og hække ind i 64 m-felter.</summary>
     void IndexTreesAndHedges()
     {
@@ -71,6 +122,67 @@ public partial class VoxelWorld : MonoBehaviour
         // Cells refer to hedges by their index into these arrays.
         hedgeOff = hedges.ToArray();
         hedgeNear = hedgesNear.ToArray();
+    }
+
+    /// <summary>64 m-feltet, der indeholder (x, z); oprettes første gang, det nævnes.</summary>
+    ObjCellData ObjCellAt(float x, float z)
+    {
+        int cx = Mathf.FloorToInt(x / ObjCell), cz = Mathf.FloorToInt(z / ObjCell);
+        long k = CellKey(cx, cz);
+        if (!objCells.TryGetValue(k, out var oc)) objCells[k] = oc = new ObjCellData { cx = cx, cz = cz };
+        return oc;
+    }
+
+    // Spandenes sidelængde (m) for armstykkerne i armBuckets
+    const float ArmBucket = 32f;
+
+    /// <summary>Afstanden fra hvert chunks midte til nærmeste arm (armChunkD) og armstykkerne i 32 m-spande
+    /// (armBuckets, to punkter pr. stykke) til ArmDistFast. Hvert stykke måles kun mod de chunks, der
+    /// ligger inden for farRange + 20 m af det; længere ude bliver afstanden stående på 1e9.</summary>
+    void StampArmChunks()
+    {
+        armChunkD = new float[ccw * cch];
+        for (int i = 0; i < armChunkD.Length; i++) armChunkD[i] = 1e9f;
+        armBuckets = new Dictionary<long, List<Vector2>>();
+        float R = farRange + 20f;
+        for (int a = 0; a < LA.Start.Length; a++)
+            for (int k = LA.Start[a]; k < LA.Start[a] + LA.Count[a] - 1; k++)
+            {
+                Vector2 p = new Vector2(LA.X[k], LA.Z[k]), q = new Vector2(LA.X[k + 1], LA.Z[k + 1]);
+                float x0 = Mathf.Min(p.x, q.x), x1 = Mathf.Max(p.x, q.x), z0 = Mathf.Min(p.y, q.y), z1 = Mathf.Max(p.y, q.y);
+                // stykket kommer i hver spand, som dets boks rører
+                for (int bx = Mathf.FloorToInt(x0 / ArmBucket); bx <= Mathf.FloorToInt(x1 / ArmBucket); bx++)
+                    for (int bz = Mathf.FloorToInt(z0 / ArmBucket); bz <= Mathf.FloorToInt(z1 / ArmBucket); bz++)
+                    {
+                        long key = CellKey(bx, bz);
+                        if (!armBuckets.TryGetValue(key, out var l)) armBuckets[key] = l = new List<Vector2>();
+                        l.Add(p); l.Add(q);
+                    }
+                var sg = new Vector4(p.x, p.y, q.x, q.y);
+                int jx0 = Mathf.Max(0, Mathf.FloorToInt((x0 - R) / ChunkSize) - ccx0), jx1 = Mathf.Min(ccw - 1, Mathf.FloorToInt((x1 + R) / ChunkSize) - ccx0);
+                int jz0 = Mathf.Max(0, Mathf.FloorToInt((z0 - R) / ChunkSize) - ccz0), jz1 = Mathf.Min(cch - 1, Mathf.FloorToInt((z1 + R) / ChunkSize) - ccz0);
+                for (int jz = jz0; jz <= jz1; jz++)
+                    for (int jx = jx0; jx <= jx1; jx++)
+                    {
+                        float d = SegDist((ccx0 + jx + 0.5f) * ChunkSize, (ccz0 + jz + 0.5f) * ChunkSize, sg);
+                        if (d < armChunkD[jz * ccw + jx]) armChunkD[jz * ccw + jx] = d;
+                    }
+            }
+    }
+
+    /// <summary>Vandret afstand fra (x, z) til nærmeste arm, dog højst maxD: kun spandene inden for maxD
+    /// ses efter.</summary>
+    float ArmDistFast(float x, float z, float maxD)
+    {
+        float best = maxD;
+        for (int bx = Mathf.FloorToInt((x - maxD) / ArmBucket); bx <= Mathf.FloorToInt((x + maxD) / ArmBucket); bx++)
+            for (int bz = Mathf.FloorToInt((z - maxD) / ArmBucket); bz <= Mathf.FloorToInt((z + maxD) / ArmBucket); bz++)
+            {
+                if (!armBuckets.TryGetValue(CellKey(bx, bz), out var l)) continue;
+                for (int i = 0; i + 1 < l.Count; i += 2)
+                    best = Mathf.Min(best, SegDist(x, z, new Vector4(l[i].x, l[i].y, l[i + 1].x, l[i + 1].y)));
+            }
+        return best;
     }
 
     Vector3 Focus()

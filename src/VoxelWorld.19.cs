@@ -49,6 +49,18 @@ public partial class VoxelWorld : MonoBehaviour
     public float warmBudgetMs = 40f;
     public float warmRideBudgetMs = 15f;
     float warmT0 = -1f;
+    // 64 m-objektcelle: træer (forskud i LV.T), hække (indeks i hedgeOff), huse (indeks i LM.Place);
+    // live/own er det byggede, step: 0 træer, 1..blds.Count huse, -1 færdig
+    class ObjCellData
+    {
+        public int cx, cz;
+        public readonly List<int> trees = new List<int>(), hedges = new List<int>(), blds = new List<int>();
+        public List<GameObject> live;
+        public List<Mesh> own;
+        public int step;
+    }
+    // Et job i køen: et jord-stykke (chunk >= 0) eller en objektcelle, d = afstand til kameraet
+    struct Job { public float d; public int chunk; public ObjCellData cell; }
     readonly List<int> liveChunks = new List<int>();
     readonly Dictionary<long, ObjCellData> objCells = new Dictionary<long, ObjCellData>();
     readonly List<ObjCellData> liveCells = new List<ObjCellData>();
@@ -56,6 +68,8 @@ public partial class VoxelWorld : MonoBehaviour
     Vector3 lastScan = new Vector3(1e9f, 0f, 1e9f);
 
     // Hække pr. område: trinvise, græsgrønne klodser der følger terrænet.
+    // Ét trin langs hækken: midte c, retning u, længde st
+    struct HedgeStep { public Vector3 c, u; public float st; public bool newRun, skip, outside; }
     readonly List<HedgeStep> hcs = new List<HedgeStep>();
     /// <summary>
     /// Reads hedge data from LV.H at hedgeOff; every mesh goes into cell.own and every spawned

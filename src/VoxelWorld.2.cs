@@ -112,6 +112,13 @@ public partial class VoxelWorld : MonoBehaviour
     /// </summary>
     static void Q(Vector3 a, Vector3 b, Vector3 c, Vector3 d, Color32 col)
         => Q4(a, b, c, d, col, 255, 255, 255, 255);
+    // Firkant med retning n: vindingen vendes efter n, så de samme hjørner med n og -n giver en
+    // tosidet flade (diagonalernes krydsprodukt tåler også et gentaget hjørne)
+    static void QN(Vector3 a, Vector3 b, Vector3 c, Vector3 d, Vector3 n, Color32 col)
+    {
+        if (Vector3.Dot(Vector3.Cross(c - a, d - b), n) >= 0f) Q(a, b, c, d, col);
+        else Q(a, d, c, b, col);
+    }
 
     // Byg mesh for ét chunk
     GameObject BuildChunk(int cx, int cz, int lod, Transform parent)
@@ -425,6 +432,7 @@ public partial class VoxelWorld : MonoBehaviour
     static Color32 Col(float r, float g, float b, float v)
         => new Color32((byte)Mathf.Clamp(r * v * 255f, 0, 255), (byte)Mathf.Clamp(g * v * 255f, 0, 255),
                        (byte)Mathf.Clamp(b * v * 255f, 0, 255), 255);
+    static Color32 Col(float r, float g, float b) => Col(r, g, b, 1f);
 
     // Løvtræ: stamme + krone sammensat af flere kugle-blobbe.
     // pal = farvepalet for løvet.
@@ -588,6 +596,22 @@ public partial class VoxelWorld : MonoBehaviour
         return v;
     }
 
+    // Scenevolumen: én farve pr. celle, indekseret (y*sz+z)*sx+x; alfa 0 = luft
+    class Vol
+    {
+        public int sx, sy, sz;
+        public Color32[] d;
+        public Vol(int sx, int sy, int sz) { this.sx = sx; this.sy = sy; this.sz = sz; d = new Color32[sx * sy * sz]; }
+        // Celler uden for volumenet ignoreres
+        public void Set(int x, int y, int z, Color32 c)
+        {
+            if (x < 0 || y < 0 || z < 0 || x >= sx || y >= sy || z >= sz) return;
+            d[(y * sz + z) * sx + x] = c;
+        }
+        public bool Has(int x, int y, int z)
+            => x >= 0 && y >= 0 && z >= 0 && x < sx && y < sy && z < sz && d[(y * sz + z) * sx + x].a != 0;
+    }
+
     // Vertex-farvet mesh for et scenevolumen, lokalt centreret (pivot i bunden-midt)
     Mesh VolMesh(Vol v, string name)
     {
@@ -747,4 +771,7 @@ public partial class VoxelWorld : MonoBehaviour
     // Nøgle for 3-m-cellen, der indeholder (x, z)
     static long CellKey(float x, float z)
         => (long)Mathf.FloorToInt(x / 3f) << 32 ^ Mathf.FloorToInt(z / 3f);
+    // Nøgle for 64-m-objektcellen (cx, cz)
+    static long CellKey(int cx, int cz)
+        => ((long)cx << 32) ^ (uint)cz;
 }

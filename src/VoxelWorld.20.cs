@@ -149,6 +149,13 @@ public partial class VoxelWorld : MonoBehaviour
         103.98f, 418.50f, 3, 103.44f, 416.58f, 3, 109.78f, 416.99f, 3, 109.25f, 415.06f, 3,
         115.74f, 416.00f, 3, 115.20f, 414.07f, 3,
     };
+    // Hus på Pileallé: navn, husets midte (C), et punkt foran mod vejen (F) og retningen D fra F ind mod C
+    class PileHus
+    {
+        public string Name; public float Cx, Cz, Fx, Fz, Dx, Dz;
+        public PileHus(string name, float cx, float cz, float fx, float fz, float dx, float dz)
+        { Name = name; Cx = cx; Cz = cz; Fx = fx; Fz = fz; Dx = dx; Dz = dz; }
+    }
     /// <summary>
     /// Each constructor call passes a name, two points and a unit vector, and in every row the
     /// vector equals the direction from the second point to the first. Example: row 0 gives (412.75

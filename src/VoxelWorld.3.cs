@@ -135,6 +135,8 @@ public partial class VoxelWorld : MonoBehaviour {
         }
         return v;
     }
+    // Hustype: grundflade w x d klodser, slags og fælles mesh
+    class BKind { public int w, d, kind; public Mesh m; }
     /// <summary>Sætter huse i grupper langs banen på skiftende vejside. Et hus springes over hvis det står for tæt
     /// på vejen, grunden er for skrå, eller pladsen allerede er optaget. Returnerer antal huse.</summary>
     int BuildHouses() {

@@ -418,6 +418,34 @@ public partial class VoxelWorld : MonoBehaviour
         return cnt;
     }
 
+    // Frederiksbergs gadetræer: hver 12. m i begge sider, 2 m uden for belægningen, ikke i de modellerede zoner
+    private int BuildFbgTrees()
+    {
+        System.Random r = new System.Random(course.seed * 43 + 9);
+        Color trunk = new Color(0.34f, 0.25f, 0.16f);
+        List<Mesh> kinds = new List<Mesh>();
+        for (int v = 0; v < 3; v++)
+            kinds.Add(VolMesh(Broadleaf(r, 9 + r.Next(4), 6 + r.Next(3), P(new[] { 0.28f, 0.55f, 0.16f, 0.34f, 0.62f, 0.2f, 0.24f, 0.48f, 0.14f }), trunk, false), "FbgTrae"));
+        Transform rt = new GameObject("FrederiksbergTraeer").transform; rt.SetParent(transform, false);
+        int cnt = 0;
+        // side -1 is right of travel, the normal n; PavedExtent uses the same sides.
+        for (int side = -1; side <= 1; side += 2)
+            for (float s = 4f; s < L; s += 12f)
+            {
+                Vector3 c = course.GetPosition(s), t = course.GetPosition(s + 1f) - c; t.y = 0;
+                if (t.sqrMagnitude < 1e-4f) continue;
+                t.Normalize(); Vector3 n = new Vector3(t.z, 0, -t.x);
+                float paved = course.PavedExtent(s, side);
+                Vector3 q = c - n * (side * (paved + 2f));
+                float rd, rs;
+                if (course.FbgInZone(q.x, q.z) || !Road(q.x, q.z, out rd, out rs) || rd < paved + 1f || !houseOcc.Add(CellKey(q.x, q.z))) continue;
+                Spawn(kinds[r.Next(kinds.Count)], new Vector3(q.x, GroundAt(q.x, q.z) - 0.3f, q.z),
+                      Quaternion.Euler(0, (float)r.NextDouble() * 360f, 0), rt, "Traeobjekt", true).transform.localScale = Vector3.one * (0.8f + 0.3f * (float)r.NextDouble());
+                cnt++;
+            }
+        return cnt;
+    }
+
     // lampemast med tværarm og pære
     private static Vol LampVol()
     {

@@ -107,6 +107,8 @@ public partial class VoxelWorld : MonoBehaviour
     int slowLogged;
 
     const float FarCell = 128f;
+    // Et objekt, der tændes og slukkes efter afstand: midte (x, z) og vandret radius
+    class FarItem { public MeshRenderer r; public float x, z, rad; }
     List<FarItem> farItems;
     int farSplit, farPieces;
     /// <summary>
@@ -700,6 +702,44 @@ public partial class VoxelWorld : MonoBehaviour
         float shade = 0.95f + 0.1f * h5;
         top = new Color32((byte)Mathf.Min(255f, col.r * shade * 255f), (byte)Mathf.Min(255f, col.g * shade * 255f),
             (byte)Mathf.Min(255f, col.b * shade * 255f), 255);
+    }
+
+    /// <summary>Landbanens overflade (Hedebo): belagt hovedrute, arme og kryds bliver vej i vejfladens
+    /// højde; en rabat uden strå langs vejkanten; klippet græs om de placerede modeller; ellers
+    /// marker, hver med sin afgrøde (landCrop 1 korn, 2 raps) eller eng i zonens græsfarve.</summary>
+    void LandColumn(float wx, float wz, float dist, float sAlong, int lod, float h2, float h4, ref int H, ref Color col, ref bool grass)
+    {
+        landCrop = 0;
+        // Hovedrutens belægning findes kun for celler med en ruteafstand
+        float paved = dist < 900f ? course.PavedExtent(sAlong, SideAt(wx, wz)) : -9f;
+        if (dist < paved || course.LandArmPaved(wx, wz) || course.LandJunctionPaved(wx, wz))
+        {
+            col = Color.Lerp(new Color(0.2f, 0.2f, 0.22f), new Color(0.26f, 0.26f, 0.27f), h2);
+            grass = false;
+            // Vejen er selve jorden: søjlens top følger vejfladen (som terrænet: 0,06 under, nedrundet),
+            // så terrænet hverken stikker op gennem vejen eller ligger under rytteren
+            H = Mathf.FloorToInt((course.RoadSurfaceY(wx, wz) - 0.06f) / colVs);
+            return;
+        }
+        // Rabatten: 1,5 m langs vejkanten uden strå og afgrøder
+        if (dist < paved + 1.5f || course.LandArmPaved(wx, wz, 1.5f))
+        {
+            grass = false;
+            return;
+        }
+        if (ModelGrass(wx, wz))
+        {
+            col = Color.Lerp(new Color(0.3f, 0.52f, 0.2f), new Color(0.4f, 0.62f, 0.24f), h4);
+            return;
+        }
+        // Marker på 140 x 110 m; hashen vælger eng (beholder farven), korn eller raps
+        float f = Hash(Mathf.FloorToInt(wx / 140f), Mathf.FloorToInt(wz / 110f), 12);
+        if (f < 0.45f) return;
+        landCrop = f < 0.8f ? 1 : 2;
+        col = landCrop == 1 ? Color.Lerp(new Color(0.72f, 0.64f, 0.3f), new Color(0.8f, 0.7f, 0.34f), h2)
+            : Color.Lerp(new Color(0.3f, 0.46f, 0.14f), new Color(0.36f, 0.52f, 0.16f), h2);
+        // uden græsstrå, så græstrinnet i Column ikke overskriver afgrøden
+        grass = false;
     }
 
     /// <summary>

@@ -293,4 +293,42 @@ public partial class VoxelWorld
         Spawn(MakeMesh("NeBro"), Vector3.zero, Quaternion.identity, parent, "NeBro", true);
         V.Clear(); Cc.Clear(); I.Clear();
     }
+
+    /// <summary>
+    /// Bygger sporet ved Toftegårds Plads (ballast, sviller og to skinner langs TgBane.Spor) som ét mesh under <paramref name="parent"/>.
+    /// </summary>
+    private void BuildTgBane(Transform parent)
+    {
+        if (!course.Kbh) return;
+
+        Color32 stone = Col(0.47f, 0.45f, 0.42f, 1f);
+        Color32 stoneDark = Col(0.36f, 0.33f, 0.30f, 1f);
+        Color32 railSteel = Col(0.55f, 0.55f, 0.52f, 1f);
+        float[] sp = TgBane.Spor;
+        V.Clear(); Cc.Clear(); I.Clear();
+        // TgBane.Spor holds x, y, z triples; each point is joined to the next.
+        for (int i = 0; i + 5 < sp.Length; i += 3)
+        {
+            Vector3 p0 = new Vector3(sp[i], sp[i + 1], sp[i + 2]), p1 = new Vector3(sp[i + 3], sp[i + 4], sp[i + 5]);
+            Vector3 along = p1 - p0; along.y = 0f; if (along.sqrMagnitude < 1e-4f) continue;
+            float len = along.magnitude; along /= len;
+            Vector3 perp = new Vector3(-along.z, 0f, along.x);
+            // Ballasten, 3,2 m bred, 0,3 m under sporpunktene, og sviller hver 0,65 m.
+            Vector3 a = p0 - Vector3.up * 0.3f, b = p1 - Vector3.up * 0.3f;
+            QN(a - perp * 1.6f, a + perp * 1.6f, b + perp * 1.6f, b - perp * 1.6f, Vector3.up, stone);
+            for (float d = 0.30f; d < len; d += 0.65f)
+            {
+                Vector3 x = Vector3.Lerp(a, b, d / len) + Vector3.up * 0.15f;
+                QN(x - perp * 1.3f - along * 0.13f, x + perp * 1.3f - along * 0.13f, x + perp * 1.3f + along * 0.13f, x - perp * 1.3f + along * 0.13f, Vector3.up, stoneDark);
+            }
+            // Skinnene 0,72 m til hver side af midten.
+            foreach (float s in new[] { -0.72f, 0.72f })
+            {
+                Vector3 ra = p0 + perp * s, rb = p1 + perp * s;
+                QN(ra - perp * 0.035f, ra + perp * 0.035f, rb + perp * 0.035f, rb - perp * 0.035f, Vector3.up, railSteel);
+            }
+        }
+        Spawn(MakeMesh("TgSpor"), Vector3.zero, Quaternion.identity, parent, "TgSpor", false);
+        V.Clear(); Cc.Clear(); I.Clear();
+    }
 }

@@ -1,0 +1,151 @@
+/* Tests for the rider's controls (issue 6) through the real start (route 3) and the player's loop: the arrow
+ * keys at a junction take the rider onto the chosen road, among the arrows shown only; a connected stand-in
+ * bike sets speed and cadence and its buttons change the view and turn the rider; the traffic follows the
+ * route track, which wraps, finds the rider on the route only and keeps the course's lanes; a route rider
+ * heading the rider's way is a map dot and is passed with a shift; F8 and M cycle the model once per press. */
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ControlsTests
+{
+    // Route 3 (a fresh store) at 10 frames a second.
+    static Harness Start(Action<UnityPlayer.Options> setup = null)
+    {
+        var h = new Harness(o => { o.Fps = 10; setup?.Invoke(o); });
+        CourseTests.ForgetStore();
+        h.Begin();
+        h.Frames(2);
+        return h;
+    }
+    static CourseFollower Rider(float kmh)
+    {
+        var f = UnityEngine.Object.FindFirstObjectByType<CourseFollower>();
+        f.simulatePower = false;
+        f.speedKmh = kmh;
+        return f;
+    }
+    static void Until(Harness h, Func<bool> done, int frames)
+    {
+        for (int i = 0; i < frames && !done(); i++) h.Frames(1);
+        Assert.True(done());
+    }
+    static float Flat(Vector3 a, Vector3 b) => new Vector2(a.x - b.x, a.z - b.z).magnitude;
+
+    [Fact]
+    public void ArrowKeys_TakeTheChosenRoad_AmongTheArrowsShown()
+    {
+        using var h = Start();
+        var f = Rider(60f);
+        Assert.False(f.Live);                       // no bike connected: simulated or constant speed
+        Assert.True(f.JumpTo(0, 2440f, 1));         // 109 m before the Hvst junction's gate; route 3 goes straight on
+        h.Frames(2);
+        Assert.Contains("← Himmelev", h.Gui);
+        Assert.Contains("↑ Soderup", h.Gui);
+        Assert.Equal(0, JunctionArrows.Choice);
+        h.Press("rightArrow"); h.Frames(2);
+        Assert.Equal(0, JunctionArrows.Choice);     // no right arrow here
+        h.Press("leftArrow"); h.Frames(2);
+        h.Press("leftArrow"); h.Frames(2);
+        Assert.Equal(-1, JunctionArrows.Choice);
+        Until(h, () => f.PathIndex == 4, 100);      // onto Hvst
+        Assert.False(JunctionArrows.Showing);
+    }
+
+    [Fact]
+    public void Bike_SetsSpeedAndCadence_ShortPressChangesView_LongPressTurns()
+    {
+        using var h = Start(o => { o.Bike = new[] { 36f, 60f }; o.Presses.Add((40, "hoejre_forreste")); o.Presses.Add((60, "hoejre_forreste_lang")); });
+        var f = Rider(20f);
+        h.Frames(30);
+        Assert.True(f.Live);
+        Assert.InRange(f.SpeedMs, 9.9f, 10.1f);
+        var ring = f.GetComponentsInChildren<Transform>().First(t => t.name == "Kaedeblad");
+        var r0 = ring.localRotation;
+        h.Frames(1);
+        Assert.InRange(2.0 * Math.Acos(Math.Abs(Quaternion.Dot(r0, ring.localRotation))) * 180.0 / Math.PI, 35.5, 36.5);   // 60 rpm: 36° in a 0.1 s frame
+        var cam = Camera.main.transform;
+        Assert.InRange(Vector3.Dot(cam.position - f.transform.position, f.transform.right), -0.5f, 0.5f);   // behind
+        h.Frames(17);                               // frame 50
+        Assert.True(Vector3.Dot(cam.position - f.transform.position, f.transform.right) > 2f);   // from the side
+        Assert.Equal(1, f.Direction);
+        h.Frames(11);
+        Assert.True(f.Turning);
+        h.Seconds(4f);
+        Assert.Equal(-1, f.Direction);
+    }
+
+    [Fact]
+    public void Traffic_FollowsTheRouteTrack_WhichWrapsFindsTheRiderAndKeepsTheCourseLanes()
+    {
+        using var h = Start();
+        var f = Rider(40f);
+        var c = f.course;
+        Assert.True(f.JumpTo(1, 100f, 1));          // the Afst core: route 3, off the main loop
+        h.Seconds(45f);
+        Assert.StartsWith("fast rute s", OncomingTraffic.Status);
+        var tr = RouteTrack.For(f);
+        Assert.False(tr.IsCourse);
+        var along = Enumerable.Range(0, (int)tr.Length).Select(s => tr.Pos(s)).ToArray();
+        var traffic = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
+            .Where(t => t.name == "ModkoerendeBil" || t.name == "TrafikCyklist").Select(t => WorldOrigin.ToData(t.position)).ToArray();
+        Assert.NotEmpty(traffic);
+        foreach (var p in traffic) Assert.True(along.Min(q => Flat(p, q)) < 4f);
+        Assert.Contains(traffic, p => Flat(p, c.GetPosition(c.NearestS(p.x, p.z))) > 30f);
+
+        // the track wraps; its lanes lie where the course puts them on the main loop (route 3 rides it forward)
+        Assert.True(Flat(tr.Pos(50f), tr.Pos(50f + tr.Length)) < 0.01f && Flat(tr.Pos(-50f), tr.Pos(tr.Length - 50f)) < 0.01f);
+        float m = 0f;
+        while (Flat(tr.Pos(m), c.GetPosition(c.NearestS(tr.Pos(m).x, tr.Pos(m).z))) > 0.1f) m += 10f;
+        float cs = c.NearestS(tr.Pos(m).x, tr.Pos(m).z);
+        Vector3 N(Vector3 t) => new Vector3(t.z, 0f, -t.x).normalized;
+        foreach (int d in new[] { 1, -1 })
+            foreach (var lane in new[] { Lane.Bil, Lane.Cykel })
+                Assert.True(Flat(tr.Pos(m) + N(tr.Pos(m + 2f) - tr.Pos(m - 2f)) * tr.Lateral(m, d, lane),
+                    c.GetPosition(cs) + N(c.GetPosition(cs + 2f) - c.GetPosition(cs - 2f)) * c.TrafficLateral(cs, d, lane == Lane.Bil)) < 0.5f);
+
+        // the rider on the route, riding it either way, off it, and back on it
+        Assert.True(tr.RiderS(out float rs));
+        Assert.True(Flat(tr.Pos(rs), f.RoadPoint) < 1f);
+        Assert.Equal(1, tr.RiderDir(rs));
+        Assert.True(f.JumpTo(1, 900f, -1)); h.Frames(1);
+        Assert.True(tr.RiderS(out rs));
+        Assert.Equal(-1, tr.RiderDir(rs));
+        Assert.True(f.JumpTo(4, 3000f, 1)); h.Frames(1);          // Hvst: not on route 3
+        Assert.False(tr.RiderS(out _));
+        Assert.True(f.JumpTo(1, 500f, 1)); h.Frames(1);
+        Assert.True(tr.RiderS(out rs) && Flat(tr.Pos(rs), f.RoadPoint) < 1f);
+
+        // a route rider 2 m ahead, heading the rider's way: a dot at his place, and the rider moves out to pass
+        var other = new GameObject("Rutecyklist").transform;
+        other.SetPositionAndRotation(f.transform.position + f.transform.forward * 2f, f.transform.rotation);
+        RouteRiders.Riders.Add(other);
+        try
+        {
+            Assert.True(RouteRiders.Active);
+            Assert.True(Flat(RouteRiders.SameDir.Single(), f.RoadPoint) < 4f);
+            Assert.Equal(1f, RouteRiders.PassShift);
+            other.rotation = Quaternion.LookRotation(-f.transform.forward);      // oncoming: neither
+            Assert.Empty(RouteRiders.SameDir);
+            Assert.Equal(0f, RouteRiders.PassShift);
+        }
+        finally { RouteRiders.Riders.Clear(); }
+    }
+
+    [Fact]
+    public void F8AndM_CycleTheRidersModel_OncePerPress()
+    {
+        using var h = Start(o => o.Keys.Add((5, "f8", 3)));       // held three frames: one swap
+        bool Gpt() => GameObject.Find("ChatGPTRytter") != null;
+        Assert.False(Gpt());                                       // Python
+        h.Frames(5);
+        Assert.True(Gpt());                                        // ChatGPT
+        h.Press("m"); h.Frames(2);
+        Assert.False(Gpt());                                       // Klods
+        h.Press("f8"); h.Frames(2);
+        Assert.False(Gpt());                                       // Python
+        h.Press("f8"); h.Frames(2);
+        Assert.True(Gpt());
+    }
+}
