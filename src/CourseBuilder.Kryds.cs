@@ -40,13 +40,12 @@ public partial class CourseBuilder
     K Kryds(TierenJunctions.J j, Vector2 c, float s, Vector3[] pts, float radius)
     {
         var ap = new List<Vector3>();
-        // hovedsløjfen (lukket) og sidevejene fra LD og LA, i den rækkefølge
-        for (int v = -1; v < LA.Names.Length; v++)
+        // hovedsløjfen (lukket) og sidevejene, i banens rækkefølge
+        foreach (Road r in roads)
         {
-            float[] X = v < 0 ? LD.X : LA.X, Z = v < 0 ? LD.Z : LA.Z, Y = v < 0 ? LD.H : LA.Y;
-            int start = v < 0 ? 0 : LA.Start[v], n = v < 0 ? LD.X.Length : LA.Count[v], m = v < 0 ? n + 1 : n;
+            int m = r.x.Length;
             var vej = new Vector3[m];
-            for (int i = 0; i < m; i++) vej[i] = new Vector3(X[start + i % n], Y[start + i % n], Z[start + i % n]);
+            for (int i = 0; i < m; i++) vej[i] = new Vector3(r.x[i], r.y[i], r.z[i]);
             float t;
             bool ind = false;
             for (int k = 0; k + 1 < m && !ind; k++) ind = Naermest(vej[k], vej[k + 1], c, out t) <= j.R;

@@ -37,8 +37,6 @@ public partial class CourseBuilder : MonoBehaviour
     int[] cellStart, cellItems;
     Vector2[] juncDisc;                 // belagte kryds: cirkler med radius JuncR ved sidevejenes ender
     const float JuncR = 7f;
-    float grenS0, grenS1;
-    bool noRevBranch;
 
     // To S-togsspor nord for Veks ved Veksø (x, z pr. punkt)
     static readonly float[][] VeksoeSpor =
@@ -185,13 +183,6 @@ public partial class CourseBuilder : MonoBehaviour
             }
         }
         juncDisc = discs.ToArray();
-        Road g;
-        if (arms.TryGetValue("Gren", out g))
-        {
-            grenS0 = NearestS(g.x[0], g.z[0]);
-            grenS1 = NearestS(g.x[g.x.Length - 1], g.z[g.z.Length - 1]);
-            if (grenS0 > grenS1) { float t = grenS0; grenS0 = grenS1; grenS1 = t; }
-        }
     }
 
     static Road MakeRoad(string name, float[] X, float[] Z, float[] Y, float[] L, float[] R, int start, int count, bool closed)
@@ -295,24 +286,14 @@ public partial class CourseBuilder : MonoBehaviour
         return side < 0 ? Mathf.Lerp(m.r[k], m.r[k + 1], t) : Mathf.Lerp(m.l[k], m.l[k + 1], t);
     }
 
-    /// <summary>Rytterens spor: laneOffset inden for kanten i kørselsretningen; baglæns langs grenen følger sporet grenen, indtil rytteren selv kører den.</summary>
+    /// <summary>Rytterens spor: laneOffset inden for kanten i kørselsretningen.</summary>
     public float RideLateral(float s, int dir, float laneOffset)
     {
-        float lane = Mathf.Min(laneOffset, PavedExtent(s, dir > 0 ? -1 : 1) - 0.5f);
-        Road g;
-        float w = Mathf.Repeat(s, TotalLength);
-        if (dir < 0 && !noRevBranch && w > grenS0 && w < grenS1 && arms.TryGetValue("Gren", out g))
-        {
-            Vector3 p = GetPosition(w);
-            float d = float.MaxValue, t, lat;
-            for (int k = 0; k + 1 < g.x.Length; k++)
-                d = Mathf.Min(d, SegDist(g, k, p.x, p.z, out t, out lat));
-            lane = Mathf.Max(lane, d);
-        }
-        return dir * lane;
+        return dir * Mathf.Min(laneOffset, PavedExtent(s, dir > 0 ? -1 : 1) - 0.5f);
     }
 
-    public void NoReverseBranchLateral() { noRevBranch = true; }
+    /// <summary>Rytteren kører selv grenen; sporet her lægger ingen egen forskydning ved den.</summary>
+    public void NoReverseBranchLateral() { }
 
     /// <summary>Trafikkens spor: biler midt i deres vejhalvdel, cyklister 0,75 m inden for kanten.</summary>
     public float TrafficLateral(float s, int dir, bool car)
@@ -462,20 +443,13 @@ public partial class CourseBuilder : MonoBehaviour
         return g;
     }
 
-    /// <summary>I motorvejens underføring: bundens højde der.</summary>
+    /// <summary>I motorvejens underføring: vejens højde der.</summary>
     public bool InTunnel(float x, float z, out float y)
     {
         y = 0f;
-        float[] u = HedeboMotorvej.Under;
-        for (int i = 0; i + 3 < u.Length; i += 4)
-        {
-            if (!HedeboMotorvej.InUnder(x, z, 0f)) continue;
-            float f = Mathf.Clamp(((x - u[i]) * u[i + 2] + (z - u[i + 1]) * u[i + 3] + 40f) / 10f, 0f, 7.999f);
-            int j = (int)f;
-            y = Mathf.Lerp(HedeboMotorvej.UnderY[j], HedeboMotorvej.UnderY[j + 1], f - j);
-            return true;
-        }
-        return false;
+        if (!HedeboMotorvej.InUnder(x, z, 0f)) return false;
+        y = RoadSurfaceY(x, z);
+        return true;
     }
 
     /// <summary>Ingen damme i denne udgave.</summary>

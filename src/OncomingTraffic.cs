@@ -278,9 +278,9 @@ public class OncomingTraffic : MonoBehaviour
                 foreach (var o in agents)
                 {
                     if (o == a || o.dir != a.dir) continue;
-                    // Positive gap means o is ahead of this car in the oncoming direction; agents
-                    // from 8 m behind to 45 m ahead are considered.
-                    float gap = (o.s - a.s) * spawnDir;
+                    // Positive gap means o is ahead of this car in its own direction (after a U-turn
+                    // that is no longer spawnDir); agents from 8 m behind to 45 m ahead are considered.
+                    float gap = (o.s - a.s) * a.dir;
                     if (gap < -8f || gap > 45f) continue;
                     if (o.car)
                     {
@@ -300,9 +300,9 @@ public class OncomingTraffic : MonoBehaviour
                     // cyclist, but is allowed at least 9 m/s.
                     if (gap > 0f && gap < 25f) spd = Mathf.Min(spd, Mathf.Max(o.v + 3f, 9f));
                 }
-                // Pull-out reaches up to 1.6 m at 1.2 m/s and is applied against spawnDir.
+                // Pull-out reaches up to 1.6 m at 1.2 m/s and is applied against the car's direction.
                 a.extra = Mathf.MoveTowards(a.extra, closest * 1.6f, dt * 1.2f);
-                lat -= spawnDir * a.extra;
+                lat -= a.dir * a.extra;
             }
             // s wraps to the track length; the lateral offset then eases toward its target with
             // rate 2.5 per second, so at dt 0.1 it covers about 22 % of the remaining gap.

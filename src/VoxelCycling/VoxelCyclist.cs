@@ -94,15 +94,15 @@ namespace VoxelCycling
         }
 
         /// <summary>
-        /// Wheel spin is a fixed 2.7 times the crank angle. For example, one crank turn (phase 2π)
+        /// Wheel spin is a fixed 2.7 times the crank angle. For example, one crank turn (phase -2π)
         /// gives -972°, about 2.7 wheel turns, applied about each wheel's local z axis.
         /// </summary>
         private void Update()
         {
             if (!generated || !animate) return;
-            phase += cadence * Mathf.PI * 2f / 60f * Time.deltaTime;
-            Pose(-phase);   // the crank turns with the wheels, as the chain drives them
-            var spin = -phase * Mathf.Rad2Deg * 2.7f;
+            phase -= cadence * Mathf.PI * 2f / 60f * Time.deltaTime;   // forwards: the front pedal goes down
+            Pose(phase);
+            var spin = phase * Mathf.Rad2Deg * 2.7f;
             foreach (var w in wheels) if (w) w.localRotation = Quaternion.AngleAxis(spin, Vector3.forward);
         }
 

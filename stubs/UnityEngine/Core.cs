@@ -1,4 +1,5 @@
-// Stand-in for Unity: Time (simulated, a fixed step a frame), Application, Screen, Debug and the attributes.
+// Stand-in for Unity: Time (simulated, a fixed step a frame; only realtimeSinceStartup is the wall clock, as in
+// Unity, so start-up timing logs measure real work), Application, Screen, Debug and the attributes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,15 +13,16 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f; timeScale = 1f; frameCount = 0; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; timeScale = 1f; frameCount = 0; clock.Restart(); }
         internal static void Step()
         {
             frameCount++;
             unscaledDeltaTime = step; deltaTime = step * timeScale;
-            time += deltaTime; unscaledTime += step; realtimeSinceStartup += step;
+            time += deltaTime; unscaledTime += step;
         }
     }
 

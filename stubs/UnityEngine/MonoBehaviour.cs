@@ -31,8 +31,9 @@ namespace UnityEngine
     {
         readonly float until;
         public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
+        // Counted in the player's simulated unscaled time, so waits end on the same frame in every run.
+        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.unscaledTime + time; }
+        public override bool keepWaiting => Time.unscaledTime < until;
     }
     public abstract class CustomYieldInstruction : IEnumerator
     {

@@ -30,6 +30,5 @@ namespace UnityEngine
         public static float value => (Next() & 0x7FFFFF) / (float)0x7FFFFF;
         /// <summary>min..max, both ends included.</summary>
         public static float Range(float min, float max) => min + (max - min) * value;
-        /// <summary>min..max-1; min when max &lt;= min.</summary>
     }
 }
