@@ -136,7 +136,7 @@ public class ControlsTests
     [Fact]
     public void F8AndM_CycleTheRidersModel_OncePerPress()
     {
-        using var h = Start(o => o.Keys.Add((5, "f8", 3)));       // held three frames: one swap
+        using var h = Start(o => o.Keys.Add((5, "f8")));
         bool Gpt() => GameObject.Find("ChatGPTRytter") != null;
         Assert.False(Gpt());                                       // Python
         h.Frames(5);

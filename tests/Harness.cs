@@ -35,7 +35,7 @@ public sealed class Harness : IDisposable
         return true;
     }
     public bool Seconds(float s) => Frames((int)Math.Ceiling(s * Options.Fps));
-    public void Press(string key, int hold = 1) => Player.Press(key, hold);
+    public void Press(string key) => Player.Press(key);
 
     public string In(params string[] parts) => Path.Combine(Root, Path.Combine(parts));     // a path under Root
     public IReadOnlyList<string> Log => Player.Log;

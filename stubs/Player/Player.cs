@@ -20,14 +20,14 @@ namespace UnityPlayer
         public int Frames = 600;
         public float Seconds;                   // > 0: run this long instead of Frames
         public int Fps = 30;
-        public List<(int frame, string key, int hold)> Keys = new List<(int, string, int)>();
+        public List<(int frame, string key)> Keys = new List<(int, string)>();
         public string Data, Persistent;         // Application.dataPath / persistentDataPath (default beside the player)
         public string[] Args;                   // in-process runs: the command line the game sees (else the process's)
         public bool Echo = true;                // print the Debug lines
         public float[] Bike;                    // the trainer stand-in connected: { km/h, rpm }; null: none
         public List<(int frame, string name)> Presses = new List<(int, string)>();   // its button presses
 
-        // --frames N | --seconds S | --fps F | --key FRAME:NAME[:HOLD] | --data DIR | --persistent DIR |
+        // --frames N | --seconds S | --fps F | --key FRAME:NAME | --data DIR | --persistent DIR |
         // --bike KMH,RPM | --press FRAME:NAME (a trainer button, e.g. hoejre_forreste or hoejre_forreste_lang);
         // any other argument is left for the game (Environment.GetCommandLineArgs).
         public static Options Parse(string[] args)
@@ -48,8 +48,8 @@ namespace UnityPlayer
                     case "--press": var p = Next().Split(':', 2); o.Presses.Add((int.Parse(p[0], inv), p[1])); break;
                     case "--key":
                         var k = Next().Split(':');
-                        if (k.Length < 2 || !Keyboard.Has(k[1])) throw new ArgumentException("--key FRAME:NAME[:HOLD], NAME one of " + string.Join(", ", Keyboard.Names));
-                        o.Keys.Add((int.Parse(k[0], inv), k[1], k.Length > 2 ? int.Parse(k[2], inv) : 1));
+                        if (k.Length < 2 || !Keyboard.Has(k[1])) throw new ArgumentException("--key FRAME:NAME, NAME one of " + string.Join(", ", Keyboard.Names));
+                        o.Keys.Add((int.Parse(k[0], inv), k[1]));
                         break;
                 }
             }
@@ -83,7 +83,7 @@ namespace UnityPlayer
             Application.persistentDataPath = Path.GetFullPath(o.Persistent ?? Path.Combine(AppContext.BaseDirectory, "persistent"));
             Directory.CreateDirectory(Application.dataPath);
             Directory.CreateDirectory(Application.persistentDataPath);
-            foreach (var k in o.Keys) Keyboard.Press(k.frame, k.key, k.hold);
+            foreach (var k in o.Keys) Keyboard.Press(k.frame, k.key);
             BikeTrainer.Reset();
             if (o.Bike != null) BikeTrainer.Connect(o.Bike[0], o.Bike[1]);
             foreach (var p in o.Presses) BikeTrainer.Press(p.frame, p.name);
@@ -108,8 +108,8 @@ namespace UnityPlayer
             Run(RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
-        // Presses a key in the next frame (for hold frames); NAME as for --key.
-        public static void Press(string key, int hold = 1) => Keyboard.Press(Time.frameCount + 1, key, hold);
+        // Presses a key in the next frame; NAME as for --key.
+        public static void Press(string key) => Keyboard.Press(Time.frameCount + 1, key);
 
         // One frame; false once Application.Quit was called.
         public static bool Frame()

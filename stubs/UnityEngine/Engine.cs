@@ -143,7 +143,7 @@ namespace UnityEngine
         }
 
         // One frame: Start for new components, Update, coroutines, LateUpdate, OnGUI (Layout, Repaint),
-        // end-of-frame coroutines, then the pending Destroys and scene load.
+        // then the pending Destroys and scene load.
         internal static void Frame()
         {
             Time.Step();
@@ -155,12 +155,11 @@ namespace UnityEngine
                     if (b.running && !b.started && !b.destroyed) { b.started = more = true; Send(b, "Start"); }
             }
             Each("Update");
-            foreach (var c in coroutines.ToArray()) c.Resume(false);
+            foreach (var c in coroutines.ToArray()) c.Resume();
             Each("LateUpdate");
             GUI.Reset();
             Event.current.type = EventType.Layout; Each("OnGUI");
             Event.current.type = EventType.Repaint; Each("OnGUI");
-            foreach (var c in coroutines.ToArray()) c.Resume(true);
             coroutines.RemoveAll(c => c.done);
             var due = doomed.Where(d => d.due <= Time.time).ToList();
             doomed.RemoveAll(d => d.due <= Time.time);

@@ -4,15 +4,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout }
+    public enum EventType { Repaint, Layout }
     public sealed class Event
     {
         public static Event current { get; } = new Event();
         public EventType type { get; set; } = EventType.Layout;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, MiddleCenter }
+    public enum FontStyle { Normal, Bold }
 
     public class GUIStyleState
     {

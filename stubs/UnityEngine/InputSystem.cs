@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input System: Keyboard.current with the keys the game reads. The player
-// presses keys at given frames (Keyboard.Press); a pressed key is held for the given number of frames.
+// presses keys at given frames (Keyboard.Press).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,22 +7,20 @@ namespace UnityEngine.InputSystem
 {
     public class KeyControl
     {
-        internal int down = -1, up = -1;        // frame pressed, frame released
-        public bool isPressed => down >= 0 && down <= Time.frameCount && Time.frameCount < up;
+        internal int down = -1;                 // frame pressed
         public bool wasPressedThisFrame => down == Time.frameCount;
-        public bool wasReleasedThisFrame => up == Time.frameCount;
     }
 
     public class Keyboard
     {
         public static Keyboard current { get; private set; } = new Keyboard();
-        static readonly List<(int frame, string key, int frames)> presses = new List<(int, string, int)>();
+        static readonly List<(int frame, string key)> presses = new List<(int, string)>();
         internal static void Reset() { current = new Keyboard(); presses.Clear(); }
-        // Presses key (the control's name without "Key", e.g. "u", "f8", "leftArrow") at frame for frames frames.
-        internal static void Press(int frame, string key, int frames = 1)
+        // Presses key (the control's name without "Key", e.g. "u", "f8", "leftArrow") at frame.
+        internal static void Press(int frame, string key)
         {
             if (!Has(key)) throw new System.ArgumentException("no key " + key);
-            presses.Add((frame, key, frames));
+            presses.Add((frame, key));
         }
         internal static bool Has(string key) => typeof(Keyboard).GetProperty(key + "Key") != null;
         internal static IEnumerable<string> Names
@@ -31,10 +29,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (var p in presses)
                 if (p.frame == Time.frameCount)
-                {
-                    var k = (KeyControl)typeof(Keyboard).GetProperty(p.key + "Key").GetValue(current);
-                    k.down = p.frame; k.up = p.frame + p.frames;
-                }
+                    ((KeyControl)typeof(Keyboard).GetProperty(p.key + "Key").GetValue(current)).down = p.frame;
         }
 
         public KeyControl cKey { get; } = new KeyControl();

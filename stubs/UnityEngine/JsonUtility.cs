@@ -23,7 +23,6 @@ namespace UnityEngine
             return Read(type, doc.RootElement, null);
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";

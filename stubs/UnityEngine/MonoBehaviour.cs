@@ -19,20 +19,13 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in Engine.coroutines) if (c.owner == this && c.root == routine) c.done = true; }
-        public void StopAllCoroutines() { foreach (var c in Engine.coroutines) if (c.owner == this) c.done = true; }
     }
 
-    public class YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction { internal readonly float s; public WaitForSeconds(float seconds) { s = seconds; } }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly float until;
-        public float waitTime { get; set; }
         // Counted in the player's simulated unscaled time, so waits end on the same frame in every run.
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.unscaledTime + time; }
+        public WaitForSecondsRealtime(float time) { until = Time.unscaledTime + time; }
         public override bool keepWaiting => Time.unscaledTime < until;
     }
     public abstract class CustomYieldInstruction : IEnumerator
@@ -43,24 +36,19 @@ namespace UnityEngine
         public void Reset() { }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal bool done, endOfFrame;
-        object wait;            // what the routine waits for
-        float until;            // WaitForSeconds: scaled time to resume at
+        internal bool done;
         int frame;              // frame of the last yield: a routine resumes in a later frame
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
-        // Resumes the routine if what it waits for is over (endPhase: the end-of-frame pass).
-        internal void Resume(bool endPhase)
+        // Resumes the routine in a later frame.
+        internal void Resume()
         {
-            if (done || endOfFrame != endPhase || (!endPhase && frame == Time.frameCount)) return;
-            if (wait is WaitForSeconds && Time.time < until) return;
-            if (wait is Coroutine c && !c.done) return;
+            if (done || frame == Time.frameCount) return;
             Step();
         }
 
@@ -74,11 +62,7 @@ namespace UnityEngine
                 catch (System.Exception e) { Debug.LogException(e); done = true; return; }
                 if (!owner) { done = true; return; }
                 if (!more) { stack.Pop(); if (stack.Count == 0) done = true; continue; }
-                wait = top.Current;
-                if (wait is IEnumerator e2) { stack.Push(e2); continue; }
-                if (wait is Coroutine c && c.done) continue;
-                if (wait is WaitForSeconds w) until = Time.time + w.s;
-                endOfFrame = wait is WaitForEndOfFrame;
+                if (top.Current is IEnumerator e2) { stack.Push(e2); continue; }
                 frame = Time.frameCount;
                 return;
             }

@@ -5,8 +5,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum FindObjectsSortMode { None, InstanceID }
+    [Flags] public enum HideFlags { None = 0, DontSave = 52 }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -16,7 +16,6 @@ namespace UnityEngine
         string objName = "";
         public virtual string name { get => objName; set => objName = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object o) => o is Object b ? this == b : o == null && destroyed;
         public override int GetHashCode() => id;

@@ -38,15 +38,14 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Collider : Component { }
     public class BoxCollider : Collider { }
-    public class TerrainCollider : Collider { public TerrainData terrainData { get; set; } }
+    public class TerrainCollider : Collider { }
 
-    public enum LightType { Spot, Directional, Point }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Directional, Point }
+    public enum LightShadows { None, Soft }
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
@@ -56,11 +55,11 @@ namespace UnityEngine
         public float shadowStrength { get; set; } = 1f;
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
     public class Camera : Behaviour
     {
         public static Camera main
-            => (Camera)Engine.Find(typeof(Camera)).FirstOrDefault(c => ((Camera)c).enabled && ((Camera)c).CompareTag("MainCamera"));
+            => (Camera)Engine.Find(typeof(Camera)).FirstOrDefault(c => ((Camera)c).enabled && ((Camera)c).gameObject.tag == "MainCamera");
         public float fieldOfView { get; set; } = 60f;
         public float farClipPlane { get; set; } = 1000f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -118,7 +117,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
-        public Material(Material source) { shader = source.shader; name = source.name; props = new Dictionary<string, object>(source.props); }
         public Color color { get => props.TryGetValue("_Color", out var c) ? (Color)c : Color.white; set => SetColor("_Color", value); }
         public Texture mainTexture { get => props.TryGetValue("_MainTex", out var t) ? (Texture)t : null; set => props["_MainTex"] = value; }
         public bool HasProperty(string n) => props.ContainsKey(n) || shader != null && shader.properties.Contains(n);
@@ -127,7 +125,7 @@ namespace UnityEngine
         public bool SetPass(int pass) => true;
     }
 
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
+    public enum FogMode { Linear = 1, ExponentialSquared = 3 }
     public static class RenderSettings
     {
         public static Light sun { get; set; }
@@ -169,12 +167,6 @@ namespace UnityEngine
             for (int y = 0; y < heights.GetLength(0); y++)
                 for (int x = 0; x < heights.GetLength(1); x++) h[yBase + y, xBase + x] = Mathf.Clamp01(heights[y, x]);
         }
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            var r = new float[height, width];
-            for (int y = 0; y < height; y++) for (int x = 0; x < width; x++) r[y, x] = h[yBase + y, xBase + x];
-            return r;
-        }
         // Height in metres at (u, v) in 0..1 across the terrain, bilinear between samples.
         internal float Sample(float u, float v)
         {
@@ -202,7 +194,7 @@ namespace UnityEngine
         {
             var g = new GameObject("Terrain");
             g.AddComponent<Terrain>().terrainData = assignTerrain;
-            g.AddComponent<TerrainCollider>().terrainData = assignTerrain;
+            g.AddComponent<TerrainCollider>();
             return g;
         }
     }
@@ -210,7 +202,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 
     public class RenderPipelineAsset : ScriptableObject { }
     public static class GraphicsSettings
@@ -232,21 +224,10 @@ namespace UnityEngine.Rendering
     }
     public class VolumeProfile : ScriptableObject
     {
-        public List<VolumeComponent> components { get; } = new List<VolumeComponent>();
-        public T Add<T>(bool overrides = false) where T : VolumeComponent
-        {
-            var c = CreateInstance<T>();
-            components.Add(c);
-            return c;
-        }
+        public T Add<T>(bool overrides = false) where T : VolumeComponent => CreateInstance<T>();
     }
     public class VolumeComponent : ScriptableObject { public bool active = true; }
-    public class VolumeParameter<T>
-    {
-        public T value;
-        public bool overrideState;
-        public void Override(T x) { overrideState = true; value = x; }
-    }
+    public class VolumeParameter<T> { public void Override(T x) { } }
 }
 
 namespace UnityEngine.Rendering.Universal
@@ -271,7 +252,7 @@ namespace UnityEngine.Rendering.Universal
             => camera.GetComponent<UniversalAdditionalCameraData>() ?? camera.gameObject.AddComponent<UniversalAdditionalCameraData>();
     }
 
-    public enum TonemappingMode { None, Neutral, ACES }
+    public enum TonemappingMode { ACES }
     public class Bloom : VolumeComponent { public VolumeParameter<float> intensity = new(), threshold = new(), clamp = new(); }
     public class Tonemapping : VolumeComponent { public VolumeParameter<TonemappingMode> mode = new(); }
     public class ColorAdjustments : VolumeComponent { public VolumeParameter<float> contrast = new(), postExposure = new(), saturation = new(); }
@@ -283,6 +264,6 @@ namespace UnityEngine.UI { public class CanvasScaler : MonoBehaviour { } }
 namespace UnityEngine.Networking { public class UnityWebRequest { } }
 namespace UnityEngine.UIElements
 {
-    public enum PanelScaleMode { ConstantPixelSize, ConstantPhysicalSize, ScaleWithScreenSize }
+    public enum PanelScaleMode { }
     public class PanelSettings : ScriptableObject { }
 }

@@ -4,21 +4,19 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
-        public string name { get; }
         public int buildIndex { get; }
-        internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
+        internal Scene(int buildIndex) { this.buildIndex = buildIndex; }
     }
 
     public static class SceneManager
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static Scene GetActiveScene() => new Scene("Main", 0);
+        public static Scene GetActiveScene() => new Scene(0);
         public static void LoadScene(int sceneBuildIndex) => Engine.reload = true;
-        public static void LoadScene(string sceneName) => Engine.reload = true;
         internal static void Loaded()
         {
             if (sceneLoaded == null) return;
