@@ -78,9 +78,13 @@ public partial class CourseBuilder : MonoBehaviour
         GameObject tgo = Terrain.CreateTerrainGameObject(td);
         tgo.transform.SetParent(transform, false);
         tgo.transform.position = WorldOrigin.ToUnity(new Vector3(terrainCX - terrainHalfSize, 0f, terrainCZ - terrainHalfSize));
+        // Kameraet før voxel-verdenen: dens SetupLook sætter himmel, baggrund og efterbehandling på det
+        var cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
         Child<VoxelWorld>("VoxelWorld").Generate(this);
 
-        // Rytteren med cykel, rute og kamera
+        // Rytteren med cykel og rute
         var rider = new GameObject("Rytter");
         var follower = rider.AddComponent<CourseFollower>();
         follower.course = this;
@@ -89,9 +93,6 @@ public partial class CourseBuilder : MonoBehaviour
         var bike = new GameObject("Cykel");
         bike.transform.SetParent(rider.transform, false);
         bike.AddComponent<BikeRider>().Init(follower, MakeMaterial);
-        var cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        cam.AddComponent<Camera>();
         var hud = new GameObject("HUD").AddComponent<CourseHud>();
         hud.course = this;
         hud.follower = follower;

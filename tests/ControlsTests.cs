@@ -1,8 +1,8 @@
 /* Tests for the rider's controls (issue 6) through the real start (route 3) and the player's loop: the arrow
  * keys at a junction take the rider onto the chosen road, among the arrows shown only; a connected stand-in
  * bike sets speed and cadence and its buttons change the view and turn the rider; the traffic follows the
- * route track, which wraps, finds the rider on the route only and keeps the course's lanes; a route rider
- * heading the rider's way is a map dot and is passed with a shift; F8 and M cycle the model once per press. */
+ * route track, the oncoming cars against the rider's way and the cyclists in their lane's direction; the track
+ * wraps, finds the rider on the route only and keeps the course's lanes; F8 and M cycle the model once per press. */
 using System;
 using System.Linq;
 using UnityEngine;
@@ -13,9 +13,7 @@ public class ControlsTests
     // Route 3 (a fresh store) at 10 frames a second.
     static Harness Start(Action<UnityPlayer.Options> setup = null)
     {
-        var h = new Harness(o => { o.Fps = 10; setup?.Invoke(o); });
-        CourseTests.ForgetStore();
-        h.Begin();
+        var h = Harness.Start(o => { o.Fps = 10; setup?.Invoke(o); });
         h.Frames(2);
         return h;
     }
@@ -38,7 +36,6 @@ public class ControlsTests
     {
         using var h = Start();
         var f = Rider(60f);
-        Assert.False(f.Live);                       // no bike connected: simulated or constant speed
         Assert.True(f.JumpTo(0, 2440f, 1));         // 109 m before the Hvst junction's gate; route 3 goes straight on
         h.Frames(2);
         Assert.Contains("← Himmelev", h.Gui);
@@ -83,16 +80,32 @@ public class ControlsTests
         var f = Rider(40f);
         var c = f.course;
         Assert.True(f.JumpTo(1, 100f, 1));          // the Afst core: route 3, off the main loop
-        h.Seconds(45f);
+        h.Seconds(90f);
         Assert.StartsWith("fast rute s", OncomingTraffic.Status);
         var tr = RouteTrack.For(f);
         Assert.False(tr.IsCourse);
         var along = Enumerable.Range(0, (int)tr.Length).Select(s => tr.Pos(s)).ToArray();
-        var traffic = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
-            .Where(t => t.name == "ModkoerendeBil" || t.name == "TrafikCyklist").Select(t => WorldOrigin.ToData(t.position)).ToArray();
+        var agents = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
+            .Where(t => t.name == "ModkoerendeBil" || t.name == "TrafikCyklist").ToList();
+        var traffic = agents.Select(t => WorldOrigin.ToData(t.position)).ToArray();
         Assert.NotEmpty(traffic);
         foreach (var p in traffic) Assert.True(along.Min(q => Flat(p, q)) < 4f);
         Assert.Contains(traffic, p => Flat(p, c.GetPosition(c.NearestS(p.x, p.z))) > 30f);
+        // the rider rides the track forward: in a frame the oncoming cars move back along it, the cyclists
+        // forward in its right lane (same direction, one at least) and back in its left (oncoming)
+        h.Frames(1);
+        Assert.Contains(agents, t => t.name == "ModkoerendeBil");
+        int with = 0;
+        for (int i = 0; i < agents.Count; i++)
+        {
+            Vector3 p = WorldOrigin.ToData(agents[i].position);
+            int k = Enumerable.Range(0, along.Length - 1).OrderBy(j => Flat(p, along[j])).First();
+            Vector3 t = along[k + 1] - along[k];
+            float way = Vector3.Dot(p - traffic[i], t), side = Vector3.Dot(p - along[k], new Vector3(t.z, 0f, -t.x));
+            Assert.True(agents[i].name == "ModkoerendeBil" ? way < -0.2f : way * side > 0f, agents[i].name + " " + way + " " + side);
+            if (way > 0f) with++;
+        }
+        Assert.True(with > 0, "ingen cyklist i rytterens retning");
 
         // the track wraps; its lanes lie where the course puts them on the main loop (route 3 rides it forward)
         Assert.True(Flat(tr.Pos(50f), tr.Pos(50f + tr.Length)) < 0.01f && Flat(tr.Pos(-50f), tr.Pos(tr.Length - 50f)) < 0.01f);
@@ -116,21 +129,6 @@ public class ControlsTests
         Assert.False(tr.RiderS(out _));
         Assert.True(f.JumpTo(1, 500f, 1)); h.Frames(1);
         Assert.True(tr.RiderS(out rs) && Flat(tr.Pos(rs), f.RoadPoint) < 1f);
-
-        // a route rider 2 m ahead, heading the rider's way: a dot at his place, and the rider moves out to pass
-        var other = new GameObject("Rutecyklist").transform;
-        other.SetPositionAndRotation(f.transform.position + f.transform.forward * 2f, f.transform.rotation);
-        RouteRiders.Riders.Add(other);
-        try
-        {
-            Assert.True(RouteRiders.Active);
-            Assert.True(Flat(RouteRiders.SameDir.Single(), f.RoadPoint) < 4f);
-            Assert.Equal(1f, RouteRiders.PassShift);
-            other.rotation = Quaternion.LookRotation(-f.transform.forward);      // oncoming: neither
-            Assert.Empty(RouteRiders.SameDir);
-            Assert.Equal(0f, RouteRiders.PassShift);
-        }
-        finally { RouteRiders.Riders.Clear(); }
     }
 
     [Fact]

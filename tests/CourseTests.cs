@@ -6,7 +6,6 @@
  * One start is shared by the tests of RouteThree (each start builds the whole world). */
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -17,7 +16,7 @@ public sealed class RouteThree : System.IDisposable
     public CourseBuilder Course => Object.FindFirstObjectByType<CourseBuilder>();
     public CourseFollower Rider => Object.FindObjectsByType<CourseFollower>(FindObjectsSortMode.None).First(f => f.name == "Rytter");
     public RouteThree() { H = CourseTests.StartRoute(3); H.Frames(3); }
-    public void Dispose() { H.Dispose(); CourseTests.ForgetStore(); }
+    public void Dispose() => H.Dispose();
 }
 
 public class CourseTests : IClassFixture<RouteThree>
@@ -25,18 +24,15 @@ public class CourseTests : IClassFixture<RouteThree>
     readonly RouteThree w;
     public CourseTests(RouteThree w) { this.w = w; }
 
-    // A start with this route stored in Brugere/brugere.json; UserStore keeps its data for the process, so it is
-    // forgotten first (and after the run) to be read from the file as a fresh player would.
+    // A start with this route stored in Brugere/brugere.json.
     public static Harness StartRoute(int route)
     {
         var h = new Harness();
         Directory.CreateDirectory(h.In("Brugere"));
         File.WriteAllText(h.In("Brugere", "brugere.json"), "{\"route\": " + route + "}");
-        ForgetStore();
         h.Begin();
         return h;
     }
-    public static void ForgetStore() => typeof(UserStore).GetField("data", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
     static float Flat(Vector3 a, Vector3 b) => new Vector2(a.x - b.x, a.z - b.z).magnitude;
     static float MinDist(Vector3[] pts, Vector3 p) => pts.Min(q => Flat(q, p));
@@ -55,6 +51,14 @@ public class CourseTests : IClassFixture<RouteThree>
         Assert.Contains(w.H.Log, l => l.StartsWith("Gren klar"));
         Assert.Contains("Tilbage til mål", w.H.Gui);
         Assert.NotNull(Camera.main);
+        // clouds, sun and fog as the voxel world sets them up
+        var vw = Object.FindFirstObjectByType<VoxelWorld>();
+        Assert.NotNull(vw.transform.Find("Skyer"));
+        Assert.NotNull(RenderSettings.sun);
+        Assert.True(RenderSettings.fog);
+        Assert.Equal((vw.fogStart, vw.fogEnd), (RenderSettings.fogStartDistance, RenderSettings.fogEndDistance));
+        Assert.NotNull(RenderSettings.skybox);
+        Assert.Equal(CameraClearFlags.Skybox, Camera.main.clearFlags);
         // the terrain child lies where the ground is: its height is the natural ground's
         var t = c.GetComponentInChildren<Terrain>();
         foreach (var p in new[] { new Vector3(808f, 0f, -1122.6f), new Vector3(-2000f, 0f, 2100f), new Vector3(2400f, 0f, -2500f) })
@@ -87,6 +91,21 @@ public class CourseTests : IClassFixture<RouteThree>
         Vector3 q = WorldOrigin.ToData(f.transform.position);
         Assert.InRange(q.y - f.RoadPoint.y, 0.8f, 0.95f);
         Assert.True(Flat(q, f.RoadPoint) < 3.3f);
+        // the grade counts: from 25 km/h, 5 s of simulated power end slower on the loop's steepest 60 m than on its steepest descent
+        var c = w.Course;
+        var at = Enumerable.Range(0, (int)(c.TotalLength / 10f)).Select(k => k * 10f).OrderBy(s => Enumerable.Range(0, 7).Sum(k => c.GetGradePercent(s + 10f * k))).ToList();
+        float After5s(float s)
+        {
+            f.simulatePower = false;
+            f.speedKmh = 25f;
+            for (int i = 0; i < 200 && !f.JumpTo(0, s, 1); i++) w.H.Frames(1);
+            w.H.Frames(1);
+            f.simulatePower = true;
+            w.H.Seconds(5f);
+            return f.SpeedMs;
+        }
+        float up = After5s(at[at.Count - 1]), down = After5s(at[0]);
+        Assert.True(up < down - 0.5f, "op " + up + ", ned " + down);
     }
 
     [Fact]
@@ -194,11 +213,14 @@ public class CourseTests : IClassFixture<RouteThree>
         Vector3 mouth = side(hv[0], (hv[2] - hv[0]).normalized, 5f) + (hv[2] - hv[0]).normalized * 4.5f;
         Assert.True(c.LandJunctionPaved(mouth.x, mouth.z) && c.RidePaved(mouth.x, mouth.z));
         Assert.False(c.LandJunctionPaved(far.x, far.z));
-        // the underpass below the motorway: inside with its floor height, not beside it
+        // the underpass below the motorway: inside with its floor height, not beside it; the natural ground is
+        // cut just below its floor, beside it the embankment stands
         Assert.True(c.InTunnel(8564f, 4743f, out float fy));
         Assert.InRange(fy, 25.7f, 27.5f);
         Assert.False(c.InTunnel(8600f, 4743f, out _));
         Assert.InRange(c.RoadSurfaceY(8564f, 4743f) - fy, -0.05f, 0.05f);
+        Assert.InRange(fy - c.GroundNoCut(8564f, 4743f), 0.1f, 0.5f);
+        Assert.True(c.GroundNoCut(8600f, 4741f) > fy + 2f);
     }
 
     [Fact]
@@ -272,6 +294,5 @@ public class CourseStartTests
             Assert.Contains(h.Log, l => l.StartsWith("Start på Ostr"));
             Assert.Equal(0, h.Exceptions);
         }
-        CourseTests.ForgetStore();
     }
 }

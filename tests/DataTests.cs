@@ -1,8 +1,9 @@
 /* Tests resting on the made-up Hedebo data: LandSet.UseHedebo fills every table; job 9 on its
  * routes (the K9 bus and the LilleSyd level crossing on route 3, motorway cars on route 5, the
- * plane on route 9, the S-train past Veksø on route 8); job 7's street name on route 3. Each run
- * starts the game through the player on the stored route, puts the rider near the feature with
- * CourseFollower.JumpTo and steps simulated time at 5 frames a second. */
+ * plane on route 9, the S-train past Veksø on route 8; the bus and the train hidden while far);
+ * job 7's street name on route 3. Each run starts the game through the player on the stored route,
+ * puts the rider near the feature with CourseFollower.JumpTo and steps simulated time at 5 frames
+ * a second. */
 using System;
 using System.IO;
 using System.Linq;
@@ -13,18 +14,14 @@ using Object = UnityEngine.Object;
 
 public class DataTests
 {
-    // Starts the game on the route stored in Brugere/brugere.json. UserStore keeps what it read for
-    // the process, so it forgets it before the start and after (CourseTests.ForgetStore), as a
-    // fresh player would.
+    // Starts the game on the route stored in Brugere/brugere.json.
     static Harness Ride(int route)
     {
         var h = new Harness(o => o.Fps = 5);
         Directory.CreateDirectory(h.In("Brugere"));
         File.WriteAllText(h.In("Brugere", "brugere.json"), "{\"route\": " + route + "}");
-        CourseTests.ForgetStore();
         h.Begin();
         h.Frames(2);
-        CourseTests.ForgetStore();
         return h;
     }
 
@@ -86,10 +83,14 @@ public class DataTests
     public void Route3K9BusAndLilleSydCrossing()
     {
         using var h = Ride(3);
-        // Past main s 1800 the rider wakes the K9 bus, which meets him head on in the other lane.
-        Assert.True(Rider.JumpTo(0, 1800f, 1));
+        // Hidden while the camera is far; past main s 1800 the rider wakes the K9 bus, which meets
+        // him head on in the other lane, drawn.
         Transform bus = Named("BusK9", "Bus")[0];
+        h.Seconds(2);
+        Assert.False(bus.gameObject.activeSelf);
+        Assert.True(Rider.JumpTo(0, 1800f, 1));
         Assert.True(Until(h, 60f, () => bus.gameObject.activeSelf && Dist(bus, Cam) < 30f));
+        Assert.True(bus.GetComponent<MeshRenderer>().enabled);
         // Before the level crossing at main s 3584 the LilleSyd train comes, its barriers close
         // and it passes the crossing.
         Assert.True(Rider.JumpTo(0, 3450f, 1));
@@ -124,8 +125,10 @@ public class DataTests
     public void Route8STrainPastVeksoe()
     {
         using var h = Ride(8);
-        Assert.True(Rider.JumpTo(Rider.PathIndex, 2150f, 1));       // Veks beside the tracks
         Transform[] cars = GameObject.Find("SToget").GetComponentsInChildren<Transform>(true).Where(t => t.name.StartsWith("STogVogn")).ToArray();
+        h.Seconds(2);
+        Assert.DoesNotContain(cars, c => c.gameObject.activeSelf);      // the camera far: no train
+        Assert.True(Rider.JumpTo(Rider.PathIndex, 2150f, 1));       // Veks beside the tracks
         Assert.True(Until(h, 60f, () => cars.Any(c => c.gameObject.activeSelf && Dist(c, Cam) < 60f)));
         Assert.Equal(0, h.Exceptions);
     }

@@ -1,10 +1,12 @@
 /* Test helper: starts the game in-process through the player stand-in (UnityPlayer.Player) with a
  * fresh temporary folder (Root/Cykel_Data is Application.dataPath, so Brugere/ and Tools/ land in
  * Root; Root/persistent is persistentDataPath) and steps frames. The engine is global, so the tests
- * run one at a time. */
+ * run one at a time. UserStore keeps what it read for the process: it is forgotten before each start and
+ * after it, so each start reads Brugere/brugere.json as a fresh player would. */
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityPlayer;
 using Xunit;
 
@@ -26,7 +28,8 @@ public sealed class Harness : IDisposable
 
     public static Harness Start(Action<Options> setup = null) { var h = new Harness(setup); h.Begin(); return h; }
 
-    public void Begin() { Player.Begin(Options); begun = true; }
+    public void Begin() { ForgetStore(); Player.Begin(Options); begun = true; }
+    public static void ForgetStore() => typeof(UserStore).GetField("data", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
     // Runs n frames; false if the game quit on the way.
     public bool Frames(int n)
@@ -45,6 +48,7 @@ public sealed class Harness : IDisposable
     public void Dispose()
     {
         if (begun) Player.End();
+        ForgetStore();
         try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 }

@@ -15,13 +15,8 @@ public class PhotoTests
     {
         Directory.CreateDirectory(h.In("Tools", "kryds"));
         File.WriteAllText(h.In("Tools", "kryds", "foto_bestil.txt"), request);
-        CourseTests.ForgetStore();
-        try
-        {
-            h.Begin();
-            Assert.False(h.Seconds(300), "the session did not quit");
-        }
-        finally { CourseTests.ForgetStore(); }
+        h.Begin();
+        Assert.False(h.Seconds(300), "the session did not quit");
         Assert.False(File.Exists(h.In("Tools", "kryds", "foto_bestil.txt")));
         Assert.Equal(0, h.Exceptions);
         return h.In("Tools", "kryds", "foto");

@@ -2,7 +2,7 @@
  * surface rule (paved roads at the road surface, lawn round the placed models, fields with crops beside
  * the route), read through Column on the world the start built; and the streaming, which builds ground
  * chunks and object cells (trees, hedges, models) round the camera and drops them once the camera has
- * moved on; and the K9 bus and the Veksø S-train, which run only when the camera comes near. */
+ * moved on. */
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -130,33 +130,6 @@ public class VoxelLandTests
         Assert.DoesNotContain(chunks, ch => Flat(a, ch) < 100f);
         Assert.All(Objects("VoxelTraeer", "Trae"), t => Assert.True(Flat(a, new Vector2(t.x, t.z)) > w.streamDrop));
         Assert.Empty(Objects("VoxelHuse", model.Name));
-        Assert.Equal(0, h.Exceptions);
-    }
-
-    [Fact]
-    public void BusAndTrain_RunWhenCameraNear()
-    {
-        using var h = Harness.Start();
-        h.Frames(1);
-        var bus = Object.FindFirstObjectByType<Bus>();
-        var train = Object.FindFirstObjectByType<STog>();
-        GameObject car = train.cars[0].gameObject;
-        h.Frames(60);
-        Assert.False(bus.body.gameObject.activeSelf);
-        Assert.False(car.activeSelf);
-
-        CameraTo(new Vector3(HedeboSteder.BusK9Ved[0], 0f, HedeboSteder.BusK9Ved[1]));
-        h.Frames(30);
-        Assert.True(bus.body.gameObject.activeSelf && bus.body.GetComponent<MeshRenderer>().enabled);
-        Vector3 p0 = bus.body.position;
-        h.Frames(90);
-        Assert.True((bus.body.position - p0).magnitude > 5f);
-
-        var track = Course().VeksoeTracks()[0];
-        CameraTo((track[0] + track[track.Length - 1]) * 0.5f);
-        var seen = false;
-        for (int i = 0; i < 40 && !seen; i++) { h.Frames(15); seen = train.cars.Any(t => t.gameObject.activeSelf); }
-        Assert.True(seen);
         Assert.Equal(0, h.Exceptions);
     }
 }
