@@ -97,9 +97,11 @@ public class STog : MonoBehaviour
         Place();
     }
 
-    Vector3 At(float s)
+    Vector3 At(float s) { return At(pts[track], cum[track], s); }
+
+    /// <summary>Punktet s meter ad polylinjen p med de samlede længder c, klemt til enderne (også bussens).</summary>
+    internal static Vector3 At(Vector3[] p, float[] c, float s)
     {
-        var p = pts[track]; var c = cum[track];
         if (s <= 0) return p[0];
         if (s >= c[c.Length - 1]) return p[p.Length - 1];
         int lo = 0, hi = c.Length - 1;
@@ -210,14 +212,7 @@ public class Bus : MonoBehaviour
         Place();
     }
 
-    Vector3 At(float d)
-    {
-        if (d <= 0) return path[0];
-        if (d >= cum[cum.Length - 1]) return path[path.Length - 1];
-        int lo = 0, hi = cum.Length - 1;
-        while (hi - lo > 1) { int m = (lo + hi) / 2; if (cum[m] <= d) lo = m; else hi = m; }
-        return Vector3.Lerp(path[lo], path[hi], (d - cum[lo]) / Mathf.Max(0.0001f, cum[hi] - cum[lo]));
-    }
+    Vector3 At(float d) { return STog.At(path, cum, d); }
 
     void Place()
     {
