@@ -251,9 +251,9 @@ public class FinishCrowd : MonoBehaviour
         if (longHair) box(-0.11f, 0.11f, 1.35f, 1.60f, -0.12f, -0.07f, hairC);
         var eye = new Color(0.08f, 0.07f, 0.06f);
         var mouth = new Color(0.60f, 0.25f, 0.22f);
-        box(-0.06f, -0.02f, 1.60f, 1.65f, 0.05f, 0.10f, eye);
-        box(0.02f, 0.06f, 1.60f, 1.65f, 0.05f, 0.10f, eye);
-        box(-0.04f, 0.04f, 1.56f, 1.58f, 0.05f, 0.10f, mouth);
+        box(-0.10f, -0.05f, 1.65f, 1.70f, 0.05f, 0.10f, eye);
+        box(0.05f, 0.10f, 1.65f, 1.70f, 0.05f, 0.10f, eye);
+        box(-0.05f, 0.05f, 1.55f, 1.60f, 0.05f, 0.10f, mouth);
         return Build(d, "Tilskuer");
     }
 

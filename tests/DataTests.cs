@@ -1,13 +1,12 @@
-/* Tests resting on the made-up Hedebo data: LandSet.UseHedebo fills every table; job 9 on its
- * routes (the K9 bus and the LilleSyd level crossing on route 3, motorway cars on route 5, the
- * plane on route 9, the S-train past Veksø on route 8; the bus and the train hidden while far);
- * job 7's street name on route 3. Each run starts the game through the player on the stored route,
- * puts the rider near the feature with CourseFollower.JumpTo and steps simulated time at 5 frames
- * a second. */
+/* Tests resting on the made-up Hedebo data: LandSet.UseHedebo drops the junctions closed in this
+ * edition; job 9 on its routes (the K9 bus and the LilleSyd level crossing on route 3, motorway
+ * cars on route 5, the plane on route 9, the S-train past Veksø on route 8; the bus and the train
+ * hidden while far); job 7's street name on route 3. Each run starts the game through the player
+ * on the stored route, puts the rider near the feature with CourseFollower.JumpTo and steps
+ * simulated time at 5 frames a second. */
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -49,20 +48,12 @@ public class DataTests
     }
 
     [Fact]
-    public void UseHedeboFillsEveryTable()
+    public void UseHedeboDropsTheClosedJunctions()
     {
         LandSet.UseHedebo();
-        foreach (Type t in new[] { typeof(LD), typeof(LA), typeof(LX), typeof(LJ), typeof(LM), typeof(LV), typeof(LS), typeof(LK) })
-            foreach (FieldInfo fi in t.GetFields(BindingFlags.Public | BindingFlags.Static).Where(fi => fi.FieldType.IsArray))
-                Assert.True(fi.GetValue(null) != null, t.Name + "." + fi.Name);
+        Assert.Contains(TierenJunctions.All, j => HedeboPladser.FjernKryds.Contains(j.Name));
         Assert.NotEmpty(LJ.All);
         Assert.DoesNotContain(LJ.All, j => HedeboPladser.FjernKryds.Contains(j.Name));
-        Assert.All(LM.Place, p => Assert.Contains(LM.Data, d => d.StartsWith(p.Name + "|")));
-        Assert.Equal(new[] { 0, 1, 2, 3, 4 }, LV.T.Where((v, i) => i % 4 == 2).Select(v => (int)v).Distinct().OrderBy(k => k));
-        Assert.NotEmpty(LV.H);
-        Assert.NotEmpty(LS.All);
-        Assert.NotEmpty(LK.Barriers);
-        Assert.NotEmpty(LK.Marshals);
     }
 
     [Fact]

@@ -71,7 +71,6 @@ namespace UnityPlayer
         public static IReadOnlyList<string> Log => UnityEngine.Debug.lines.Select(l => l.type == LogType.Log ? l.text : l.type + ": " + l.text).ToList();
         public static int Exceptions => UnityEngine.Debug.exceptions;
         public static string GuiText => string.Join("\n", lastGui);     // drawn by OnGUI in the last frame
-        public static bool Quit => Engine.quit;
 
         public static void Begin(Options o)
         {
