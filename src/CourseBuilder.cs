@@ -234,7 +234,13 @@ public partial class CourseBuilder : MonoBehaviour
     /// </summary>
     bool OnRoad(float x, float z, float margin, bool main, bool all, out float y)
     {
-        y = 0f;
+        return OnRoad(x, z, margin, main, all, out y, out _, out _, out _);
+    }
+
+    /// <summary>Som OnRoad, og giver også vejen, stykket og brøkdelen ved punktet.</summary>
+    bool OnRoad(float x, float z, float margin, bool main, bool all, out float y, out Road road, out int seg, out float frac)
+    {
+        y = 0f; road = null; seg = 0; frac = 0f;
         int i = Mathf.FloorToInt((x - gx0) / GCell), j = Mathf.FloorToInt((z - gz0) / GCell);
         if (i < 0 || j < 0 || i >= gw || j >= gh) return false;
         float best = float.MaxValue;
@@ -249,8 +255,20 @@ public partial class CourseBuilder : MonoBehaviour
             if (d > hw + margin || d >= best) continue;
             best = d;
             y = Mathf.Lerp(r.y[k], r.y[k + 1], t);
+            road = r; seg = k; frac = t;
         }
         return best < float.MaxValue;
+    }
+
+    /// <summary>Befæstede halvbredder på vejen ved (x, z), venstre og højre set i retningen (dx, dz); 0 uden for vejene.</summary>
+    public void HalfWidthsAt(float x, float z, float dx, float dz, out float left, out float right)
+    {
+        left = right = 0f;
+        if (!OnRoad(x, z, 0.5f, false, true, out _, out Road r, out int k, out float t)) return;
+        float l = Mathf.Lerp(r.l[k], r.l[k + 1], t), rr = Mathf.Lerp(r.r[k], r.r[k + 1], t);
+        bool with = (r.x[k + 1] - r.x[k]) * dx + (r.z[k + 1] - r.z[k]) * dz >= 0f;
+        left = with ? l : rr;
+        right = with ? rr : l;
     }
 
     // ---- Hovedsløjfen ----
@@ -299,7 +317,12 @@ public partial class CourseBuilder : MonoBehaviour
     /// <summary>Trafikkens spor: biler midt i deres vejhalvdel, cyklister 0,75 m inden for kanten.</summary>
     public float TrafficLateral(float s, int dir, bool car)
     {
-        float half = PavedExtent(s, dir > 0 ? -1 : 1);
+        return TrafficLane(PavedExtent(s, dir > 0 ? -1 : 1), dir, car);
+    }
+
+    /// <summary>Trafiksporet ved den befæstede halvbredde half på kørselsretningens side.</summary>
+    public static float TrafficLane(float half, int dir, bool car)
+    {
         return dir * (car ? Mathf.Max(1.2f, half * 0.5f) : Mathf.Max(1f, half - 0.75f));
     }
 

@@ -103,6 +103,8 @@ public class ControlsTests
             Vector3 t = along[k + 1] - along[k];
             float way = Vector3.Dot(p - traffic[i], t), side = Vector3.Dot(p - along[k], new Vector3(t.z, 0f, -t.x));
             Assert.True(agents[i].name == "ModkoerendeBil" ? way < -0.2f : way * side > 0f, agents[i].name + " " + way + " " + side);
+            Vector3 o = N(t) * (side > 0f ? 0.3f : -0.3f);    // its lane keeps 0.3 m of asphalt outside it
+            Assert.True(c.RidePaved(p.x + o.x, p.z + o.z), agents[i].name + " " + p);
             if (way > 0f) with++;
         }
         Assert.True(with > 0, "ingen cyklist i rytterens retning");
