@@ -10,6 +10,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using VoxelCycling;
@@ -159,7 +160,10 @@ public class BikeRider : MonoBehaviour
     private void BuildLook()
     {
         // Destroy is deferred and is not allowed outside play mode, so edit-mode rebuilds use
-        // DestroyImmediate.
+        // DestroyImmediate. The primitive build's meshes are this rider's own and go with it.
+        if (modelRoot != null && !baked && gpt == null)
+            foreach (var m in modelRoot.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh).Distinct())
+                if (Application.isPlaying) Destroy(m); else DestroyImmediate(m);
         if (modelRoot != null) { if (Application.isPlaying) Destroy(modelRoot.gameObject); else DestroyImmediate(modelRoot.gameObject); }
         modelRoot = new GameObject("RytterModel").transform;
         modelRoot.SetParent(transform, false);
@@ -1302,12 +1306,14 @@ public class BikeRider : MonoBehaviour
                             int occ = o1 && o2 ? 3 : (o1 ? 1 : 0) + (o2 ? 1 : 0) + (o3 ? 1 : 0);
                             cols.Add(new Color32(r, g, b, (byte)(255f * (1f - 0.13f * occ))));
                         }
+                        // Negative faces are wound the other way round, so the normals computed
+                        // below point out of the part on every side.
                         tris.Add(start);
-                        tris.Add(start + 1);
+                        tris.Add(dir > 0 ? start + 1 : start + 3);
                         tris.Add(start + 2);
                         tris.Add(start);
                         tris.Add(start + 2);
-                        tris.Add(start + 3);
+                        tris.Add(dir > 0 ? start + 3 : start + 1);
                     }
                 }
             }

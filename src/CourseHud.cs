@@ -493,8 +493,8 @@ public class CourseHud : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs per GUI event: lay out the panel, pick which profile to show, update the heading, then
-    /// draw the map, markers, road name and profile marker.
+    /// Runs per GUI event: lay out the panel, pick which profile to show, update the heading (in
+    /// Repaint), then draw the map, markers, road name and profile marker.
     /// </summary>
     void OnGUI()
     {
@@ -644,15 +644,17 @@ public class CourseHud : MonoBehaviour
         }
 
         // Kørselsretningen: rytterens retning, blandet med bevægelsen siden sidste billede.
+        // OnGUI also runs for layout and input events, so this is updated once a frame, in Repaint.
+        bool repaint = Event.current.type == EventType.Repaint;
         Vector3 fwd = follower.transform.forward; fwd.y = 0f;
-        if (haveLast)
+        if (haveLast && repaint)
         {
             Vector3 move = mp - lastPos; move.y = 0f;
             if (move.sqrMagnitude > 0.0004f && Vector3.Dot(move, fwd) > 0f)
                 fwd = Vector3.Lerp(fwd.normalized, move.normalized, 0.5f);
         }
-        lastPos = mp; haveLast = true;
-        if (fwd.sqrMagnitude > 1e-6f)
+        if (repaint) { lastPos = mp; haveLast = true; }
+        if (repaint && fwd.sqrMagnitude > 1e-6f)
         {
             // rutens retning i grader i det vandrette plan
             float aim = -90f - Mathf.Atan2(-fwd.z, fwd.x) * Mathf.Rad2Deg;

@@ -313,7 +313,10 @@ public class FinishCrowd : MonoBehaviour
                         verts.Add(new Vector3(co[0], co[1], co[2]) * VS);
                         cols.Add(kv.Value);
                     }
-                    tris.Add(bi); tris.Add(bi + 1); tris.Add(bi + 2); tris.Add(bi); tris.Add(bi + 2); tris.Add(bi + 3);
+                    // A face on the negative side is wound the other way round, so it too faces out
+                    // of the cell.
+                    int b1 = dir > 0 ? bi + 1 : bi + 3, b3 = dir > 0 ? bi + 3 : bi + 1;
+                    tris.Add(bi); tris.Add(b1); tris.Add(bi + 2); tris.Add(bi); tris.Add(bi + 2); tris.Add(b3);
                 }
         }
         var m = new Mesh { name = name };

@@ -87,7 +87,7 @@ public class KrydsFoto : MonoBehaviour
         // Each rider with a follower gets the look and is put at the finish distance; one frame
         // passes with the follower active before it is disabled.
         var look = WantedLook();
-        if (look.HasValue)
+        if (look.HasValue && course != null)
             foreach (var br in FindObjectsByType<BikeRider>(FindObjectsSortMode.None))
                 if (br.follower != null)
                 {
@@ -334,8 +334,9 @@ public class KrydsFoto : MonoBehaviour
     struct Shot { public string name; public float x, z, h, yaw, pitch, fov; }
 
     /// <summary>
-    /// Any line of six or more tokens not starting with # is a shot. One unparsable number throws,
-    /// ending the read: shots already read are kept and later lines are lost.
+    /// Any line of six or more tokens not starting with # is a shot, and so is "@nulpunkt x z" (the
+    /// rest 0). One unparsable number throws, ending the read: shots already read are kept and
+    /// later lines are lost.
     /// </summary>
     static List<Shot> ReadShots()
     {
@@ -346,6 +347,7 @@ public class KrydsFoto : MonoBehaviour
                 foreach (var line in File.ReadAllLines(ReqPath))
                 {
                     var p = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (p.Length == 3 && p[0] == "@nulpunkt") p = new[] { p[0], p[1], p[2], "0", "0", "0" };
                     if (p.Length >= 6 && !p[0].StartsWith("#"))
                     {
                         var ci = System.Globalization.CultureInfo.InvariantCulture;

@@ -74,7 +74,7 @@ public class LufthavnFly : MonoBehaviour
 		// Outside play mode, the generated objects are marked so they are never saved with the
 		// scene.
 		if (!Application.isPlaying)
-			foreach (Transform g in GetComponentsInChildren<Transform>(true))
+			foreach (Transform g in plane.GetComponentsInChildren<Transform>(true))
 				g.gameObject.hideFlags = HideFlags.DontSave;
 		// Freezing keeps Update from moving the plane, and Stil(0) places it without advancing s.
 		frys = true;

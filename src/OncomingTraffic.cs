@@ -232,7 +232,7 @@ public class OncomingTraffic : MonoBehaviour
         // Oncoming traffic moves against the rider's direction; same-direction cyclists use
         // -spawnDir.
         int spawnDir = -RD();                 // modkørende relativt til rytterne
-        bool run = rider.SpeedMs > 0.5f && (tr == null || trOn);   // ikke når stille, eller når rytteren er i omvej
+        bool run = rider.SpeedMs > 0.5f && !OffRoute();   // ikke når stille, eller når rytteren er i omvej
         if (run && !rider.Turning)
         {
             int c = 0, bk = 0, sm = 0;

@@ -34,6 +34,10 @@ public static class UserStore
     /// </summary>
     static Data data;
     /// <summary>
+    /// True when the file is there but could not be read; Save then leaves it as it is.
+    /// </summary>
+    static bool unread;
+    /// <summary>
     /// Never assigned here; CurrentOrLast returns it ahead of the stored last rider when it is set.
     /// </summary>
     public static User Current;
@@ -259,12 +263,13 @@ public static class UserStore
     }
 
     /// <summary>
-    /// Runs once per session. Read or parse failures are swallowed, leaving a fresh Data that gets
-    /// the two seeded riders; the Save at the end then overwrites the old file.
+    /// Runs once per session. A read or parse failure leaves a fresh Data that gets the two seeded
+    /// riders, and the old file is kept: no Save of this session writes over it.
     /// </summary>
     static void Load()
     {
         if (data != null) return;
+        unread = false;
         try
         {
             if (File.Exists(FilePath))
@@ -272,6 +277,7 @@ public static class UserStore
         }
         catch
         {
+            unread = true;
         }
         if (data == null) data = new Data();
         if (data.users == null) data.users = new List<User>();
@@ -341,18 +347,20 @@ public static class UserStore
     }
 
     /// <summary>
-    /// Creates the Brugere folder if needed and writes indented JSON; I/O errors are swallowed, so
-    /// a failed write leaves only the in-memory copy.
+    /// Creates the Brugere folder if needed and writes indented JSON; a failed write is logged and
+    /// leaves only the in-memory copy.
     /// </summary>
     public static void Save()
     {
+        if (unread) return;
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllText(FilePath, JsonUtility.ToJson(data, true));
         }
-        catch
+        catch (Exception e)
         {
+            Debug.LogWarning("Brugerne blev ikke gemt: " + e.Message);
         }
     }
 

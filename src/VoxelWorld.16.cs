@@ -24,7 +24,7 @@ public partial class VoxelWorld : MonoBehaviour {
                 bool post_ = s + w >= next;
                 if (post_) next += 2f;
                 float th = post_ ? 0.09f : 0.022f, top = post_ ? h + 0.12f : h - 0.05f;
-                Color32 cc = post_ ? mesh : post;
+                Color32 cc = post_ ? post : mesh;
                 Vector3 o = right * (post_ ? 0.045f : 0.011f);
                 QN(new Vector3(A.x, y1, A.z) - o, new Vector3(A.x, y1 + top, A.z) - o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) - o, new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th) - o, -right, cc);
                 QN(new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th) + o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) + o, new Vector3(A.x, y1 + top, A.z) + o, new Vector3(A.x, y1, A.z) + o, right, cc);

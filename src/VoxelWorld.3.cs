@@ -352,7 +352,7 @@ public partial class VoxelWorld : MonoBehaviour {
         for (int y = 0; y < 6; y++) for (int z = 2; z <= d + 1; z++) for (int x = 2; x <= w + 1; x++)
             v.Set(x, y, z, Col(0.5f, 0.5f, 0.5f, 0.85f + 0.2f * Hash(x, z, y)));
         for (int y = 0; y < batcht; y++) for (int z = 2; z <= d + 1; z++) for (int x = 2; x <= w + 1; x++)
-            v.Set(x, 6 + y, z, Col(wallC.r, wallC.g, wallC.b, 0.92f + 0.16f * Hash(x * 5 + z, y, 13) * (y % 2 == 0 ? 0.93f : 1f)));
+            v.Set(x, 6 + y, z, Col(wallC.r, wallC.g, wallC.b, (0.92f + 0.16f * Hash(x * 5 + z, y, 13)) * (y % 2 == 0 ? 0.93f : 1f)));
         Color32 frame = Col(0.2f, 0.2f, 0.22f, 1f), inner = Col(0.17f, 0.25f, 0.3f, 1f), door = Col(0.55f, 0.46f, 0.28f, 1f);
         // The shopfront covers a 2..w-3 and y 7..12 with no bottom frame. The mullions, the inner
         // row and the door drawn after it overwrite parts of it.

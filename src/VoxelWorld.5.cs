@@ -399,7 +399,7 @@ public partial class VoxelWorld : MonoBehaviour {
         for (int z = z0 - 1; z <= z1; z++) for (int x = x0 - 1; x <= x1; x++) if (x < x0 || x >= x1 || z < z0 || z >= z1) hv.Set(x, hy, z, Col(0.93f, 0.91f, 0.86f));
         // The roof steps in by one voxel every two layers for the first eight layers, then by two
         // per layer. It stops once the footprint vanishes.
-        for (int s = 0; s < 30; s++) { int i = s < 8 ? s / 2 : 4 + (s - 7) * 2; if (x0 + i >= x1 - i || z0 + i >= z1 - i) break;
+        for (int s = 0; s < 30; s++) { int i = s < 8 ? s / 2 : 3 + (s - 7) * 2; if (x0 + i >= x1 - i || z0 + i >= z1 - i) break;
             for (int z = z0 + i; z < z1 - i; z++) for (int x = x0 + i; x < x1 - i; x++) hv.Set(x, hy + s, z, Col(0.28f, 0.27f, 0.29f, 0.88f + 0.15f * Hash(x, z, s))); }
         // Kviste på de to langsider.
         for (int e = 0; e < 2; e++)

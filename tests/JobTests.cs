@@ -237,6 +237,19 @@ public class JobTests : IClassFixture<RiderRun>
             sides.Add(Math.Sign(side));
         }
         Assert.Equal(2, sides.Count);
+        // every face of the body and arm meshes faces out of the figure: the face normals of a closed
+        // surface sum to nothing, and it encloses a positive volume
+        foreach (var m in crowd.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh).Distinct())
+        {
+            Vector3[] v = m.vertices; int[] t = m.triangles;
+            Vector3 sum = Vector3.zero; float area = 0f, vol = 0f;
+            for (int i = 0; i < t.Length; i += 3)
+            {
+                Vector3 n = Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]);
+                sum += n; area += n.magnitude; vol += Vector3.Dot(v[t[i]], n);
+            }
+            Assert.True(sum.magnitude < 1e-3f * area && vol > 0f, m.name);
+        }
         // the arms wave: the right arm raised (150° ± 25°) and moving
         var arms = crowd.GetComponentsInChildren<Transform>().Where(t => t.name == "ArmH").ToList();
         Assert.Equal(people.Count, arms.Count);
@@ -375,11 +388,13 @@ public class JobTests : IClassFixture<RiderRun>
         Assert.Equal("jaldelix", UserStore.CurrentOrLast().id);
         UserStore.Route = 1;                                                      // Copenhagen: locked
         Assert.Equal(3, UserStore.Route);
-        // a broken file: started over
+        // a broken file (partly written): started over, and the file is kept as it is
         File.WriteAllText(file, "{\"route\": 5, \"users\": [");
         Harness.ForgetStore();
         Assert.Equal(2, UserStore.Users.Count);
         Assert.Equal(3, UserStore.Route);
+        UserStore.Add("Ny");
+        Assert.Equal("{\"route\": 5, \"users\": [", File.ReadAllText(file));
     }
 
     [Fact]

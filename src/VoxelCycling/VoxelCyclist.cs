@@ -69,7 +69,7 @@ namespace VoxelCycling
 
         /// <summary>
         /// These references are serialized but hidden, so a cyclist built in edit mode keeps its
-        /// parts, and Start then skips rebuilding.
+        /// parts, and Start then skips rebuilding unless a part's mesh, which is never saved, is gone.
         /// </summary>
         [SerializeField, HideInInspector] private Transform generated;
         [SerializeField, HideInInspector] private Transform crankset;
@@ -88,7 +88,7 @@ namespace VoxelCycling
 
         private void Start()
         {
-            if (!generated) Rebuild();
+            if (!generated || ownedMeshes.Exists(m => !m)) Rebuild();
             phase = pedalAngle * Mathf.Deg2Rad;
             Pose(phase);
         }
