@@ -279,8 +279,9 @@ public class OncomingTraffic : MonoBehaviour
                 {
                     if (o == a || o.dir != a.dir) continue;
                     // Positive gap means o is ahead of this car in its own direction (after a U-turn
-                    // that is no longer spawnDir); agents from 8 m behind to 45 m ahead are considered.
-                    float gap = (o.s - a.s) * a.dir;
+                    // that is no longer spawnDir), wrapped like rAhead; agents from 8 m behind to 45 m
+                    // ahead are considered.
+                    float gap = Mathf.Repeat((o.s - a.s) * a.dir + T * 0.5f, T) - T * 0.5f;
                     if (gap < -8f || gap > 45f) continue;
                     if (o.car)
                     {

@@ -25,6 +25,8 @@ public class RouteTrack
     public static RouteTrack For(CourseFollower f)
     {
         if (!f.PlanRoute(out Vector3[] p, out _)) return null;
+        // A plan that ends near its start closes the loop there, so the track runs on across its seam.
+        if (Flat(p[p.Length - 1] - p[0]) < 12f) { System.Array.Resize(ref p, p.Length + 1); p[p.Length - 1] = p[0]; }
         var t = new RouteTrack { rider = f, pts = p, acc = new float[p.Length], hl = new float[p.Length], hr = new float[p.Length], IsCourse = true };
         for (int i = 0; i < p.Length; i++)
         {

@@ -1,10 +1,12 @@
 /* Tests for the rider's controls (issue 6) through the real start (route 3) and the player's loop: the arrow
  * keys at a junction take the rider onto the chosen road, among the arrows shown only; a connected stand-in
  * bike sets speed and cadence and its buttons change the view and turn the rider; the traffic follows the
- * route track, the oncoming cars against the rider's way and the cyclists in their lane's direction; the track
- * wraps, finds the rider on the route only and keeps the course's lanes; F8 and M cycle the model once per press. */
+ * route track, the oncoming cars against the rider's way and the cyclists in their lane's direction, a car slowing
+ * for a cyclist ahead of it across the track's seam; the track wraps, finds the rider on the route only and
+ * keeps the course's lanes; F8 and M cycle the model once per press. */
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -108,9 +110,23 @@ public class ControlsTests
             if (way > 0f) with++;
         }
         Assert.True(with > 0, "ingen cyklist i rytterens retning");
+        // a car 15 m behind a slower cyclist going its way across the track's seam slows for it
+        var ot = UnityEngine.Object.FindFirstObjectByType<OncomingTraffic>();
+        var list = ((System.Collections.IList)typeof(OncomingTraffic).GetField("agents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ot)).Cast<object>().ToList();
+        object Get(object a, string n) => a.GetType().GetField(n).GetValue(a);
+        void Put(object a, string n, object v) => a.GetType().GetField(n).SetValue(a, v);
+        object car = list.First(a => (bool)Get(a, "car")), cyc = list.First(a => !(bool)Get(a, "car"));
+        int dir = (int)Get(car, "dir");
+        float s0 = dir > 0 ? tr.Length - 5f : 5f;
+        Put(car, "s", s0); Put(cyc, "dir", dir); Put(cyc, "s", Mathf.Repeat(s0 + dir * 15f, tr.Length)); Put(cyc, "v", 5f);
+        h.Frames(1);
+        float moved = Mathf.Repeat(((float)Get(car, "s") - s0) * dir + tr.Length * 0.5f, tr.Length) - tr.Length * 0.5f;
+        Assert.True(moved < (float)Get(car, "v") * Time.deltaTime * 0.9f, "moved " + moved);
 
-        // the track wraps; its lanes lie where the course puts them on the main loop (route 3 rides it forward)
+        // the track wraps, with no jump at its seam; its lanes lie where the course puts them on the main loop
+        // (route 3 rides it forward)
         Assert.True(Flat(tr.Pos(50f), tr.Pos(50f + tr.Length)) < 0.01f && Flat(tr.Pos(-50f), tr.Pos(tr.Length - 50f)) < 0.01f);
+        Assert.True(Flat(tr.Pos(-0.5f), tr.Pos(0.5f)) < 1.01f);
         float m = 0f;
         while (Flat(tr.Pos(m), c.GetPosition(c.NearestS(tr.Pos(m).x, tr.Pos(m).z))) > 0.1f) m += 10f;
         float cs = c.NearestS(tr.Pos(m).x, tr.Pos(m).z);
