@@ -10,7 +10,7 @@ using UnityEngine;
 public class AfstandSkjul : MonoBehaviour
 {
 	/// <summary>
-	/// The gap between vis and skip keeps a renderer from flickering near a single threshold;
+	/// The gap between vis and skjul keeps a renderer from flickering near a single threshold;
 	/// between 480 and 540 the renderer keeps its current state.
 	/// </summary>
 	public float vis = 480f, skjul = 540f;

@@ -28,9 +28,9 @@ public static partial class DhmTerraen
         for (int a = 0; a < 2; a++) for (int b = 0; b < 2; b++)
         {
             int k = (j + a) * NX + i + b;
-            float k2 = (b == 0 ? 1f - tx : tx) * (a == 0 ? 1f - tz : tz);
-            f += k2 * W[k] * 0.01f;
-            if (H[k] != short.MinValue) { s += k2 * H[k] * 0.1f; m += k2; }
+            float wt = (b == 0 ? 1f - tx : tx) * (a == 0 ? 1f - tz : tz);
+            f += wt * W[k] * 0.01f;
+            if (H[k] != short.MinValue) { s += wt * H[k] * 0.1f; m += wt; }
         }
         if (m < 0.01f || f <= 0f) return false;
         h = s / m;

@@ -26,10 +26,10 @@ public static class LJ { public static TierenJunctions.J[] All=new TierenJunctio
 /// <summary>
 /// LM.G starts at 4; Place and Data start empty.
 /// </summary>
-public static class LM { public static int G=4; public static TierenModels.P[] Place=new TierenModels.P[0]; public static string[] Data=new string[0]; }
+public static class LM { public static int G=TierenModels.G; public static TierenModels.P[] Place=new TierenModels.P[0]; public static string[] Data=new string[0]; }
 public static class LV { public static float[] T=new float[0],H=new float[0]; }
 /// <summary>
 /// LS.Px starts at 0.025; All starts empty.
 /// </summary>
-public static class LS { public static float Px=0.025f; public static TierenSigns.S[] All=new TierenSigns.S[0]; }
+public static class LS { public static float Px=TierenSigns.Px; public static TierenSigns.S[] All=new TierenSigns.S[0]; }
 public static class LK { public static float[] Signals=new float[0],Marks=new float[0],Barriers=new float[0],Marshals=new float[0],Island=new float[0]; }

@@ -77,7 +77,7 @@ public static class LandSet
                      .Where(j => System.Array.IndexOf(HedeboPladser.FjernKryds, j.Name) < 0)
                      .ToArray();
         // G is set only here, so after UseKbh or UseNone it keeps whatever value it last had.
-        LM.G = 4;
+        LM.G = TierenModels.G;
         // Place and Data join the same four sources in the same order, so both arrays follow one
         // source order.
         LM.Place = TierenModels.Place
@@ -96,7 +96,7 @@ public static class LandSet
         LV.H = TierenVeg.H.Concat(HedelandVeg.H).Concat(NyeVeg.H).ToArray();
         // Like G, Px is set only by this method and keeps its value after a switch to another
         // layer.
-        LS.Px = 0.025f;
+        LS.Px = TierenSigns.Px;
         LS.All = TierenSigns.All;
         // The traffic-control arrays come from HedeboKryds, not from a Tieren source.
         LK.Signals = HedeboKryds.Signals;

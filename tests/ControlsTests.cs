@@ -1,4 +1,4 @@
-/* Tests for the rider's controls (issue 6) through the real start (route 3) and the player's loop: the arrow
+/* Tests for the rider's controls through the real start (route 3) and the player's loop: the arrow
  * keys at a junction take the rider onto the chosen road, among the arrows shown only; a connected stand-in
  * bike sets speed and cadence and its buttons change the view and turn the rider; the traffic follows the
  * route track, the oncoming cars against the rider's way and the cyclists in their lane's direction, a car slowing

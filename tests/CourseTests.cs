@@ -1,4 +1,4 @@
-/* Tests for the course (issue 3) and the road data it rests on (issue 4), through the real start and the
+/* Tests for the course and the road data it rests on, through the real start and the
  * player's loop: route 3's world comes up and is ridden; each released route starts where its definition
  * says and its plan closes a loop past its feature, and the plan steers the turn; the stored route picks
  * the route and an unreleased one falls back to 3; then the rules the rest of the game relies on: the main

@@ -1,10 +1,10 @@
-/* Tests for issue 10's jobs without a test elsewhere (4 U-turn, 5 camera views, 6 screenshot, 7 HUD,
- * 10 finish crowd, 11 distance hiding, 12 rider's look, 13 rider profiles, 15 startup timing, 16 geo
- * conversion, 17 terrain) and for issue 8's slips 1 and 2. One start of route 3, with a rider profile
- * in Brugere/brugere.json, serves the tests of JobTests but slip 2's, which starts its own; the keys go in
- * through the player's loop.
- * Issue 8's slip 3 (two legs in one turn class) has no test: no junction of this edition's data has
- * two legs in one turn class, so the test would pass without the mend. */
+/* Tests for the jobs without a test elsewhere (U-turn, camera views, screenshot, HUD, finish crowd,
+ * distance hiding, rider's look, rider profiles, startup timing, geo conversion, terrain), for a U-turn
+ * at a junction gate and for a photo run without a route. One start of route 3, with a rider profile in
+ * Brugere/brugere.json, serves the tests of JobTests but the gate U-turn's, which starts its own; the keys
+ * go in through the player's loop.
+ * Two legs in one turn class have no test: no junction of this edition's data has two legs in one turn
+ * class, so the test would pass either way. */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,10 +77,10 @@ public class JobTests : IClassFixture<RiderRun>
         Assert.True(Vector3.Dot(Data(f.transform) - f.RoadPoint, right) < -0.5f);     // in the other lane
     }
 
-    // Issue 8.2: a U-turn whose first half crosses a junction gate (route 3 turns onto Krogager there) or
+    // A U-turn whose first half crosses a junction gate (route 3 turns onto Krogager there) or
     // the Gren branch's entry (riding backwards) builds no bend: the rider turns on the road and rides back.
-    // A start of its own: without the mend the rider is left on a bend, where JumpTo no longer reaches him.
-    public class UTurnSlip
+    // A start of its own: a rider left on a bend is out of JumpTo's reach.
+    public class UTurnAtGate
     {
         [Fact]
         public void UTurn_JustBeforeAGateOrTheBranch_RidesBackOnTheRoad()
@@ -463,7 +463,7 @@ public class JobTests : IClassFixture<RiderRun>
     }
 }
 
-// Issue 8.1: a photo run asking for the route's junctions when no route can be planned (the rider is
+// A photo run asking for the route's junctions when no route can be planned (the rider is
 // switched off before the shots) still writes rutekryds.txt and _log.txt, deletes the request and quits.
 public class PhotoNoRouteTests
 {

@@ -1,4 +1,4 @@
-/* Tests for the photo session (issue 9), through the real start with -krydsfoto on the command line and a
+/* Tests for the photo session, through the real start with -krydsfoto on the command line and a
  * request in Root/Tools/kryds: the full request (route 5, two shots, rutekryds) gives the PNGs, the log and the
  * route's junctions, deletes the request and quits by itself; a bad number keeps the shots before it; and
  * fly_foto.txt freezes the plane on the runway. */

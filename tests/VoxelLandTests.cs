@@ -1,4 +1,4 @@
-/* Tests for VoxelWorld's land mode (issue 5), through the real start and the player's loop: the land
+/* Tests for VoxelWorld's land mode, through the real start and the player's loop: the land
  * surface rule (paved roads at the road surface, lawn round the placed models, fields with crops beside
  * the route), read through Column on the world the start built; and the streaming, which builds ground
  * chunks and object cells (trees, hedges, models) round the camera and drops them once the camera has
