@@ -306,8 +306,8 @@ public class CourseFollower : MonoBehaviour
         }
 
         // Lap length, used to wrap distances on the main track only.
-        float board = course.TotalLength;
-        const float corner = 10f;
+        float lap = course.TotalLength;
+        const float spacing = 10f;
         Vector3 start = OnPath(p, s);
         var l = new System.Collections.Generic.List<Vector3> { start };
         float tot = 0f;
@@ -329,7 +329,7 @@ public class CourseFollower : MonoBehaviour
                     // the lap seam counts as ahead: with a 10000 m lap, s = 9900, gate = 100 and d
                     // = 1 give Repeat(-9800, 10000) = 200. On open paths a negative value means
                     // behind.
-                    float g = p == 0 ? Mathf.Repeat((f.gate - s) * d, board) : (f.gate - s) * d;
+                    float g = p == 0 ? Mathf.Repeat((f.gate - s) * d, lap) : (f.gate - s) * d;
                     // The 0.05 m margin skips the gate the route is standing on after the previous
                     // junction.
                     if (g > 0.05f && g < bestg) { bestg = g; bj = j; bl = k; }
@@ -345,10 +345,10 @@ public class CourseFollower : MonoBehaviour
                 bestg = Mathf.Max(0f, d > 0 ? PathLen(p) - s : s);
             }
             // Points up to the junction gate
-            bool half = false;
+            bool closed = false;
             // Samples every 10 m and always ends exactly at the gate: for bestg = 25 the steps are
             // 10, 20 and 25.
-            for (float o = corner; o < bestg + corner; o += corner)
+            for (float o = spacing; o < bestg + spacing; o += spacing)
             {
                 float step = Mathf.Min(o, bestg);
                 Vector3 q = OnPath(p, s + d * step);
@@ -358,13 +358,13 @@ public class CourseFollower : MonoBehaviour
                 if (tot + step > 1000f && Flat(q - start) < 12f)
                 {
                     tot += step;   // back at the start: the loop is closed
-                    half = true;
+                    closed = true;
                     break;
                 }
                 if (step >= bestg)
                     break;
             }
-            if (half)
+            if (closed)
                 break;
             // The full gap is counted even though the last sample step is capped to it.
             tot += bestg;
@@ -487,7 +487,7 @@ public class CourseFollower : MonoBehaviour
         }
 
         // Junction-to-junction links: distance along the path between them, plus a fixed turning cost
-        float board = course.TotalLength;
+        float lap = course.TotalLength;
         // For each leaving leg, the edge goes to the nearest other junction with an arriving gate
         // ahead on the same path. Its weight is the path distance between the gates plus 28 m for
         // turning.
@@ -510,7 +510,7 @@ public class CourseFollower : MonoBehaviour
                         if (l.path != o.path || l.outDir != -o.outDir)
                             continue;
                         // Same wrap rule as PlanRoute: only the main track wraps around the lap.
-                        float g = o.path == 0 ? Mathf.Repeat((l.gate - o.gate) * o.outDir, board) : (l.gate - o.gate) * o.outDir;
+                        float g = o.path == 0 ? Mathf.Repeat((l.gate - o.gate) * o.outDir, lap) : (l.gate - o.gate) * o.outDir;
                         if (g > 0.05f && g < bw)
                         {
                             bw = g;
@@ -553,7 +553,7 @@ public class CourseFollower : MonoBehaviour
         // Position in path terms: the bend's target gate, the main track distance within the lap,
         // or detS.
         float s = cur == 2 ? bendTo.gate : cur == 0 ? Mathf.Repeat(distanceMeters, course.TotalLength) : detS;
-        float board = course.TotalLength;
+        float lap = course.TotalLength;
 
         // Nearest junction ahead on the current path
         int bj = -1;
@@ -565,7 +565,7 @@ public class CourseFollower : MonoBehaviour
                 if (f.path != path || f.outDir != -d)
                     continue;
                 // Same gap rule as PlanRoute; only legs arrived at in the riding direction count.
-                float g = path == 0 ? Mathf.Repeat((f.gate - s) * d, board) : (f.gate - s) * d;
+                float g = path == 0 ? Mathf.Repeat((f.gate - s) * d, lap) : (f.gate - s) * d;
                 if (g > 0.05f && g < bestg)
                 {
                     bestg = g;
@@ -575,7 +575,7 @@ public class CourseFollower : MonoBehaviour
         // Without a junction ahead the line runs at most 3 km (or one lap) on the main track,
         // otherwise to the end of the open path.
         if (bj < 0)
-            bestg = path == 0 ? Mathf.Min(3000f, board) : Mathf.Max(0f, d > 0 ? PathLen(path) - s : s);
+            bestg = path == 0 ? Mathf.Min(3000f, lap) : Mathf.Max(0f, d > 0 ? PathLen(path) - s : s);
         // Adds Gate so the line reaches past the gate to the junction centre.
         bestg += bj >= 0 ? Gate : 0f;
         // Lines shorter than 20 m are not returned.
@@ -583,7 +583,7 @@ public class CourseFollower : MonoBehaviour
             return false;
 
         var l = new System.Collections.Generic.List<Vector3>();
-        float pl2 = PathLen(path);
+        float pathLen = PathLen(path);
         // Points every 5 m, the last exactly at bestg. Open paths are clamped, so a line running
         // past the end repeats the end point.
         for (float o = 0f; ; o += 5f)
@@ -591,7 +591,7 @@ public class CourseFollower : MonoBehaviour
             float go = Mathf.Min(o, bestg);
             float sg = s + d * go;
             if (path != 0)
-                sg = Mathf.Clamp(sg, 0f, pl2);   // open path: stop at its end
+                sg = Mathf.Clamp(sg, 0f, pathLen);   // open path: stop at its end
             l.Add(OnPath(path, sg));
             if (go >= bestg)
                 break;
@@ -740,27 +740,27 @@ public class CourseFollower : MonoBehaviour
             return false;
         }
         // Off route: Dijkstra over the junctions from the current path
-        int ni2 = juncs.Length;
+        int nj = juncs.Length;
         // Off route: dist holds the best known distance to each junction. It is seeded below from
         // the current position in both directions, so turning around is included.
-        float[] dist = new float[ni2];
-        for (int i = 0; i < ni2; i++)
+        float[] dist = new float[nj];
+        for (int i = 0; i < nj; i++)
             dist[i] = float.MaxValue;
         int ip = cur == 2 ? bendTo.path : cur;
         float si = cur == 2 ? bendTo.gate : cur == 0 ? Mathf.Repeat(distanceMeters, course.TotalLength) : detS;
-        float board = course.TotalLength;
+        float lap = course.TotalLength;
         // For each direction, seeds the nearest junction ahead with its gap plus Gate to the
         // centre; both directions share one dist array, and the smaller value wins.
         for (int d = -1; d <= 1; d += 2)
         {
             int bj = -1;
             float bg = 1e9f;
-            for (int j = 0; j < ni2; j++)
+            for (int j = 0; j < nj; j++)
                 foreach (Leg l in juncs[j].legs)
                 {
                     if (l.path != ip || l.outDir != -d)
                         continue;
-                    float g = ip == 0 ? Mathf.Repeat((l.gate - si) * d, board) : (l.gate - si) * d;
+                    float g = ip == 0 ? Mathf.Repeat((l.gate - si) * d, lap) : (l.gate - si) * d;
                     if (g > 0.05f && g < bg)
                     {
                         bg = g;
@@ -770,15 +770,15 @@ public class CourseFollower : MonoBehaviour
             if (bj >= 0)
                 dist[bj] = Mathf.Min(dist[bj], bg + Gate);
         }
-        bool[] done = new bool[ni2];
+        bool[] done = new bool[nj];
         float best = float.MaxValue;
         // Dijkstra with a linear search for the closest unfinished junction. It stops early once
         // that distance is no better than the best finish found.
-        for (int it = 0; it < ni2; it++)
+        for (int it = 0; it < nj; it++)
         {
             int k = -1;
             float bd = float.MaxValue;
-            for (int j = 0; j < ni2; j++)
+            for (int j = 0; j < nj; j++)
                 if (!done[j] && dist[j] < bd)
                 {
                     bd = dist[j];
