@@ -80,7 +80,7 @@ public class CourseFollower : MonoBehaviour
     public float SpeedMs { get; private set; }   // current speed along the track, m/s
     /// <summary>
     /// Counts from the speed alone, so it keeps counting at full speed during a U-turn even though
-    /// the position step is scaled by bob.
+    /// the position step is scaled by speedScale.
     /// </summary>
     public float Odometer { get; private set; }  // metres ridden
     /// <summary>
@@ -1965,7 +1965,7 @@ public class CourseFollower : MonoBehaviour
         float mult = 1f;
         Odometer += SpeedMs * dt * mult;
         // Turning around in place: the heading swings 180 degrees while the bike slows, stops and rolls back the other way
-        float tilt = 0f, bob = 1f;
+        float yaw = 0f, speedScale = 1f;
         // U on the keyboard starts a U-turn; the bike's long button press does the same through
         // OnBikeButton.
         if (UTurnKey() && !turning)
@@ -1975,20 +1975,20 @@ public class CourseFollower : MonoBehaviour
             turnT += dt / Mathf.Max(0.5f, turnSeconds);
             // SmoothStep eases the 0 to 1 progress at both ends.
             float u = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(turnT));
-            tilt = -180f * u;
-            // bob is 0.6, 0 and -0.6 at the start, middle and end of the turn. During the negative
+            yaw = -180f * u;
+            // speedScale is 0.6, 0 and -0.6 at the start, middle and end of the turn. During the negative
             // half the bike moves in the new direction while dir still holds the old one.
-            bob = Mathf.Cos(tilt * Mathf.Deg2Rad) * 0.6f;   // forward speed factor during the turn
+            speedScale = Mathf.Cos(yaw * Mathf.Deg2Rad) * 0.6f;   // forward speed factor during the turn
             lateral = Mathf.Lerp(turnFromLat, turnToLat, u);
-            // At the end dir flips and bob returns to 1, so the bike carries on in the new
+            // At the end dir flips and speedScale returns to 1, so the bike carries on in the new
             // direction.
             if (turnT >= 1f)
             {
                 turning = false;
                 dir = -dir;
                 lateral = turnToLat;
-                tilt = 0f;
-                bob = 1f;
+                yaw = 0f;
+                speedScale = 1f;
             }
         }
         else
@@ -2130,9 +2130,9 @@ public class CourseFollower : MonoBehaviour
         }
 
         float rollMult = 1f;
-        // Signed step along the path: dir gives the sign, and bob scales the step and can reverse
+        // Signed step along the path: dir gives the sign, and speedScale scales the step and can reverse
         // it during a U-turn.
-        float step = SpeedMs * dt * dir * bob * rollMult;
+        float step = SpeedMs * dt * dir * speedScale * rollMult;
         // Position before the step, on the path ridden before it, so UpdateDetour can test gate
         // crossings.
         float prevS = onDet ? detS : distanceMeters;
@@ -2146,15 +2146,15 @@ public class CourseFollower : MonoBehaviour
         float s = onDet ? detS : distanceMeters;
         Vector3 roadP = PathPos(s);
         RoadPoint = roadP;   // centre line point, without the lateral offset
-        // Tangent over 4 m of the current path; gap is its right-hand normal, with a fallback when
+        // Tangent over 4 m of the current path; side is its right-hand normal, with a fallback when
         // the tangent vanishes.
         Vector3 tang = PathPos(s + 2f) - PathPos(s - 2f);
         tang.y = 0f;
-        Vector3 gap = tang.sqrMagnitude > 1e-6f ? new Vector3(tang.z, 0f, -tang.x).normalized : Vector3.right;
-        Vector3 p = roadP + gap * lateral;
+        Vector3 side = tang.sqrMagnitude > 1e-6f ? new Vector3(tang.z, 0f, -tang.x).normalized : Vector3.right;
+        Vector3 p = roadP + side * lateral;
         int ldir = turning ? dir : dir;
         // A point 5 m ahead in the riding direction, at the same lateral offset, sets the heading.
-        Vector3 rideP = PathPos(s + ldir * 5f) + gap * lateral;
+        Vector3 rideP = PathPos(s + ldir * 5f) + side * lateral;
         // Riding backwards on an extra road, a recorded opposite track may replace both points.
         if (onDet && cur >= 10 && dir < 0)
             ModsatSpor(xName[cur - 10], s, ldir, ref p, ref rideP);
@@ -2163,8 +2163,8 @@ public class CourseFollower : MonoBehaviour
         // Raised 0.88 m above the road line.
         transform.position = WorldOrigin.ToUnity(p) + Vector3.up * 0.88f;
         Vector3 ahead = rideP - p;
-        if (tilt != 0f)
-            ahead = Quaternion.AngleAxis(tilt, Vector3.up) * ahead;  // U-turn: the body turns with it
+        if (yaw != 0f)
+            ahead = Quaternion.AngleAxis(yaw, Vector3.up) * ahead;  // U-turn: the body turns with it
         // The heading from the last frame is kept when the two points coincide.
         if (ahead.sqrMagnitude > 0.0001f)
             transform.rotation = Quaternion.LookRotation(ahead);
