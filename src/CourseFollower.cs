@@ -2276,13 +2276,13 @@ public class CourseFollower : MonoBehaviour
         {
             // Editor shots go to a folder beside the project, builds to persistentDataPath. Any IO
             // error is caught and shown as a message for 4 s.
-            string dir = Application.isEditor
+            string folder = Application.isEditor
                 ? System.IO.Path.Combine(Application.dataPath, "..", "Tools", "kryds", "tester")
                 : System.IO.Path.Combine(Application.persistentDataPath, "screenshots");
-            System.IO.Directory.CreateDirectory(dir);
+            System.IO.Directory.CreateDirectory(folder);
             // The name is local time as HHmmss plus a two-digit counter.
             string name = "tester_" + System.DateTime.Now.ToString("HHmmss") + "_" + shotCount++.ToString("00");
-            ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(dir, name + ".png"));
+            ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(folder, name + ".png"));
             // Position, heading and camera mode per shot
             Vector3 wp = WorldOrigin.ToData(transform.position);
             Vector3 f = transform.forward;
@@ -2292,7 +2292,7 @@ public class CourseFollower : MonoBehaviour
             // One line per shot in _skud.txt, formatted with the invariant culture so decimals
             // always use a point; arguments 6 to 8 are the date, the arc length and the odometer
             // in km.
-            System.IO.File.AppendAllText(System.IO.Path.Combine(dir, "_skud.txt"),
+            System.IO.File.AppendAllText(System.IO.Path.Combine(folder, "_skud.txt"),
                 string.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "{0} x={1:F1} z={2:F1} y={3:F1} retning={4:F0} kamera={5} s={7:F0} km={8:F2} {6:yyyy-MM-dd HH:mm:ss}\n",
                     name, wp.x, wp.z, wp.y, hd, CamNames[camMode], System.DateTime.Now,
@@ -2645,33 +2645,33 @@ public class CourseFollower : MonoBehaviour
         // Fills the slots by Turn(...) + 1; when two legs turn the same way, the later one takes
         // the slot.
         for (int r = 0; r < 3; r++) arrowHas[r] = false;
-        int ana = 0, tri = 99;
+        int options = 0, defTurn = 99;
         for (int i = 0; i < jn.legs.Length; i++)
         {
             if (i == bl) continue;
             int t = Turn(jn, arrived, jn.legs[i]);
-            arrowOpt[t + 1] = jn.legs[i]; arrowHas[t + 1] = true; ana++;
+            arrowOpt[t + 1] = jn.legs[i]; arrowHas[t + 1] = true; options++;
             // Default highlight: the straight-through leg, else the first leg onto the main track
             // forwards.
-            if (jn.legs[i].path == arrived.path && jn.legs[i].outDir == -arrived.outDir || (tri == 99 && jn.legs[i].path == 0 && jn.legs[i].outDir == 1))
-                tri = t;   // default: straight through, else onto the main track
+            if (jn.legs[i].path == arrived.path && jn.legs[i].outDir == -arrived.outDir || (defTurn == 99 && jn.legs[i].path == 0 && jn.legs[i].outDir == 1))
+                defTurn = t;   // default: straight through, else onto the main track
         }
         // Otherwise straight if present, else left, else right.
-        if (tri == 99) tri = arrowHas[1] ? 0 : arrowHas[0] ? -1 : 1;
+        if (defTurn == 99) defTurn = arrowHas[1] ? 0 : arrowHas[0] ? -1 : 1;
         // When the plan names a leg here, it overrides the default highlight.
         int ti = PlanLeg(jn, bl);
         if (ti >= 0)
         {
-            tri = Turn(jn, arrived, jn.legs[ti]);
-            arrowOpt[tri + 1] = jn.legs[ti];   // the planned leg names its arrow, as Pass takes it
+            defTurn = Turn(jn, arrived, jn.legs[ti]);
+            arrowOpt[defTurn + 1] = jn.legs[ti];   // the planned leg names its arrow, as Pass takes it
         }
         // Arrows appear only with at least two choices, with their texts taken from ArrowText.
-        if (ana >= 2)
+        if (options >= 2)
             JunctionArrows.Show(arrowHas[0], arrowHas[1], arrowHas[2],
-                arrowHas[0] ? ArrowText(arrowOpt[0].name, jn.c) : null, arrowHas[1] ? ArrowText(arrowOpt[1].name, jn.c) : null, arrowHas[2] ? ArrowText(arrowOpt[2].name, jn.c) : null, tri);
+                arrowHas[0] ? ArrowText(arrowOpt[0].name, jn.c) : null, arrowHas[1] ? ArrowText(arrowOpt[1].name, jn.c) : null, arrowHas[2] ? ArrowText(arrowOpt[2].name, jn.c) : null, defTurn);
         else if (arrowJ >= 0)
             JunctionArrows.Hide();
-        pendingDef = tri;   // the default choice when the arrows are no longer showing
+        pendingDef = defTurn;   // the default choice when the arrows are no longer showing
     }
 
     // Sign texts for arrows: leg name and junction position (nearest within 60 m wins)
