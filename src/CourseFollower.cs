@@ -1251,7 +1251,7 @@ public class CourseFollower : MonoBehaviour
     }
 
     /// <summary>Junction where road p's end meets the named main road at its nearest point.</summary>
-    private void GanJunction(List<Junc> jl, int p, string main, Vector3 e, bool atEnd, string legName, string fwdName, string backName)
+    private void AttachEndTo(List<Junc> jl, int p, string main, Vector3 e, bool atEnd, string legName, string fwdName, string backName)
     {
         // Resolves the main road. Hvst means path 4 only when hv was loaded; otherwise the name is
         // searched among the extra roads. Unlike AttachEnd, there is no distance limit.
@@ -1637,8 +1637,8 @@ public class CourseFollower : MonoBehaviour
             Vector3[] fp = xPts[flyv - 10];
             Vector3[] ip = xPts[flyI - 10];
             // Flyv's end and FlyI's start join FlyB at their nearest FlyB vertices.
-            GanJunction(fl, flyv, "FlyB", fp[fp.Length - 1], true, "Forbindelsen", "Startbanen (øst)", "Startbanen (vest)");
-            GanJunction(fl, flyI, "FlyB", ip[0], false, "Indre rullevej", "Startbanen (øst)", "Startbanen (vest)");
+            AttachEndTo(fl, flyv, "FlyB", fp[fp.Length - 1], true, "Forbindelsen", "Startbanen (øst)", "Startbanen (vest)");
+            AttachEndTo(fl, flyI, "FlyB", ip[0], false, "Indre rullevej", "Startbanen (øst)", "Startbanen (vest)");
             AttachArm(fl, "FlyS", "Stien (flyvepladsen)", "Stien (Veksø)");
             AttachArm(fl, "Fl6", "Skrå rullevej (banen)", "Skrå rullevej (rullevejen)");
             AttachArm(fl, "Fl2", "Tværvej (banen)", "Tværvej (rullevejen)");
@@ -1719,16 +1719,16 @@ public class CourseFollower : MonoBehaviour
         juncs = fl.ToArray();
 
         var gl = new List<Junc>(juncs);
-        // Each group is joined only when all its roads load: GanJunction at their ends on an
+        // Each group is joined only when all its roads load: AttachEndTo at their ends on an
         // existing road, and LinkEnds between partner roads.
         int gGan = AddXPath("GGan");
         int m09 = AddXPath("M09");
         if (gGan >= 0 && m09 >= 0)
         {
-            GanJunction(gl, m09, "Gmag", xPts[m09 - 10][0], false, "Gulddyssevej", "Gundsømagle Parkvej (Hove)", "Gundsømagle Parkvej (Gundsølille)");
+            AttachEndTo(gl, m09, "Gmag", xPts[m09 - 10][0], false, "Gulddyssevej", "Gundsømagle Parkvej (Hove)", "Gundsømagle Parkvej (Gundsølille)");
             LinkEnds(gl, m09, true, gGan, false, "Gulddyssevej (Gundsømagle)", "Gulddyssevej");
             Vector3[] gp = xPts[gGan - 10];
-            GanJunction(gl, gGan, "Veks", gp[gp.Length - 1], true, "Hesselvej", "Lyngevej (Kirke Værløse)", "Bygaden (Veksø)");
+            AttachEndTo(gl, gGan, "Veks", gp[gp.Length - 1], true, "Hesselvej", "Lyngevej (Kirke Værløse)", "Bygaden (Veksø)");
             Debug.Log("Gundsømagle–Ganløse: GGan " + Mathf.RoundToInt(XLen(gGan)) + " m");
         }
         int abbv = AddXPath("Abbv");
@@ -1736,9 +1736,9 @@ public class CourseFollower : MonoBehaviour
         int h05 = AddXPath("H05");
         if (abbv >= 0 && f29 >= 0 && h05 >= 0)
         {
-            GanJunction(gl, f29, "Luft", xPts[f29 - 10][0], false, "Kamstrupvej", "Brordrupvej (frem)", "Brordrupvej (tilbage)");
+            AttachEndTo(gl, f29, "Luft", xPts[f29 - 10][0], false, "Kamstrupvej", "Brordrupvej (frem)", "Brordrupvej (tilbage)");
             LinkEnds(gl, f29, true, abbv, false, "Kamstrupvej (Kamstrup)", "Kamstrupvej");
-            GanJunction(gl, h05, "Hvst", xPts[h05 - 10][0], false, "Himmelev Sognevej", "Herregårdsvej (frem)", "Herregårdsvej (tilbage)");
+            AttachEndTo(gl, h05, "Hvst", xPts[h05 - 10][0], false, "Himmelev Sognevej", "Herregårdsvej (frem)", "Herregårdsvej (tilbage)");
             LinkEnds(gl, abbv, true, h05, true, "Himmelev Sognevej (Sankt Hans)", "Himmelev Sognevej");
             Debug.Log("Abbetved: Abbv " + Mathf.RoundToInt(XLen(abbv)) + " m");
         }
