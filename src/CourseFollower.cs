@@ -1962,8 +1962,7 @@ public class CourseFollower : MonoBehaviour
         }
         else
             SpeedMs = speedKmh / 3.6f;
-        float mult = 1f;
-        Odometer += SpeedMs * dt * mult;
+        Odometer += SpeedMs * dt;
         // Turning around in place: the heading swings 180 degrees while the bike slows, stops and rolls back the other way
         float yaw = 0f, speedScale = 1f;
         // U on the keyboard starts a U-turn; the bike's long button press does the same through
@@ -2129,10 +2128,9 @@ public class CourseFollower : MonoBehaviour
             lateral = lateral < -900f ? want : Mathf.Lerp(lateral, want, 1f - Mathf.Exp(-4f * dt));
         }
 
-        float rollMult = 1f;
         // Signed step along the path: dir gives the sign, and speedScale scales the step and can reverse
         // it during a U-turn.
-        float step = SpeedMs * dt * dir * speedScale * rollMult;
+        float step = SpeedMs * dt * dir * speedScale;
         // Position before the step, on the path ridden before it, so UpdateDetour can test gate
         // crossings.
         float prevS = onDet ? detS : distanceMeters;
@@ -2152,12 +2150,11 @@ public class CourseFollower : MonoBehaviour
         tang.y = 0f;
         Vector3 side = tang.sqrMagnitude > 1e-6f ? new Vector3(tang.z, 0f, -tang.x).normalized : Vector3.right;
         Vector3 p = roadP + side * lateral;
-        int ldir = turning ? dir : dir;
         // A point 5 m ahead in the riding direction, at the same lateral offset, sets the heading.
-        Vector3 rideP = PathPos(s + ldir * 5f) + side * lateral;
+        Vector3 rideP = PathPos(s + dir * 5f) + side * lateral;
         // Riding backwards on an extra road, a recorded opposite track may replace both points.
         if (onDet && cur >= 10 && dir < 0)
-            ModsatSpor(xName[cur - 10], s, ldir, ref p, ref rideP);
+            ModsatSpor(xName[cur - 10], s, dir, ref p, ref rideP);
 
         WorldOrigin.Follow(p);   // shift the origin before placing
         // Raised 0.88 m above the road line.
