@@ -2393,7 +2393,7 @@ public class CourseFollower : MonoBehaviour
 
         var navStyle = new GUIStyle(GUI.skin.button) { fontSize = Mathf.RoundToInt(15f * u) };
 
-        float pw = ArrowDist * u, ph = 30f * u, pg = 8f * u;
+        float pw = 150f * u, ph = 30f * u, pg = 8f * u;
         float x0 = 12f * u + 3f * (pw + pg);
         float y = Screen.height - ph - 12f * u;
         x0 += pw + 60f * u + pg + pw + pg;
