@@ -256,10 +256,10 @@ public class CourseHud : MonoBehaviour
                 for (int k = lo; k <= hi; k++) { sum += pts[k].y; n++; }
                 coarse[j] = sum / Mathf.Max(1, n);
             }
-            var same = new float[ProfW];
+            var smooth = new float[ProfW];
             for (int j = 0; j < ProfW; j++)
-                same[j] = (coarse[Mathf.Max(0, j - 1)] + 2f * coarse[j] + coarse[Mathf.Min(ProfW - 1, j + 1)]) * 0.25f;
-            coarse = same;
+                smooth[j] = (coarse[Mathf.Max(0, j - 1)] + 2f * coarse[j] + coarse[Mathf.Min(ProfW - 1, j + 1)]) * 0.25f;
+            coarse = smooth;
             for (int j = 0; j < ProfW; j++)
             {
                 int lo = Mathf.Max(0, j - 1), hi = Mathf.Min(ProfW - 1, j + 1);
@@ -334,7 +334,7 @@ public class CourseHud : MonoBehaviour
         for (int i = lo; i <= hi; i++)
         {
             int k = ((i % n) + n) % n;
-            float xdx = plan[k].x - rp.x, zdz = plan[k].z - rp.z, d = xdx * xdx + zdz * zdz;
+            float dx = plan[k].x - rp.x, dz = plan[k].z - rp.z, d = dx * dx + dz * dz;
             if (d < bd) { bd = d; best = k; }
         }
         // The recursion runs only once, because planIdx is now -1 and the second call takes the
@@ -343,8 +343,8 @@ public class CourseHud : MonoBehaviour
         if (planIdx < 0)
             for (int i = 0; i < n; i++)
             {
-                float xdx = plan[i].x - rp.x, zdz = plan[i].z - rp.z;
-                if (xdx * xdx + zdz * zdz < 20f * 20f) { best = i; break; }   // første passage, figur-otte
+                float dx = plan[i].x - rp.x, dz = plan[i].z - rp.z;
+                if (dx * dx + dz * dz < 20f * 20f) { best = i; break; }   // første passage, figur-otte
             }
         planIdx = best;
         return best;
@@ -505,20 +505,20 @@ public class CourseHud : MonoBehaviour
         // ellers forholdsvis lille og liggende oppe i øverste højre hjørne.
         float scale = Mathf.Clamp(Screen.height / 1080f, 0.8f, 2f);
         float pad = 12f * scale, gap = 6f * scale;
-        float boxSize = 18f * scale;
+        float lineH = 18f * scale;
         const float mapPng = 256f;                   // kortets kildeformat — vedbliver at være 256
         float mapSize = mapPng * scale;
         // The panel is anchored to the right screen edge, inset by the scaled margin.
-        float cx = Screen.width - (mapSize + 2f * pad) - margin * scale;
+        float panelX = Screen.width - (mapSize + 2f * pad) - margin * scale;
         float top = margin * scale;
-        Rect mapRect = new Rect(cx + pad, top + pad + boxSize, mapSize, mapSize);
-        Rect profileRect = new Rect(cx + pad, mapRect.yMax + gap + boxSize, mapPng * scale, 80f * scale);
-        bool oUnrd = course.route == 3;
-        // The road-name strip only gets height when course.route is 3 (oUnrd); otherwise the box
+        Rect mapRect = new Rect(panelX + pad, top + pad + lineH, mapSize, mapSize);
+        Rect profileRect = new Rect(panelX + pad, mapRect.yMax + gap + lineH, mapPng * scale, 80f * scale);
+        bool showRoadName = course.route == 3;
+        // The road-name strip only gets height when course.route is 3 (showRoadName); otherwise the box
         // ends at the profile.
-        float roadH = oUnrd ? 26f * scale : 0f;
-        Rect roadRect = new Rect(cx + pad, profileRect.yMax + 4f * scale, mapSize, roadH);
-        Rect box = new Rect(cx, top, mapSize + 2f * pad, profileRect.yMax + roadH + pad - top);
+        float roadH = showRoadName ? 26f * scale : 0f;
+        Rect roadRect = new Rect(panelX + pad, profileRect.yMax + 4f * scale, mapSize, roadH);
+        Rect box = new Rect(panelX, top, mapSize + 2f * pad, profileRect.yMax + roadH + pad - top);
         PanelBottom = box.yMax;
 
         if (label == null)
@@ -540,7 +540,7 @@ public class CourseHud : MonoBehaviour
         if (follower.RemainingToFinish(out float left, out bool outside))
             textL1 = "Tilbage til mål   " + (left / 1000f).ToString("F1", CultureInfo.GetCultureInfo("da-DK")) + " km" +
                      ((outside) ? "   (uden for ruten)" : "");
-        GUI.Label(new Rect(mapRect.x, top + pad - 2f * scale, mapSize, boxSize), textL1, label);
+        GUI.Label(new Rect(mapRect.x, top + pad - 2f * scale, mapSize, lineH), textL1, label);
 
         // rytterens stilling
         float nowArc = Mathf.Repeat(follower.distanceMeters, len);
@@ -568,10 +568,10 @@ public class CourseHud : MonoBehaviour
         }
         else
         {
-            int roady = follower.PathIndex;
+            int pathIdx = follower.PathIndex;
             // PathIndex 0 counts as on route, 2 keeps the previous decision, and anything else is
             // off.
-            off = roady == 2 ? lastOff : roady != 0;
+            off = pathIdx == 2 ? lastOff : pathIdx != 0;
             if (off && follower.AheadToJunction(out Vector3[] ap, out float at, out int ak))
             {
                 aheadLive = at;
@@ -626,19 +626,19 @@ public class CourseHud : MonoBehaviour
         }
         if (showAhead)
         {
-            GUI.Label(new Rect(profileRect.x, mapRect.yMax + 4f * scale, mapSize, boxSize),
+            GUI.Label(new Rect(profileRect.x, mapRect.yMax + 4f * scale, mapSize, lineH),
                 $"Næste 5 km   {aheadMin:F0} – {aheadMax:F0} m", label);
             GUI.DrawTexture(profileRect, aheadTex);
         }
         else if (off && aheadTex != null)
         {
-            GUI.Label(new Rect(profileRect.x, mapRect.yMax + 4f * scale, mapSize, boxSize),
+            GUI.Label(new Rect(profileRect.x, mapRect.yMax + 4f * scale, mapSize, lineH),
                 $"Til næste kryds   {(aheadLive >= 0f ? aheadLive : aheadLen) / 1000f:F1} km   {aheadMin:F0} – {aheadMax:F0} m", label);
             GUI.DrawTexture(profileRect, aheadTex);
         }
         else
         {
-            GUI.Label(new Rect(profileRect.x, mapRect.yMax + 4f * scale, mapSize, boxSize),
+            GUI.Label(new Rect(profileRect.x, mapRect.yMax + 4f * scale, mapSize, lineH),
                 plan != null ? $"Højde   {minH:F0} – {maxH:F0} m" : $"Højde   {minH:F0} – {maxH:F0} m   (skala ±50)", label);
             GUI.DrawTexture(profileRect, profileTex);
         }
@@ -721,7 +721,7 @@ public class CourseHud : MonoBehaviour
         DrawDot(cxp, cyp, 10f * scale, new Color(0.9f, 0.1f, 0.1f));
 
         // vejnavn under højdeprofilet
-        if (oUnrd)
+        if (showRoadName)
         {
             if (vejStyle == null)
                 vejStyle = new GUIStyle(label) { alignment = TextAnchor.MiddleCenter, fontStyle = FontStyle.Bold };
