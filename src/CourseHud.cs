@@ -506,13 +506,13 @@ public class CourseHud : MonoBehaviour
         float scale = Mathf.Clamp(Screen.height / 1080f, 0.8f, 2f);
         float pad = 12f * scale, gap = 6f * scale;
         float lineH = 18f * scale;
-        const float mapPng = 256f;                   // kortets kildeformat — vedbliver at være 256
+        const float mapPng = MapPx;                  // kortets kildeformat — vedbliver at være 256
         float mapSize = mapPng * scale;
         // The panel is anchored to the right screen edge, inset by the scaled margin.
         float panelX = Screen.width - (mapSize + 2f * pad) - margin * scale;
         float top = margin * scale;
         Rect mapRect = new Rect(panelX + pad, top + pad + lineH, mapSize, mapSize);
-        Rect profileRect = new Rect(panelX + pad, mapRect.yMax + gap + lineH, mapPng * scale, 80f * scale);
+        Rect profileRect = new Rect(panelX + pad, mapRect.yMax + gap + lineH, mapPng * scale, ProfH * scale);
         bool showRoadName = course.route == 3;
         // The road-name strip only gets height when course.route is 3 (showRoadName); otherwise the box
         // ends at the profile.
