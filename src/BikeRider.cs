@@ -30,7 +30,7 @@ public class BikeRider : MonoBehaviour
     public float gearRatio = 2.8f;
 
     /// <summary>
-    /// In the runtime build this sets the axle height above the ground (G + wheelRadius) and the
+    /// In the runtime build this sets the axle height above the ground (GroundY + wheelRadius) and the
     /// wheel mesh size. It also converts speed into wheel spin for every look. The baked model's
     /// axles sit at fixed offsets whose height matches the default of 0.34.
     /// </summary>
@@ -69,7 +69,7 @@ public class BikeRider : MonoBehaviour
     /// </summary>
     public bool female;
 
-    private const float G = -0.7f;          // ground height below the rider's origin
+    private const float GroundY = -0.7f;    // ground height below the rider's origin
     private const float VS = 0.015f;        // voxel size of the runtime-built model
     /// <summary>
     /// The limb meshes are built to exactly these lengths along +Y, and Joint solves the IK with
@@ -82,7 +82,7 @@ public class BikeRider : MonoBehaviour
     private const float ForeArm = 0.31f;
     private const float BkForeArm = 0.3f;   // forearm length of the baked model
 
-    private System.Func<Color, Material> mk;
+    private System.Func<Color, Material> materialFactory;
     /// <summary>
     /// The single material shared by every MeshRenderer this component creates. It is made once in
     /// Init and reused across rebuilds.
@@ -180,7 +180,7 @@ public class BikeRider : MonoBehaviour
             go.transform.SetParent(modelRoot, false);
             // Puts the avatar's origin on the ground plane and turns it so that it faces this
             // rider's +Z.
-            go.transform.localPosition = new Vector3(0, G, 0);       // down to the ground
+            go.transform.localPosition = new Vector3(0, GroundY, 0); // down to the ground
             go.transform.localRotation = Quaternion.Euler(0, -90, 0); // face forward
             gpt = go.AddComponent<VoxelCyclist>();
             gpt.jerseyColour = jerseyColor;
@@ -212,7 +212,7 @@ public class BikeRider : MonoBehaviour
     {
         follower = f;
         link = f != null ? f.GetComponent<BikeLink>() : null;
-        mk = makeMaterial;
+        materialFactory = makeMaterial;
         // Vertex-coloured voxel shader — same as the world.
         var lit = Shader.Find("Cykel/VoxelLit");
         if (lit == null) lit = Shader.Find("Cykel/VoxelUnlit");
@@ -372,9 +372,9 @@ public class BikeRider : MonoBehaviour
         Color shorts = shortsColor;
         Color glove = new Color(0.13f, 0.13f, 0.16f);
         Color white = new Color(0.95f, 0.95f, 0.95f);
-        // Both axles sit wheelRadius above the ground line G, so the tyres touch the ground for
+        // Both axles sit wheelRadius above the ground line GroundY, so the tyres touch the ground for
         // any radius.
-        float axleY = G + wheelRadius;
+        float axleY = GroundY + wheelRadius;
         Vector3 rearAxle = new Vector3(0f, axleY, -0.46f);
         Vector3 frontAxle = new Vector3(0f, axleY, 0.56f);
         Vector3 seatTop = new Vector3(0f, 0.14f, -0.22f);
