@@ -82,11 +82,11 @@ public class OncomingTraffic : MonoBehaviour
     }
 
     /// <summary>Sandt hvis punktet ligger inden for 12 m af en bilfri strækning.</summary>
-    bool IngenBiler(Vector3 d)
+    bool IngenBiler(Vector3 pos)
     {
         if (bilfri == null) PrepareBilfri();
         if (bilfri.Count == 0) return false;
-        var xz = new Vector2(d.x, d.z);
+        var xz = new Vector2(pos.x, pos.z);
         int ci = Mathf.FloorToInt(xz.x / 20f), ck = Mathf.FloorToInt(xz.y / 20f);
         // The 12 m radius is smaller than the 20 m cell, so every point close enough lies in the
         // 3×3 block of cells around the query point.
@@ -271,9 +271,9 @@ public class OncomingTraffic : MonoBehaviour
             {
                 float T = TL();
                 // How far the rider is ahead of this car in the car's own direction, wrapped like
-                // Ahead; -1 while off route keeps atTS false.
+                // Ahead; -1 while off route keeps riderNear false.
                 float rAhead = OffRoute() ? -1f : Mathf.Repeat((RS() - a.s) * a.dir + T * 0.5f, T) - T * 0.5f;
-                bool atTS = rAhead > -5f && rAhead < 160f;
+                bool riderNear = rAhead > -5f && rAhead < 160f;
                 float closest = 0f;
                 foreach (var o in agents)
                 {
@@ -292,7 +292,7 @@ public class OncomingTraffic : MonoBehaviour
                     }
                     // With the rider near and the car not yet pulled out, it queues behind the
                     // cyclist: at gap 20 the cap is o.v + 7.2 m/s, reaching o.v at 8 m or less.
-                    if (atTS && gap > 3f && a.extra < 0.5f) { spd = Mathf.Min(spd, o.v + Mathf.Max(0f, gap - 8f) * 0.6f); continue; }
+                    if (riderNear && gap > 3f && a.extra < 0.5f) { spd = Mathf.Min(spd, o.v + Mathf.Max(0f, gap - 8f) * 0.6f); continue; }
                     // Swerve weight peaks at 2 m ahead and fades over 30 m; only the strongest
                     // cyclist counts.
                     float clr = Mathf.Clamp01(1f - Mathf.Abs(gap - 2f) / 30f);
@@ -333,15 +333,15 @@ public class OncomingTraffic : MonoBehaviour
         // same means the agent runs with the rider, which picks the nearer 180–400 m spawn band.
         bool same = dir == RD();
         // Modkørende: 350-550 m foran. Samme retning: 180-400 m foran.
-        float admin = same ? 180f + (float)rnd.NextDouble() * 220f : SpawnMin + (float)rnd.NextDouble() * (SpawnMax - SpawnMin);
-        float s = Mathf.Repeat(RS() + RD() * admin, TL());
+        float ahead = same ? 180f + (float)rnd.NextDouble() * 220f : SpawnMin + (float)rnd.NextDouble() * (SpawnMax - SpawnMin);
+        float s = Mathf.Repeat(RS() + RD() * ahead, TL());
         // Any agent within 40 m of the chosen distance cancels the spawn; the timer has already
         // been re-armed by the caller.
-        foreach (var o in agents) if (Mathf.Abs(Ahead(o.s) - admin) < 40f) return;   // ikke for tæt på en anden trafikant
+        foreach (var o in agents) if (Mathf.Abs(Ahead(o.s) - ahead) < 40f) return;   // ikke for tæt på en anden trafikant
         // On a route track, the stretch from the rider to the spawn point is sampled every 15 m,
         // and any car-free sample cancels a car.
         if (car && tr != null)
-            for (float d = 0f; d <= admin; d += 15f)
+            for (float d = 0f; d <= ahead; d += 15f)
                 if (IngenBiler(GP(Mathf.Repeat(RS() + RD() * d, TL())))) return;   // ikke over en bilfri strækning
 
         var ag = new Agent { s = s, car = car, dir = dir };
@@ -454,20 +454,20 @@ public class OncomingTraffic : MonoBehaviour
         gIn = s0 + 22f; gOut = s1 - 28f;
         for (int t = 0; t < 2; t++)
         {
-            bool tskal = t == 0;
+            bool car = t == 0;
             var pp = new List<Vector3>();
             // Lead-in follows the course lane in 1 m steps from gIn down to 12 m past s0.
-            for (float z = gIn; z > s0 + 12f; z--) pp.Add(GLane(z, tskal));
+            for (float z = gIn; z > s0 + 12f; z--) pp.Add(GLane(z, car));
             for (int i = 0; i < g.Count; i++)
             {
                 var tan = g[Mathf.Max(i - 1, 0)]; var tangent = g[Mathf.Min(i + 1, g.Count - 1)] - tan; tangent.y = 0f;
                 var normal = tangent.sqrMagnitude > 1e-6f ? new Vector3(tangent.z, 0f, -tangent.x).normalized : Vector3.zero;
                 // Cars use the branch line itself, while bikes are shifted 1.8 m along the point
                 // normal.
-                pp.Add(g[i] + normal * (tskal ? 0f : 1.8f));
+                pp.Add(g[i] + normal * (car ? 0f : 1.8f));
             }
             // Lead-out rejoins the lane from 18 m before s1 down to gOut.
-            for (float z = s1 - 18f; z >= gOut - 0.01f; z--) pp.Add(GLane(z, tskal));
+            for (float z = s1 - 18f; z >= gOut - 0.01f; z--) pp.Add(GLane(z, car));
             // Resampled at 0.5 m spacing: a 100 m path gives n = 201 points.
             var cu = Acc(pp); float len = cu[cu.Length - 1]; int n = Mathf.Max(2, Mathf.CeilToInt(len / 0.5f) + 1);
             var s = new Vector3[n]; int j = 0;
