@@ -357,12 +357,11 @@ public class OncomingTraffic : MonoBehaviour
         }
         else
         {
-            BikeRider pick = null;
             var opt = new List<BikeRider>();
             foreach (var c in pool) if (c != null && !c.gameObject.activeSelf) opt.Add(c);
             // No free pooled cyclist means no spawn this time.
             if (opt.Count == 0) return;
-            pick = opt[rnd.Next(opt.Count)];
+            var pick = opt[rnd.Next(opt.Count)];
             // Same-direction cyclists ride 17–24 km/h and oncoming ones 22–32 km/h, converted to
             // m/s.
             ag.v = (same ? 17f + (float)rnd.NextDouble() * 7f : 22f + (float)rnd.NextDouble() * 10f) / 3.6f;
@@ -460,7 +459,7 @@ public class OncomingTraffic : MonoBehaviour
             for (float z = gIn; z > s0 + 12f; z--) pp.Add(GLane(z, car));
             for (int i = 0; i < g.Count; i++)
             {
-                var tan = g[Mathf.Max(i - 1, 0)]; var tangent = g[Mathf.Min(i + 1, g.Count - 1)] - tan; tangent.y = 0f;
+                var tangent = g[Mathf.Min(i + 1, g.Count - 1)] - g[Mathf.Max(i - 1, 0)]; tangent.y = 0f;
                 var normal = tangent.sqrMagnitude > 1e-6f ? new Vector3(tangent.z, 0f, -tangent.x).normalized : Vector3.zero;
                 // Cars use the branch line itself, while bikes are shifted 1.8 m along the point
                 // normal.
@@ -537,7 +536,6 @@ public class OncomingTraffic : MonoBehaviour
 
     void Place(Agent a)
     {
-        int sj = a.dir;
         // Grenen: på 10'eren følger trafik i negativ retning grenens egen bane.
         if (tr == null && InGren(a, out var p0, out var f0))
         { a.t.position = WorldOrigin.ToUnity(p0) + Vector3.up * (a.car ? 0.18f : 0.88f); if (f0.sqrMagnitude > 1e-4f) a.t.rotation = Quaternion.LookRotation(f0); return; }
@@ -549,7 +547,7 @@ public class OncomingTraffic : MonoBehaviour
         var pos = p + normal * lat;
         // Heading looks 4 m ahead in the agent's direction, so oncoming traffic faces against the
         // rider.
-        var fwd = GP(a.s + sj * 4f) + normal * lat - pos; fwd.y = 0f;
+        var fwd = GP(a.s + a.dir * 4f) + normal * lat - pos; fwd.y = 0f;
         // Cars sit 0.18 m and cyclists 0.88 m above the converted road point.
         a.t.position = WorldOrigin.ToUnity(pos) + Vector3.up * (a.car ? 0.18f : 0.88f);
         if (fwd.sqrMagnitude > 1e-4f) a.t.rotation = Quaternion.LookRotation(fwd);
