@@ -150,8 +150,8 @@ public class KrydsFoto : MonoBehaviour
                 // it is 440. VoxelWorld stays disabled for all later shots.
                 if (vw != null) vw.EnsureAround(new Vector3(s.x, y, s.z), Mathf.Min(700f, vw.streamBuild + 2f * s.h));
                 // HDR target only for _fx shots, matching the post-processing switch above.
-                var contrast = s.name.EndsWith("_fx") ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.ARGB32;
-                var rt = new RenderTexture(1920, 1080, 24, contrast);
+                var format = s.name.EndsWith("_fx") ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.ARGB32;
+                var rt = new RenderTexture(1920, 1080, 24, format);
                 cam.targetTexture = rt;
 
                 var req = new UnityEngine.Rendering.RenderPipeline.StandardRequest { destination = rt };
@@ -417,10 +417,10 @@ public class KrydsFoto : MonoBehaviour
             // The travel direction across the junction, from 6 m before to 6 m after, orients the
             // overhead shot.
             Vector3 before = at(k.s - 6f), after = at(k.s + 6f);
-            float kUd = Mathf.Atan2(after.x - before.x, after.z - before.z) * Mathf.Rad2Deg;
+            float heading = Mathf.Atan2(after.x - before.x, after.z - before.z) * Mathf.Rad2Deg;
             // 2 r + 22 clamped to 40-90: r 5 gives 40, r 20 gives 62.
             float top = Mathf.Clamp(2f * k.r + 22f, 40f, 90f);
-            list.Add(new Shot { name = bn + "_top", x = k.c.x, z = k.c.y, h = top, yaw = kUd, pitch = 90f, fov = 60f });
+            list.Add(new Shot { name = bn + "_top", x = k.c.x, z = k.c.y, h = top, yaw = heading, pitch = 90f, fov = 60f });
 
             var fromP = at(k.s - 30f);
             float d = new Vector2(k.c.x - fromP.x, k.c.y - fromP.z).magnitude;
@@ -434,10 +434,10 @@ public class KrydsFoto : MonoBehaviour
             list.Add(new Shot { name = bn + "_ind", x = pre.x, z = pre.z, h = 1.5f, yaw = seenYaw(pre, k.c), pitch = 4f, fov = 60f });
             list.Add(new Shot { name = bn + "_ud", x = after35.x, z = after35.z, h = 1.5f, yaw = seenYaw(after35, k.c), pitch = 4f, fov = 60f });
             // At most two side shots per junction, taken from the first approach points.
-            for (int half = 0; half < k.approach.Count && half < 2; half++)
+            for (int j = 0; j < k.approach.Count && j < 2; j++)
             {
-                var ap = k.approach[half];
-                list.Add(new Shot { name = bn + "_side" + (half + 1), x = ap.x, z = ap.z, h = 1.5f, yaw = seenYaw(ap, k.c), pitch = 4f, fov = 60f });
+                var ap = k.approach[j];
+                list.Add(new Shot { name = bn + "_side" + (j + 1), x = ap.x, z = ap.z, h = 1.5f, yaw = seenYaw(ap, k.c), pitch = 4f, fov = 60f });
             }
             log.Add(bn + "  s " + k.s.ToString("F0", ci) + "  " + k.kind + "  x " + k.c.x.ToString("F1", ci) + " z " + k.c.y.ToString("F1", ci) + "  r " + k.r.ToString("F0", ci) + "  arme: " + string.Join(", ", k.names));
         }
