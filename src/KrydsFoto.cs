@@ -412,7 +412,7 @@ public class KrydsFoto : MonoBehaviour
             // Junctions outside the range are still logged, so numbering stays stable between
             // runs.
             if (i + 1 < from || i + 1 > to)
-            { log.Add(bn + "  s " + k.s.ToString("F0", System.Globalization.CultureInfo.InvariantCulture) + "  (ikke fotograferet nu)"); continue; }
+            { log.Add(bn + "  s " + k.s.ToString("F0", ci) + "  (ikke fotograferet nu)"); continue; }
 
             // The travel direction across the junction, from 6 m before to 6 m after, orients the
             // overhead shot.
