@@ -141,18 +141,18 @@ public class LufthavnFly : MonoBehaviour
 			// A camera that is barely closing starts nothing unless it is already within 25 m.
 			if (speed < 1.5f && dist > 25f) return;
 			// tid til spilleren når punktet Over
-			float f = dist < 25f ? 0f : dist / Mathf.Max(speed, 0.5f);
+			float eta = dist < 25f ? 0f : dist / Mathf.Max(speed, 0.5f);
 			// The sign of the smoothed velocity along VejRet chooses between a landing and a
 			// takeoff.
 			if (Vector2.Dot(vel, VejRet) >= 0f)
 			{
 				// landing: flyet starter så langt ude, at det når Over
 				// omtrent samtidig med spilleren
-				if (f > 50f) return;
+				if (eta > 50f) return;
 				letter = false;
-				// For example, f = 20 starts the plane 660 m before Over, but never farther out
+				// For example, eta = 20 starts the plane 660 m before Over, but never farther out
 				// than -2400.
-				s = Mathf.Max(-2400f, SOver - VFly * Mathf.Max(f, 3f));
+				s = Mathf.Max(-2400f, SOver - VFly * Mathf.Max(eta, 3f));
 				v = VFly;
 			}
 			else
@@ -164,10 +164,10 @@ public class LufthavnFly : MonoBehaviour
 				// 36.4 s for accelerating from 0 to 33 m/s.
 				float lettelsesRejse = (Lift - SOver) / VFly;
 				float turUd = lettelsesRejse + VFly / accT;
-				if (f > turUd) return;
+				if (eta > turUd) return;
 				letter = true;
 				float lift = Lift;
-				float t = Mathf.Max(f, 3f);
+				float t = Mathf.Max(eta, 3f);
 				if (t <= lettelsesRejse)
 				{
 					s = SOver + VFly * t;
@@ -247,12 +247,12 @@ public class LufthavnFly : MonoBehaviour
 			else { h = HOver + (SOver - s) * 0.12f; pitch = 8f; } // stigning uden for banens ende
 		}
 		Vector2 d = Thr + u * s;
-		Vector2 back = letter ? -u : u; // næsen vender i flyveretningen
+		Vector2 nose = letter ? -u : u; // næsen vender i flyveretningen
 		// Before Over the height is measured from the terrain height at Over; from there on Basis
 		// blends toward the runway height.
 		float y = (s < SOver ? groundOver : Basis(s)) + 0.1f + h;
 		plane.SetPositionAndRotation(WorldOrigin.ToUnity(new Vector3(d.x, y, d.y)),
-			Quaternion.LookRotation(new Vector3(back.x, 0, back.y), Vector3.up)
+			Quaternion.LookRotation(new Vector3(nose.x, 0, nose.y), Vector3.up)
 			* Quaternion.Euler(-pitch, 0f, 0f));
 		// The propeller spins 2200 degrees a second about the plane's nose axis.
 		prop.localRotation = Quaternion.Euler(0f, 0f, Time.time * 2200f % 360f);
