@@ -166,7 +166,6 @@ public class LufthavnFly : MonoBehaviour
 				float turUd = lettelsesRejse + VFly / accT;
 				if (eta > turUd) return;
 				letter = true;
-				float lift = Lift;
 				float t = Mathf.Max(eta, 3f);
 				if (t <= lettelsesRejse)
 				{
@@ -178,7 +177,7 @@ public class LufthavnFly : MonoBehaviour
 					v = Mathf.Max(0f, VFly - accT * (t - lettelsesRejse));
 					// The plane is placed where it still needs that acceleration; for example, 10
 					// s of acceleration left gives v ≈ 23.9 and s ≈ 100 + 516.6/1.815 ≈ 385.
-					s = lift + (VFly * VFly - v * v) / (2f * accT);
+					s = Lift + (VFly * VFly - v * v) / (2f * accT);
 				}
 			}
 			plane.gameObject.SetActive(true);
