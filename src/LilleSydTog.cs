@@ -58,14 +58,14 @@ public class LilleSydTog : MonoBehaviour
 	public void Setup()
 	{
 		float[] p = LilleSyd.T0;
-		float[] sidste = LilleSyd.Y[0];
+		float[] hoejder = LilleSyd.Y[0];
 		// T0 holds x,z pairs and Y[0] holds one height per point, so n is the point count.
 		int n = p.Length / 2;
 		pts = new Vector3[n];
 		cum = new float[n];
 		for (int i = 0; i < n; i++)
 		{
-			pts[i] = new Vector3(p[2 * i], sidste[i], p[2 * i + 1]);
+			pts[i] = new Vector3(p[2 * i], hoejder[i], p[2 * i + 1]);
 			if (i > 0) cum[i] = cum[i - 1] + Vector3.Distance(pts[i], pts[i - 1]);
 		}
 		lysTaendt = CourseBuilder.MakeMaterial(new Color(1f, 0.12f, 0.08f));
@@ -90,21 +90,21 @@ public class LilleSydTog : MonoBehaviour
 				if (d < db) { db = d; sb = cum[i]; }
 			}
 			// bommens afstand fra krydsets midte (10 m ved det andet kryds)
-			float SignalAArm = q == 7 ? 10f : 7f;
+			float bomAfstand = q == 7 ? 10f : 7f;
 			// There is one mast per side: side -1 and +1 flip both the along-track offset and the
 			// sideways direction, so the two masts stand diagonally across the crossing.
 			for (int side = -1; side <= 1; side += 2)
 			{
-				Vector3 nord = -v * side;
-				Vector3 epe = new Vector3(nord.z, 0f, -nord.x);
-				Vector3 tip = u + v * (side * SignalAArm) + epe * (hw + 0.9f);
+				Vector3 along = -v * side;
+				Vector3 across = new Vector3(along.z, 0f, -along.x);
+				Vector3 tip = u + v * (side * bomAfstand) + across * (hw + 0.9f);
 				tip.y = hbane;
 				GameObject g = new GameObject("Bom");
 				g.transform.SetParent(transform, false);
 				g.transform.position = WorldOrigin.ToUnity(tip);
 				// The mast's local z faces back across the crossing, and the arm below is built
 				// along that axis.
-				g.transform.rotation = Quaternion.LookRotation(-epe, Vector3.up);
+				g.transform.rotation = Quaternion.LookRotation(-across, Vector3.up);
 				// den hvide mast
 				Box(g.transform, new Color(0.85f, 0.85f, 0.86f),
 					new Vector3(0f, 1.6f, 0f), new Vector3(0.16f, 3.2f, 0.16f));
@@ -190,9 +190,9 @@ public class LilleSydTog : MonoBehaviour
 		bool blink = closed || b.ang < 87f;
 		// The two lamps alternate every half second: lamp 0 is lit while the fraction of t is
 		// under 0.5 and lamp 1 otherwise, and both are unlit when not blinking.
-		bool v = blink && Mathf.Repeat(t, 1f) < 0.5f;
-		b.lys[0].sharedMaterial = v ? lysTaendt : lysSlukket;
-		b.lys[1].sharedMaterial = blink && !v ? lysTaendt : lysSlukket;
+		bool lamp0 = blink && Mathf.Repeat(t, 1f) < 0.5f;
+		b.lys[0].sharedMaterial = lamp0 ? lysTaendt : lysSlukket;
+		b.lys[1].sharedMaterial = blink && !lamp0 ? lysTaendt : lysSlukket;
 	}
 
 	/// <summary>
