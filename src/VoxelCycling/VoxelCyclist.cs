@@ -54,7 +54,7 @@ namespace VoxelCycling
         /// Palette indices match the order of the colours array in MakePalette and the submesh
         /// index in ToMesh, so PaletteSize must equal that array's length.
         /// </summary>
-        private const int Skin = 0, Blue = 1, Shorts = 2, White = 3, Rubber = 4;
+        private const int Skin = 0, Jersey = 1, Shorts = 2, White = 3, Rubber = 4;
         private const int Metal = 5, Glass = 6, Hair = 7, PaletteSize = 8;
         /// <summary>
         /// The thigh and shin meshes are drawn to exactly these lengths, which is why Pose passes
@@ -235,7 +235,7 @@ namespace VoxelCycling
                     Tube(v,new Vector3(.578f,.955f,z),new Vector3(.582f,1.005f,z),.022f,Rubber);
                     Tube(v,new Vector3(.604f,.951f,z),new Vector3(.618f,.891f,z),.009f,Metal);
                 }
-                v.Ellipsoid(new Vector3(.15f,.54f,0), new Vector3(.034f,.105f,.034f), Blue, Quaternion.Euler(0,0,-26));
+                v.Ellipsoid(new Vector3(.15f,.54f,0), new Vector3(.034f,.105f,.034f), Jersey, Quaternion.Euler(0,0,-26));
                 // These thin metal tubes and the rear ellipsoid lie in the z = -0.065 plane, the
                 // same plane as the chainring drawn in the crankset.
                 Tube(v, new Vector3(-.02f,.405f,-.065f), new Vector3(-.52f,.393f,-.065f), .006f, Metal);
@@ -287,9 +287,9 @@ namespace VoxelCycling
                 // Fill overwrites cells, so in every part later shapes take the colour where they
                 // overlap the earlier ones.
                 v.Ellipsoid(hip + new Vector3(.01f,.01f,0), new Vector3(.115f,.115f,.150f), Shorts, lean);
-                v.Ellipsoid(Vector3.Lerp(hip, shoulder, .51f), new Vector3(.108f,.265f,.153f), Blue, lean);
+                v.Ellipsoid(Vector3.Lerp(hip, shoulder, .51f), new Vector3(.108f,.265f,.153f), Jersey, lean);
                 v.Ellipsoid(Vector3.Lerp(hip, shoulder, .34f), new Vector3(.112f,.031f,.156f), White, lean);
-                v.Ellipsoid(shoulder - new Vector3(.02f,.015f,0), new Vector3(.104f,.100f,.177f), Blue, lean);
+                v.Ellipsoid(shoulder - new Vector3(.02f,.015f,0), new Vector3(.104f,.100f,.177f), Jersey, lean);
                 Tube(v, new Vector3(.285f,1.367f,0), new Vector3(.368f,1.462f,0), .047f, Skin);
                 Tube(v, new Vector3(.319f,1.310f,0), new Vector3(.108f,1.119f,0), .0055f, Metal);
             }, Vector3.zero);
@@ -331,7 +331,7 @@ namespace VoxelCycling
                     // Bare skin is drawn first along the whole arm, then the sleeve and its band
                     // overwrite the upper part because later shapes win.
                     v.Segment(shoulderPoint, elbow, .047f, .033f, Skin);
-                    v.Segment(shoulderPoint, Vector3.Lerp(shoulderPoint, elbow, .41f), .058f, .048f, Blue);
+                    v.Segment(shoulderPoint, Vector3.Lerp(shoulderPoint, elbow, .41f), .058f, .048f, Jersey);
                     v.Segment(Vector3.Lerp(shoulderPoint, elbow, .39f), Vector3.Lerp(shoulderPoint, elbow, .49f), .049f, .045f, White);
                     v.Segment(elbow, hand, .035f, .024f, Skin);
                     v.Ellipsoid(hand, new Vector3(.036f,.024f,.030f), Shorts);
@@ -345,7 +345,7 @@ namespace VoxelCycling
                 {
                     v.Segment(Vector3.zero, Vector3.up * ThighLength, .079f, .045f, Skin);
                     v.Segment(Vector3.zero, Vector3.up * .2436f, .084f, .066f, Shorts);
-                    v.Segment(Vector3.up * .23925f, Vector3.up * .261f, .067f, .063f, Blue);
+                    v.Segment(Vector3.up * .23925f, Vector3.up * .261f, .067f, .063f, Jersey);
                 }, Vector3.zero);
                 shins[side] = Part("Shin and sock " + side, v =>
                 {
