@@ -401,8 +401,8 @@ namespace VoxelCycling
                     + new Vector3(-.035f, .063f, 0);
                 var hip = new Vector3(-.16f, 1.015f, sz*.105f);
                 var knee = SolveKnee(hip, ankle, ThighLength, ShinLength);
-                PointLimb(thighs[side], hip, knee, .435f);
-                PointLimb(shins[side], knee, ankle, .435f);
+                PointLimb(thighs[side], hip, knee, ThighLength);
+                PointLimb(shins[side], knee, ankle, ShinLength);
                 shoes[side].localPosition = ankle;
             }
         }
