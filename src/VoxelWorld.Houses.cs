@@ -32,8 +32,8 @@ public partial class VoxelWorld : MonoBehaviour {
         // 2x3 pane.
         for (int a = 0; a < wd; a++) {
             for (int b = 0; b < ht; b++) {
-                bool sight = a == 0 || a == wd - 1 || b == ht - 1 || (bottomFrame && b == 0);
-                if (sight) WinPut(v, side, w, d, a0 + a, y0 + b, 0, fr);
+                bool edge = a == 0 || a == wd - 1 || b == ht - 1 || (bottomFrame && b == 0);
+                if (edge) WinPut(v, side, w, d, a0 + a, y0 + b, 0, fr);
                 else { WinPut(v, side, w, d, a0 + a, y0 + b, 0, default); WinPut(v, side, w, d, a0 + a, y0 + b, 1, inner); }
             }
         }
@@ -69,19 +69,19 @@ public partial class VoxelWorld : MonoBehaviour {
         for (int side = 0; side < 4; side++) {
             // This local is the facade length, not an inward depth: sides 0 and 1 run along w,
             // sides 2 and 3 along d.
-            int depth = side < 2 ? w : d;
+            int len = side < 2 ? w : d;
             // mid is where a 4-wide door starts so that it sits centred on the facade. For
             // example, w=22 gives mid=9, so the door covers a 9..12.
-            int mid = depth / 2 - 2;
+            int mid = len / 2 - 2;
             if (kind == 3) {                                      // ladeport
                 // The barn gets a single 7x10 gate on the south side, and `continue` leaves every
                 // side of it without windows or a door.
-                if (side == 0) Rect(v, 0, w, d, depth / 2 - 3, 6, 7, 10, glass, Col(0.3f, 0.2f, 0.14f, 1f), true);
+                if (side == 0) Rect(v, 0, w, d, len / 2 - 3, 6, 7, 10, glass, Col(0.3f, 0.2f, 0.14f, 1f), true);
                 continue;
             }
             // Windows are 4 wide and spaced 7 apart from a=2, and each sits 2 layers above its
             // floor's base. For example, a facade of 22 gives x=2, 9 and 16, since 16+4 ≤ 20.
-            for (int f = 0; f < floors; f++) for (int x = 2; x + 4 <= depth - 2; x += 7) {
+            for (int f = 0; f < floors; f++) for (int x = 2; x + 4 <= len - 2; x += 7) {
                 // Ground-floor south windows that overlap the door span are skipped. For example,
                 // with mid=9, x=9 is dropped while x=2 and x=16 stay.
                 if (side == 0 && f == 0 && x + 3 >= mid - 1 && x <= mid + 4) continue;  // plads til døren
@@ -193,10 +193,10 @@ public partial class VoxelWorld : MonoBehaviour {
             // at least 6 beyond the road half-width.
             float ax = halfW + 6f + halfD + (float)rnd.NextDouble() * 5f;
             Vector3 c = c0 + lat * (side * ax);
-            float km; float clear;
-            // The house is dropped when `Road` returns false or its km is below halfW+4+halfD,
+            float rd; float rs;
+            // The house is dropped when `Road` returns false or its rd is below halfW+4+halfD,
             // which is 2 less than the minimum offset used above.
-            if (!Road(c.x, c.z, out km, out clear) || km < halfW + 4f + halfD) continue;
+            if (!Road(c.x, c.z, out rd, out rs) || rd < halfW + 4f + halfD) continue;
             // ap points away from the road and ta0 runs along the facade. With `LookRotation(ap)`,
             // the volume's low-z face, side 0 with the door or shopfront, faces the road.
             Vector3 ap = lat * (float)side, ta0 = Vector3.Cross(Vector3.up, ap);
@@ -295,14 +295,14 @@ public partial class VoxelWorld : MonoBehaviour {
             for (int x = 47; x < 91; x++) { v.Set(x, y0, 7, frame); bool mull = (x - 47) % 7 < 2; if (!(f < 2 && x >= 52 && x <= 78)) if (!mull) for (int y = y0 + 2; y < y0 + 6; y++) v.Set(x, y, 7, (y == y0 + 2 && (x + f) % 2 == 0) ? lip : win); }
         }
         for (int y = 34; y < 48; y++) for (int x = 82; x < 92; x++) v.Set(x, y, 6, Col(0.64f, 0.25f, 0.18f, 0.88f + 0.2f * Hash(x, y, 9)));
-        int cx = 87, cz = 42;                               // urskive
-        // The loop variable z is used as the height here, so the disc stands in the facade plane
-        // at depth 5, centred at y 42. A squared radius of 14 or less fills it.
-        for (int z = cz - 4; z <= cz + 4; z++) for (int x = cx - 4; x <= cx + 4; x++) if ((x - cx) * (x - cx) + (z - cz) * (z - cz) <= 14) v.Set(x, z, 5, Col(0.96f, 0.96f, 0.92f, 1f));
+        int cx = 87, cy = 42;                               // urskive
+        // The disc stands in the facade plane at depth 5, centred at y 42. A squared radius of 14
+        // or less fills it.
+        for (int y = cy - 4; y <= cy + 4; y++) for (int x = cx - 4; x <= cx + 4; x++) if ((x - cx) * (x - cx) + (y - cy) * (y - cy) <= 14) v.Set(x, y, 5, Col(0.96f, 0.96f, 0.92f, 1f));
         // The hands lie one voxel further out, at depth 4: one rises 3 up from the centre, one
         // runs 2 to the side.
-        for (int z = cz; z <= cz + 3; z++) v.Set(cx, z, 4, Col(0.12f, 0.12f, 0.14f, 1f));      // viserne
-        for (int x = cx; x <= cx + 2; x++) v.Set(x, cz, 4, Col(0.12f, 0.12f, 0.14f, 1f));
+        for (int y = cy; y <= cy + 3; y++) v.Set(cx, y, 4, Col(0.12f, 0.12f, 0.14f, 1f));      // viserne
+        for (int x = cx; x <= cx + 2; x++) v.Set(x, cy, 4, Col(0.12f, 0.12f, 0.14f, 1f));
         Box(v, 52, 88, 48, 55, 12, 32, 0.56f, 0.56f, 0.56f, 0.08f);
         // Setback top storey; its window band skips every third x.
         for (int x = 53; x < 87; x++) if (x % 3 != 0) for (int y = 50; y < 53; y++) v.Set(x, y, 11, win);
@@ -346,12 +346,12 @@ public partial class VoxelWorld : MonoBehaviour {
     static Vol ShopVol(System.Random rnd, int w, int d, int floors, Color wallC, Color awn, Color sign, bool pitched) {
         // The ground floor is 9 high and each upper floor adds 7. A pitched roof is capped at 12
         // layers, a flat one gets 2.
-        int belly = 9, batcht = belly + 7 * (floors - 1);
+        int belly = 9, wallH = belly + 7 * (floors - 1);
         int roof = pitched ? Mathf.Min(d / 2 + 2, 12) : 2;
-        Vol v = new Vol(w + 4, 6 + batcht + roof + 8, d + 4);
+        Vol v = new Vol(w + 4, 6 + wallH + roof + 8, d + 4);
         for (int y = 0; y < 6; y++) for (int z = 2; z <= d + 1; z++) for (int x = 2; x <= w + 1; x++)
             v.Set(x, y, z, Col(0.5f, 0.5f, 0.5f, 0.85f + 0.2f * Hash(x, z, y)));
-        for (int y = 0; y < batcht; y++) for (int z = 2; z <= d + 1; z++) for (int x = 2; x <= w + 1; x++)
+        for (int y = 0; y < wallH; y++) for (int z = 2; z <= d + 1; z++) for (int x = 2; x <= w + 1; x++)
             v.Set(x, 6 + y, z, Col(wallC.r, wallC.g, wallC.b, (0.92f + 0.16f * Hash(x * 5 + z, y, 13)) * (y % 2 == 0 ? 0.93f : 1f)));
         Color32 frame = Col(0.2f, 0.2f, 0.22f, 1f), inner = Col(0.17f, 0.25f, 0.3f, 1f), door = Col(0.55f, 0.46f, 0.28f, 1f);
         // The shopfront covers a 2..w-3 and y 7..12 with no bottom frame. The mullions, the inner
@@ -376,7 +376,7 @@ public partial class VoxelWorld : MonoBehaviour {
             // Upper windows start 1 above each upper floor's base. For example, f=1 gives y=16.
             for (int x = 2; x + 4 <= w - 2; x += 7) Rect(v, 0, w, d, x, 6 + belly + 7 * (f - 1) + 1, 4, 5, Col(0.93f, 0.93f, 0.88f, 1f), inner, true);
         }
-        int topY = 6 + batcht;
+        int topY = 6 + wallH;
         Color roofC = new Color(0.45f, 0.24f, 0.18f);
         if (pitched) {                                                           // saddeltag
             for (int rz = 0; rz <= roof; rz++) {
