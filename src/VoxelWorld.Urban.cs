@@ -130,8 +130,8 @@ public partial class VoxelWorld : MonoBehaviour
           Mesh fl = VolMesh(FlagVol(), "Flagstang");
           // flagene STÅR perimeterene ved pladsen via polyline-tilnæringen -> mellem husene og
           // vejen på grønsvævet
-          foreach (float side in new[] { -3f, -6.5f, -10f, -13.5f })
-          { Vector3 sc = course.GetPosition(sFin + side), t = course.GetPosition(sFin + side + 1) - sc; t.y = 0; t.Normalize();
+          foreach (float ds in new[] { -3f, -6.5f, -10f, -13.5f })
+          { Vector3 sc = course.GetPosition(sFin + ds), t = course.GetPosition(sFin + ds + 1) - sc; t.y = 0; t.Normalize();
             // The flags stand at walkEdge + SmPlazaR on the +n side, 3.5 units apart in s from 3
             // to 13.5 before sFin.
             Vector3 right = new Vector3(t.z, 0, -t.x); Vector3 fp = sc + right * (walkEdge() + SmPlazaR);
@@ -228,24 +228,24 @@ public partial class VoxelWorld : MonoBehaviour
     {
         // Seeded differently from the finish and tree passes.
         System.Random r = new System.Random(course.seed * 17 + 3);
-        // Three pools are filled: main holds villas, cor holds three-floor blocks and ol holds
-        // long terraces. Each kind is generated once and reused.
-        List<BKind> main = new List<BKind>(), cor = new List<BKind>(), ol = new List<BKind>();
+        // Three pools are filled: villas, three-floor blocks and long terraces. Each kind is
+        // generated once and reused.
+        List<BKind> villas = new List<BKind>(), blocks = new List<BKind>(), terraces = new List<BKind>();
         for (int i = 0; i < 3; i++)
         {
             // Both villas made in one iteration share the same floor count fl.
             int fl = 1 + r.Next(2), wv = 20 + r.Next(7), dv = 16 + r.Next(3);   // villa, tegl
-            main.Add(new BKind { w = wv, d = dv, kind = 0, m = VolMesh(Building(r, wv, dv, fl, 0), "VillaTegl") });
+            villas.Add(new BKind { w = wv, d = dv, kind = 0, m = VolMesh(Building(r, wv, dv, fl, 0), "VillaTegl") });
             wv = 20 + r.Next(7); dv = 16 + r.Next(3);                          // villa, pudset
-            main.Add(new BKind { w = wv, d = dv, kind = 1, m = VolMesh(Building(r, wv, dv, fl, 1), "VillaPuds") });
+            villas.Add(new BKind { w = wv, d = dv, kind = 1, m = VolMesh(Building(r, wv, dv, fl, 1), "VillaPuds") });
         }
         for (int i = 0; i < 2; i++)
-        { int wv = 26 + r.Next(8); cor.Add(new BKind { w = wv, d = 18, kind = 2,
+        { int wv = 26 + r.Next(8); blocks.Add(new BKind { w = wv, d = 18, kind = 2,
           m = VolMesh(Building(r, wv, 18, 3, 2), "Blok") }); }             // lamelhus
         // Terrace widths are 60 to 79, much longer than villas (20 to 26).
         for (int i = 0; i < 3; i++)                                         // LANGE raekkehusrækker
         { int wv = 60 + r.Next(20);
-          ol.Add(new BKind { w = wv, d = 16, kind = 4,
+          terraces.Add(new BKind { w = wv, d = 16, kind = 4,
             m = VolMesh(Building(r, wv, 16, 4, 4), "Raekkeblok") }); }
 
         Transform rt = new GameObject("VoxelHuse").transform; rt.SetParent(transform, false);
@@ -268,11 +268,11 @@ public partial class VoxelWorld : MonoBehaviour
                 // (cp) må ikke skære hovedgadens sving mod øst (x ≥ pladsen mod sydøst) eller
                 // svingene bagud ved knudepunktet — ellers stod de i porten. (Klyng-/
                 // husplaneringen lægger tilsvarende pladser udenfor.)
-                bool aside = (cp + right * (outDir * (halfW + 12f))).x < -238.7f && cp.x < -231.7f && Mathf.Abs(tg.z) > 0.8f;
-                // aside (terrace placement) needs three things: the probe point and the centreline
+                bool terrace = (cp + right * (outDir * (halfW + 12f))).x < -238.7f && cp.x < -231.7f && Mathf.Abs(tg.z) > 0.8f;
+                // Terrace placement needs three things: the probe point and the centreline
                 // both lie below fixed x thresholds, and the road runs mostly along z (|tg.z| >
                 // 0.8). Otherwise the house is a block 15% of the time and a villa the rest.
-                BKind kd = aside ? ol[r.Next(ol.Count)] : (r.NextDouble() < 0.15 ? cor[r.Next(cor.Count)] : main[r.Next(main.Count)]);
+                BKind kd = terrace ? terraces[r.Next(terraces.Count)] : (r.NextDouble() < 0.15 ? blocks[r.Next(blocks.Count)] : villas[r.Next(villas.Count)]);
                 // along and dep are half-extents along the road and outward. A villa with w = 20
                 // and d = 16 gives along 5.5 and dep 4.5.
                 float along = kd.w * 0.25f + 0.5f, dep = kd.d * 0.25f + 0.5f;
@@ -287,7 +287,7 @@ public partial class VoxelWorld : MonoBehaviour
                 if (ft2.sqrMagnitude < 1e-4f) { s += 3; continue; }
                 ft2.Normalize(); right = new Vector3(ft2.z, 0, -ft2.x);
                 // The gap past the walk edge is 4.5 to 8, or 10 to 13.5 for terraces.
-                float gap = (aside ? 10f : 4.5f) + 3.5f * (float)r.NextDouble();
+                float gap = (terrace ? 10f : 4.5f) + 3.5f * (float)r.NextDouble();
                 float off = walkEdge() + gap + dep;
                 Vector3 dir = right * outDir, pos = fc + dir * off;
                 // FODFÆSTET: hjørner, kantmidter og midte af husoptagelsen skal ligge mindst 2 m
@@ -321,7 +321,7 @@ public partial class VoxelWorld : MonoBehaviour
                       Quaternion.LookRotation(dir, Vector3.up), rt, "Hus", true);
                 cnt++;
                 // Steps past the house plus a spacing of 1.5 to 5, or 10 to 18 after terraces.
-                s += 2f * along + (aside ? 10f + 8f * (float)r.NextDouble() : 1.5f + 3.5f * (float)r.NextDouble());
+                s += 2f * along + (terrace ? 10f + 8f * (float)r.NextDouble() : 1.5f + 3.5f * (float)r.NextDouble());
             }
         }
         return cnt;
