@@ -20,9 +20,9 @@ public partial class VoxelWorld : MonoBehaviour {
         // every later placement.
         var rng = new System.Random(course.seed * 31 + 5);
         Color tr = new Color(0.36f, 0.24f, 0.14f), birk = new Color(0.9f, 0.9f, 0.86f);
-        // buske is indexed by stretch ti (0, 1, 2). busker and klipper are extra pools used only
+        // traeer is indexed by stretch ti (0, 1, 2). busker and klipper are extra pools used only
         // by stretches 1 and 2.
-        var buske = new[] { new List<Mesh>(), new List<Mesh>(), new List<Mesh>() };
+        var traeer = new[] { new List<Mesh>(), new List<Mesh>(), new List<Mesh>() };
         var busker = new List<Mesh>();
         var efteraar = new[] {
             P(new[] { 0.75f, 0.15f, 0.1f, 0.85f, 0.3f, 0.1f, 0.65f, 0.12f, 0.12f }),
@@ -31,23 +31,23 @@ public partial class VoxelWorld : MonoBehaviour {
             P(new[] { 0.25f, 0.32f, 0.3f, 0.3f, 0.38f, 0.35f }) };
         // Four palettes with two variants each give stretch 0 eight meshes.
         for (int j = 0; j < efteraar.Length; ++j) for (int k = 0; k < 2; ++k)
-            buske[0].Add(VolMesh(Broadleaf(rng, 10 + rng.Next(6), 8 + rng.Next(3), efteraar[j], tr, false), "Efteraar"));
+            traeer[0].Add(VolMesh(Broadleaf(rng, 10 + rng.Next(6), 8 + rng.Next(3), efteraar[j], tr, false), "Efteraar"));
         var sommer = new[] {
             P(new[] { 0.3f, 0.65f, 0.15f, 0.4f, 0.75f, 0.2f, 0.25f, 0.55f, 0.15f }),
             P(new[] { 0.55f, 0.8f, 0.2f, 0.45f, 0.75f, 0.15f }) };
         // Stretch 1 gets four meshes here and two more from the next loop, six in all.
         for (int j = 0; j < sommer.Length; ++j) for (int k = 0; k < 2; ++k)
-            buske[1].Add(VolMesh(Broadleaf(rng, 9 + rng.Next(5), 7 + rng.Next(3), sommer[j], tr, false), "Sommer"));
+            traeer[1].Add(VolMesh(Broadleaf(rng, 9 + rng.Next(5), 7 + rng.Next(3), sommer[j], tr, false), "Sommer"));
         for (int j = 0; j < 2; ++j)
-            buske[1].Add(VolMesh(Broadleaf(rng, 13 + rng.Next(4), 5 + rng.Next(2), P(new[] { 0.5f, 0.75f, 0.25f, 0.6f, 0.8f, 0.3f }), birk, true), "Birk"));
+            traeer[1].Add(VolMesh(Broadleaf(rng, 13 + rng.Next(4), 5 + rng.Next(2), P(new[] { 0.5f, 0.75f, 0.25f, 0.6f, 0.8f, 0.3f }), birk, true), "Birk"));
         // These meshes get 0 as the first size argument, unlike the trees.
         for (int i = 0; i < 3; ++i)
             busker.Add(VolMesh(Broadleaf(rng, 0, 3 + rng.Next(2), P(new[] { 0.35f, 0.7f, 0.2f, 0.45f, 0.78f, 0.25f }), tr, false), "Busk"));
         // Stretch 2 gets three Pine meshes and two Broadleaf meshes.
         for (int k = 0; k < 3; ++k)
-            buske[2].Add(VolMesh(Pine(rng, 20 + rng.Next(10), 5 + rng.Next(3), P(new[] { 0.12f, 0.3f, 0.15f, 0.16f, 0.36f, 0.18f, 0.1f, 0.25f, 0.14f }), tr), "Fyr"));
+            traeer[2].Add(VolMesh(Pine(rng, 20 + rng.Next(10), 5 + rng.Next(3), P(new[] { 0.12f, 0.3f, 0.15f, 0.16f, 0.36f, 0.18f, 0.1f, 0.25f, 0.14f }), tr), "Fyr"));
         for (int k = 0; k < 2; ++k)
-            buske[2].Add(VolMesh(Broadleaf(rng, 5 + rng.Next(3), 5 + rng.Next(2), P(new[] { 0.4f, 0.5f, 0.2f, 0.5f, 0.55f, 0.25f }), tr, false), "Kratege"));
+            traeer[2].Add(VolMesh(Broadleaf(rng, 5 + rng.Next(3), 5 + rng.Next(2), P(new[] { 0.4f, 0.5f, 0.2f, 0.5f, 0.55f, 0.25f }), tr, false), "Kratege"));
         var klipper = new List<Mesh>();
         // The three rocks get sizes 3, 5 and 7.
         for (int i = 0; i < 3; ++i) klipper.Add(VolMesh(Rock(rng, 3 + i * 2), "Sten"));
@@ -73,24 +73,24 @@ public partial class VoxelWorld : MonoBehaviour {
             // draw of 0.5 adds only about 0.33 × treeMaxOffset.
             float off = halfW + 5f + Mathf.Pow((float)rng.NextDouble(), 1.6f) * treeMaxOffset;
             if (rng.NextDouble() < 0.5) off = -off;
-            var local = center + side * off;
+            var spot = center + side * off;
             // Road re-checks the spot against every road, so a spot near another part of the
             // course is rejected too. It also returns along, which picks the stretch.
-            if (!Road(local.x, local.z, out float roadDist, out float along) || roadDist < halfW + 4.5f) continue;
+            if (!Road(spot.x, spot.z, out float roadDist, out float along) || roadDist < halfW + 4.5f) continue;
             // along / L is the fraction of the course. Perlin noise moves it by up to ±0.03, so
             // stretch borders wobble. Repeat wraps the result into [0, 1).
-            float t = Mathf.Repeat(along / L + (Mathf.PerlinNoise(local.x * 0.01f + 50f, local.z * 0.01f + 50f) - 0.5f) * 0.06f, 1f);
+            float t = Mathf.Repeat(along / L + (Mathf.PerlinNoise(spot.x * 0.01f + 50f, spot.z * 0.01f + 50f) - 0.5f) * 0.06f, 1f);
             // Thirds of the course map to stretches 0, 1 and 2. For example, t = 0.5 gives 1. Min
             // keeps a value that rounds up to 3 inside the array.
             int ti = Mathf.Min(2, (int)(t * 3f));
-            float h1 = Mathf.PerlinNoise(local.x * 0.025f + 7f, local.z * 0.025f + 3f);
+            float h1 = Mathf.PerlinNoise(spot.x * 0.025f + 7f, spot.z * 0.025f + 3f);
             // This is the chance to keep the spot. Stretch 1 forms dense groves (0.9) where noise
             // is above 0.55 and is sparse (0.12) elsewhere. Stretch 0 is 1 or 0.25 around a 0.4
             // threshold. Stretch 2 is a flat 0.22.
             float prop = ti == 1 ? (h1 > 0.55f ? .9f : .12f) : ti == 0 ? (h1 > 0.4f ? 1f : .25f) : 0.22f;
             if (rng.NextDouble() > prop) continue;
             // The key packs the 3-unit cell indices, with the x index shifted into the high bits.
-            long key = ((long)Mathf.FloorToInt(local.x / 3f) << 32) ^ Mathf.FloorToInt(local.z / 3f);
+            long key = ((long)Mathf.FloorToInt(spot.x / 3f) << 32) ^ Mathf.FloorToInt(spot.z / 3f);
             if (!occ.Add(key)) continue;
             Mesh mesh;
             double r2 = rng.NextDouble();
@@ -98,15 +98,15 @@ public partial class VoxelWorld : MonoBehaviour {
             // Otherwise a mesh comes from the stretch's own pool.
             if (ti == 1 && r2 < 0.25) mesh = busker[rng.Next(busker.Count)];
             else if (ti == 2 && r2 < 0.3) mesh = klipper[rng.Next(klipper.Count)];
-            else mesh = buske[ti][rng.Next(buske[ti].Count)];
+            else mesh = traeer[ti][rng.Next(traeer[ti].Count)];
             // The object is set 0.3 below the terrain height so its base stays buried on slopes.
-            float gy = TerH(local.x, local.z);
+            float gy = TerH(spot.x, spot.z);
             var go = new GameObject("Traeobjekt");
             go.transform.SetParent(parent, false);
             float scale = 0.85f + 0.45f * (float)rng.NextDouble();
             // Course coordinates are converted with WorldOrigin.ToUnity. The random yaw and the
             // 0.85–1.3 scale hide the reuse of shared meshes.
-            go.transform.SetPositionAndRotation(WorldOrigin.ToUnity(new Vector3(local.x, gy - 0.3f, local.z)), Quaternion.Euler(0f, (float)rng.NextDouble() * 360f, 0f));
+            go.transform.SetPositionAndRotation(WorldOrigin.ToUnity(new Vector3(spot.x, gy - 0.3f, spot.z)), Quaternion.Euler(0f, (float)rng.NextDouble() * 360f, 0f));
             go.transform.localScale = Vector3.one * scale;
             go.isStatic = true;
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
@@ -166,10 +166,10 @@ public partial class VoxelWorld : MonoBehaviour {
         // glass. Because of the v.Has check it only changes existing voxels, so it must run after
         // cellen.
         Action<int, int, int, int, int, int, int, int> vinduer = (a, b, c, d, y0, floors, fh, wh) => {
-            for (int end = 0; end < 4; end++) {
+            for (int wall = 0; wall < 4; wall++) {
                 // Walls 0 and 1 run along x with length b - a. Walls 2 and 3 run along z with
                 // length d - c.
-                int l = end < 2 ? b - a : d - c;
+                int l = wall < 2 ? b - a : d - c;
                 // Window starts step by 7 from 3 and keep a margin of 3. For example, l = 40 gives
                 // starts 3, 10, 17, 24 and 31.
                 for (int fl = 0; fl < floors; fl++)
@@ -183,9 +183,9 @@ public partial class VoxelWorld : MonoBehaviour {
                                 bool frame2 = end0 || v2 == 0 || v2 == wh - 1;
                                 for (int depth = 0; depth < 2; depth++) {
                                     int x, z;
-                                    if (end == 0) { x = a + first + i; z = c + depth; }
-                                    else if (end == 1) { x = a + first + i; z = d - 1 - depth; }
-                                    else if (end == 2) { x = a + depth; z = c + first + i; }
+                                    if (wall == 0) { x = a + first + i; z = c + depth; }
+                                    else if (wall == 1) { x = a + first + i; z = d - 1 - depth; }
+                                    else if (wall == 2) { x = a + depth; z = c + first + i; }
                                     else { x = b - 1 - depth; z = c + first + i; }
                                     if (v.Has(x, y, z)) { if (depth == 0) v.Set(x, y, z, frame2 ? frame : default(Color32)); else if (!frame2) v.Set(x, y, z, glass); }
                                 }
@@ -214,10 +214,10 @@ public partial class VoxelWorld : MonoBehaviour {
             // spacing as the windows, so they line up above them. Each dormer sits one voxel
             // further in for every two rows.
             if (!mansard) return;
-            for (int end = 0; end < 2; end++)
+            for (int wall = 0; wall < 2; wall++)
                 for (int first = 3; first + 4 <= b - a - 3; first += 7)
                     for (int i = 1; i <= 5; i++) {
-                        int depth = i / 2, z = end == 0 ? c + depth : d - 1 - depth;
+                        int depth = i / 2, z = wall == 0 ? c + depth : d - 1 - depth;
                         for (int x = 0; x < 4; x++)
                             v.Set(a + first + x, eave + i, z, x == 0 || x == 3 || i == 1 || i == 5 ? frame : glass);
                     }
@@ -229,12 +229,12 @@ public partial class VoxelWorld : MonoBehaviour {
         foreach (var cell in cells) cellen(cell[0], cell[1], cell[2], cell[3], mainEave);
         foreach (var cell in cells) vinduer(cell[0], cell[1], cell[2], cell[3], 7, 3, 10, 6);
         foreach (var cell in cells) tag(cell[0], cell[1], cell[2], cell[3], mainEave, true);
-        int sa = 25;
+        int sideEave = 25;
         var side = new[] { new[] { X(-63f), X(-53f), Z(-392f), Z(-355f) }, new[] { X(-12.2f), X(-2.2f), Z(-392f), Z(-355f) } };
-        foreach (var cell in side) cellen(cell[0], cell[1], cell[2], cell[3], sa);
+        foreach (var cell in side) cellen(cell[0], cell[1], cell[2], cell[3], sideEave);
         foreach (var cell in side) vinduer(cell[0], cell[1], cell[2], cell[3], 7, 2, 9, 5);
         // The wing roofs start 16 voxels before the wing's own z range.
-        foreach (var cell in side) tag(cell[0], cell[1], cell[2] - 16, cell[3], sa, false);
+        foreach (var cell in side) tag(cell[0], cell[1], cell[2] - 16, cell[3], sideEave, false);
         // Terrassen: elliptisk ring om cisternen med sokkel, gul mur, tagdække og ovenlys.
         for (int z = 0; z < v.sz; z++) {
             for (int x = 0; x < v.sx; x++) {
@@ -245,30 +245,30 @@ public partial class VoxelWorld : MonoBehaviour {
                 if (pz > 0) continue;
                 // A cell is kept when it lies inside the outer ellipse (30.4 × 23) but outside the
                 // cistern ellipse (20.4 × SmCisternR).
-                float onGarden = px / 30.4f * (px / 30.4f) + pz / 23f * (pz / 23f), cis = px / 20.4f * (px / 20.4f) + pz / SmCisternR * (pz / SmCisternR);
-                if (onGarden > 1 || cis <= 1) continue;
-                // gx / √onGarden is the outer ellipse's radius along this cell's ray, so -slot is
-                // the inward distance from the outer edge. ydhk is the outward distance from the
-                // inner ellipse. ins is the smaller of the two. For example, onGarden = 0.25 puts
-                // the edge at 2·gx, so -slot = gx.
-                float gx = Mathf.Sqrt(px * px + pz * pz), slot = gx - gx / Mathf.Sqrt(onGarden) * 1, ydhk = gx - gx / Mathf.Sqrt(cis), ins = Mathf.Min(-slot, ydhk);
+                float outer = px / 30.4f * (px / 30.4f) + pz / 23f * (pz / 23f), inner = px / 20.4f * (px / 20.4f) + pz / SmCisternR * (pz / SmCisternR);
+                if (outer > 1 || inner <= 1) continue;
+                // r / √outer is the outer ellipse's radius along this cell's ray, so -pastOuter is
+                // the inward distance from the outer edge. pastInner is the outward distance from
+                // the inner ellipse. inset is the smaller of the two. For example, outer = 0.25
+                // puts the edge at 2·r, so -pastOuter = r.
+                float r = Mathf.Sqrt(px * px + pz * pz), pastOuter = r - r / Mathf.Sqrt(outer) * 1, pastInner = r - r / Mathf.Sqrt(inner), inset = Mathf.Min(-pastOuter, pastInner);
                 for (int h = 0; h < 5; ++h) v.Set(x, h, z, Col(0.62f, 0.6f, 0.56f, 0.95f + 0.1f * Hash(x, z, h)));
-                for (int h = 5; h < sa; ++h) v.Set(x, h, z, Col(0.88f, 0.74f, 0.44f, 0.97f + 0.06f * Hash(x * 5 + z, h, 4)));
+                for (int h = 5; h < sideEave; ++h) v.Set(x, h, z, Col(0.88f, 0.74f, 0.44f, 0.97f + 0.06f * Hash(x * 5 + z, h, 4)));
                 // Within half a unit of either edge, only a light coping layer is set at height
-                // sa.
-                if (ins < .5f) v.Set(x, sa, z, Col(0.93f, 0.91f, 0.86f));
+                // sideEave.
+                if (inset < .5f) v.Set(x, sideEave, z, Col(0.93f, 0.91f, 0.86f));
                 // The roof rises two layers per unit from the nearest edge, up to 12 layers. For
-                // example, ins = 3 gives part 6.
-                int part = Mathf.FloorToInt(ins * 2); bool ov = ins < .5f;
-                for (int h = ov ? 1 : 0; h <= part && h < 12; ++h) v.Set(x, sa + h, z, Col(0.3f, 0.33f, 0.38f, 0.88f + 0.15f * Hash(x, z, h)));
+                // example, inset = 3 gives part 6.
+                int part = Mathf.FloorToInt(inset * 2); bool ov = inset < .5f;
+                for (int h = ov ? 1 : 0; h <= part && h < 12; ++h) v.Set(x, sideEave + h, z, Col(0.3f, 0.33f, 0.38f, 0.88f + 0.15f * Hash(x, z, h)));
                 // Only the outer wall band gets windows. The polar angle is scaled into a
                 // repeating pattern whose fraction opens windows between 0.25 and 0.78, framed
                 // near both ends, in two rows starting at heights 9 and 18.
-                if (-slot < .55f) {
+                if (-pastOuter < .55f) {
                     float rad = Mathf.Abs(Mathf.Atan2(pz / 23f, px / 30.4f)) * 0.5f * 53.4f / 3.5f, it = Mathf.Repeat(rad, 1f);
                     if (it > 0.25f && it < 0.78f) for (int t = 0; t < 2; ++t) for (int h = 0; h < 5; ++h) {
-                        bool end = h == 0 || h == 4 || it < .33f || it > .7f;
-                        v.Set(x, 7 + t * 9 + 2 + h, z, end ? frame : glass);
+                        bool edge = h == 0 || h == 4 || it < .33f || it > .7f;
+                        v.Set(x, 7 + t * 9 + 2 + h, z, edge ? frame : glass);
                     }
                 }
             }
@@ -303,12 +303,12 @@ public partial class VoxelWorld : MonoBehaviour {
         }
         // Refills the two front layers with wall outside the arch frame, from y 7 to 24. This
         // covers any windows vinduer cut there.
-        for (int end = bx - br - 2; end <= bx + br + 1; ++end)
+        for (int x = bx - br - 2; x <= bx + br + 1; ++x)
             for (int y = 7; y < 25; ++y) {
-                float dx = end + 0.5f - bx, dy = y - by;
+                float dx = x + 0.5f - bx, dy = y - by;
                 if (Mathf.Sqrt(dx * dx + Mathf.Max(0, dy) * Mathf.Max(0, dy)) < br + 1.2f) continue;
-                v.Set(end, y, pz0, warm);
-                v.Set(end, y, pz0 + 1, warm);
+                v.Set(x, y, pz0, warm);
+                v.Set(x, y, pz0 + 1, warm);
             }
         return v;
     }
@@ -320,11 +320,11 @@ public partial class VoxelWorld : MonoBehaviour {
         // 10..11.
         for (int h = 0; h < 10; ++h)
             for (int z = 1 + h; z < 21 - h; ++z) for (int x = 1 + h; x < 21 - h; ++x) {
-                bool end = z == 1 + h || z == 20 - h || x == 1 + h || x == 20 - h ? z == x || z + x == 21 : false;
+                bool corner = z == 1 + h || z == 20 - h || x == 1 + h || x == 20 - h ? z == x || z + x == 21 : false;
                 // Cells on the diagonals z = x and z + x = 21 are the layer's corners, since each
                 // layer spans 1..20. Drawing them light gives the ridge lines.
-                bool hull = z == x || z + x == 21;
-                v.Set(x, h + 1, z, hull || end ? Col(0.92f, 0.92f, 0.9f) : Col(0.55f, 0.66f, 0.72f, 0.9f + 0.15f * Hash(x, z, h)));
+                bool ridge = z == x || z + x == 21;
+                v.Set(x, h + 1, z, ridge || corner ? Col(0.92f, 0.92f, 0.9f) : Col(0.55f, 0.66f, 0.72f, 0.9f + 0.15f * Hash(x, z, h)));
             }
         // The full 22×22 podium is drawn last, at y = 0.
         for (int z = 0; z < 22; ++z) for (int x = 0; x < 22; ++x) v.Set(x, 0, z, Col(0.8f, 0.78f, 0.74f));
@@ -380,7 +380,7 @@ public partial class VoxelWorld : MonoBehaviour {
     static VoxelWorld.Vol OrangeHouseVol(int w, int d) {
         // A two-voxel margin on each side leaves room for the eave ring. The wall top hy is 13.
         var hv = new VoxelWorld.Vol(w + 4, 32, d + 4); var x0 = 2; var x1 = w + 2; var z0 = 2; var z1 = d + 2; var hy = 13;
-        var hw = Col(0.95f, 0.94f, 0.9f, 1f); var hs = Col(0.16f, 0.22f, 0.3f, 1f);
+        var white = Col(0.95f, 0.94f, 0.9f, 1f); var glass = Col(0.16f, 0.22f, 0.3f, 1f);
         Box(hv, x0, x1, 0, 3, z0, z1, 0.6f, 0.58f, 0.55f, 0.1f, 3); Box(hv, x0, x1, 3, hy, z0, z1, 0.86f, 0.46f, 0.24f, 0.07f, 4);
         // Windows use the same 7-voxel spacing as the palace, spanning heights 4..11. The top row
         // keeps only the middle two columns, raising the head. Frame voxels go on the outer layer
@@ -388,11 +388,11 @@ public partial class VoxelWorld : MonoBehaviour {
         for (int e = 0; e < 4; e++) { int l = e < 2 ? w : d;
             for (int sx = 3; sx + 4 <= l - 3; sx += 7)
                 for (int i = 0; i < 4; i++)
-                    for (int y = 0; y < 8; y++) { bool end = y == 7, tip = i == 1 || i == 2; if (end && !tip) continue; bool pil = !tip || y == 0 || end || y == 6 && !tip; int hit = 4 + y;
+                    for (int y = 0; y < 8; y++) { bool top = y == 7, mid = i == 1 || i == 2; if (top && !mid) continue; bool frame = !mid || y == 0 || top || y == 6 && !mid; int wy = 4 + y;
                         for (int z = 0; z < 2; z++) {
                             int x, zz;
                             if (e == 0) { x = x0 + sx + i; zz = z0 + z; } else if (e == 1) { x = x0 + sx + i; zz = z1 - 1 - z; } else if (e == 2) { x = x0 + z; zz = z0 + sx + i; } else { x = x1 - 1 - z; zz = z0 + sx + i; }
-                            if (z == 0) hv.Set(x, hit, zz, pil ? hw : default(Color32)); else if (!pil) hv.Set(x, hit, zz, hs);
+                            if (z == 0) hv.Set(x, wy, zz, frame ? white : default(Color32)); else if (!frame) hv.Set(x, wy, zz, glass);
                         }
                 } }
         // Mansardtag.
@@ -405,7 +405,7 @@ public partial class VoxelWorld : MonoBehaviour {
         for (int e = 0; e < 2; e++)
             for (int s = 3; s + 4 <= w - 3; s += 14)
                 for (int i = 1; i <= 5; i++) { int depth = i / 2, z = e == 0 ? z0 + depth : z1 - 1 - depth;
-                    for (int x = 0; x < 4; x++) hv.Set(x0 + s + x, hy + i, z, x == 0 || x == 3 || i == 1 || i == 5 ? hw : hs); }
+                    for (int x = 0; x < 4; x++) hv.Set(x0 + s + x, hy + i, z, x == 0 || x == 3 || i == 1 || i == 5 ? white : glass); }
         // Skorstene.
         int[] base1 = { x0 + w / 4, x0 + 3 * w / 4 };
         // Two chimneys, 2×2 voxels and eight high, stand at a quarter and three quarters of the
