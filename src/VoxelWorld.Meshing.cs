@@ -231,19 +231,19 @@ public partial class VoxelWorld : MonoBehaviour
             }
 
         // Local variable; the name carries the chunk indices.
-        var chunkGo = new GameObject("Jord " + cx + "," + cz);
-        chunkGo.transform.SetParent(parent, false);
-        chunkGo.transform.localPosition = new Vector3(ox, 0, oz);
+        var go = new GameObject("Jord " + cx + "," + cz);
+        go.transform.SetParent(parent, false);
+        go.transform.localPosition = new Vector3(ox, 0, oz);
         // Marking it static lets Unity combine chunks into static batches.
-        chunkGo.isStatic = true;                               // til statisk batching
-        var mf = chunkGo.AddComponent<MeshFilter>();
-        var mr = chunkGo.AddComponent<MeshRenderer>();
+        go.isStatic = true;                               // til statisk batching
+        var mf = go.AddComponent<MeshFilter>();
+        var mr = go.AddComponent<MeshRenderer>();
         // Chunks both cast and receive shadows, using the shared material.
         mr.sharedMaterial = mat; mr.shadowCastingMode = ShadowCastingMode.On; mr.receiveShadows = true;
         // MakeMesh reads the buffers filled above, so this must come after every quad has been
         // added.
         mf.sharedMesh = MakeMesh("Jord");
-        return chunkGo;
+        return go;
     }
 
     // Blad som spids trekant: bredde w ved roden, spidsen forskudt med lean

@@ -68,8 +68,8 @@ public partial class VoxelWorld : MonoBehaviour
     Vector3 lastScan = new Vector3(1e9f, 0f, 1e9f);
 
     // Hække pr. område: trinvise, græsgrønne klodser der følger terrænet.
-    // Ét trin langs hækken: midte c, retning u, længde st
-    struct HedgeStep { public Vector3 c, u; public float st; public bool newRun, skip, outside; }
+    // Ét trin langs hækken: midte c, retning u, længde len
+    struct HedgeStep { public Vector3 c, u; public float len; public bool newRun, skip, outside; }
     readonly List<HedgeStep> hcs = new List<HedgeStep>();
     /// <summary>
     /// Reads hedge data from LV.H at hedgeOff; every mesh goes into cell.own and every spawned
@@ -134,7 +134,7 @@ public partial class VoxelWorld : MonoBehaviour
                     // Only steps whose centre lies in this cell are built here.
                     bool outside = Mathf.FloorToInt(c.x / ObjCell) != cell.cx
                         || Mathf.FloorToInt(c.z / ObjCell) != cell.cz;
-                    hcs.Add(new HedgeStep { c = c, u = u, st = ss, newRun = bend && k == 0, skip = skip, outside = outside });
+                    hcs.Add(new HedgeStep { c = c, u = u, len = ss, newRun = bend && k == 0, skip = skip, outside = outside });
                 }
             }
             bool first = true;
@@ -166,7 +166,7 @@ public partial class VoxelWorld : MonoBehaviour
                     // round(2.6)*0.5 = 11.5.
                     topP[i] = Mathf.Max(btm + reach, terY + Mathf.Round((tB - terY) / reach) * reach);
                 }
-                Vector3 U = u * (st.st * 0.5f), P = p * (reach * 0.5f);
+                Vector3 U = u * (st.len * 0.5f), P = p * (reach * 0.5f);
                 // The step closes its back face when the next step is missing, skipped, outside or
                 // starts a new run.
                 bool last = si == hcs.Count - 1 || hcs[si + 1].skip || hcs[si + 1].newRun

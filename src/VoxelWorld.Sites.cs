@@ -26,7 +26,7 @@ public partial class VoxelWorld : MonoBehaviour {
         if (x < -339f || x > -126f || z < -453f || z > -389f) return false;
         // On the first call the polygon is built once and cached: ZooP1 in order, then ZooP2
         // reversed, so the two edge lines join into one closed loop.
-        if (zooPoly == null) { var L = new List<Vector2>(ZooP1); for (int i = ZooP2.Length - 1; i >= 0; i--) L.Add(ZooP2[i]); zooPoly = L.ToArray(); }
+        if (zooPoly == null) { var loop = new List<Vector2>(ZooP1); for (int i = ZooP2.Length - 1; i >= 0; i--) loop.Add(ZooP2[i]); zooPoly = loop.ToArray(); }
         bool inside = false;
         for (int i = 0, j = zooPoly.Length - 1; i < zooPoly.Length; j = i++) {
             Vector2 pi = zooPoly[i], pj = zooPoly[j];
