@@ -199,7 +199,7 @@ public partial class VoxelWorld : MonoBehaviour {
             if (!Road(c.x, c.z, out rd, out rs) || rd < halfW + 4f + halfD) continue;
             // ap points away from the road and ta0 runs along the facade. With `LookRotation(ap)`,
             // the volume's low-z face, side 0 with the door or shopfront, faces the road.
-            Vector3 ap = lat * (float)side, ta0 = Vector3.Cross(Vector3.up, ap);
+            Vector3 ap = lat * side, ta0 = Vector3.Cross(Vector3.up, ap);
             float lo = 1e9f, hi = -1e9f; bool cellTaken = false;
             // Samples a 3x3 grid of corners, edge midpoints and centre to find the ground range.
             // `break` leaves the inner loop and the `!cellTaken` condition ends the outer one.

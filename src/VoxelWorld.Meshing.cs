@@ -306,11 +306,11 @@ public partial class VoxelWorld : MonoBehaviour
     {
         // Raps: stængler med gul blomst i toppen; ellers stængel med flad top
         var stalk = raps
-            ? new Color32((byte)70, (byte)120, (byte)40, 220)
+            ? new Color32(70, 120, 40, 220)
             : new Color32((byte)(tc.r * 0.85f), (byte)(tc.g * 0.85f), (byte)(tc.b * 0.7f), 220);
         // Non-raps tips brighten red and green but scale blue down to 0.95.
         var light = raps
-            ? new Color32((byte)250, (byte)225, (byte)40, 255)
+            ? new Color32(250, 225, 40, 255)
             : new Color32((byte)Mathf.Min(255f, tc.r * 1.12f), (byte)Mathf.Min(255f, tc.g * 1.08f),
                           (byte)(tc.b * 0.95f), 255);
         // Seeds 70–101 keep these hashes apart from the seeds Blades uses.
