@@ -387,7 +387,7 @@ public partial class VoxelWorld : MonoBehaviour
     void BuildClouds()
     {
         // This is the middle of the grid given by gx0, gw, gz0 and gh.
-        float cx = gx0 + gw * 2f * 0.5f, cz = gz0 + gh * 2f * 0.5f;                   // gitterets centrum
+        float cx = gx0 + gw * Cell * 0.5f, cz = gz0 + gh * Cell * 0.5f;                   // gitterets centrum
         // Snapped to a multiple of 400; for example, 1234 becomes 1200.
         cx = Mathf.Round(cx / 400f) * 400f; cz = Mathf.Round(cz / 400f) * 400f;     // skyblokken ligger i blokgitteret
         V.Clear(); Cc.Clear(); I.Clear();
