@@ -472,7 +472,7 @@ public partial class VoxelWorld : MonoBehaviour {
     void SetFinishParams() {
         // These fields are read by `CrossRoad` and must be set first. plzLo..plzHi span 50 before
         // to 22 after sFin, and the parking range follows up to 8 before the end.
-        sFin = L - ObjCell;
+        sFin = L - 64f;
         sHov = L - 246f;
         plzLo = sFin - 50f; plzHi = sFin + 22f;
         parkLo = sFin + 22f; parkHi = L - 8f;

@@ -132,9 +132,9 @@ public partial class VoxelWorld : MonoBehaviour
           // vejen på grønsvævet
           foreach (float ds in new[] { -3f, -6.5f, -10f, -13.5f })
           { Vector3 sc = course.GetPosition(sFin + ds), t = course.GetPosition(sFin + ds + 1) - sc; t.y = 0; t.Normalize();
-            // The flags stand at walkEdge + SmPlazaR on the +n side, 3.5 units apart in s from 3
+            // The flags stand at walkEdge + 19 on the +n side, 3.5 units apart in s from 3
             // to 13.5 before sFin.
-            Vector3 right = new Vector3(t.z, 0, -t.x); Vector3 fp = sc + right * (walkEdge() + SmPlazaR);
+            Vector3 right = new Vector3(t.z, 0, -t.x); Vector3 fp = sc + right * (walkEdge() + 19f);
             // Each flag faces along the normal, away from the road.
             Spawn(fl, new Vector3(fp.x, GroundAt(fp.x, fp.z) + 0.5f, fp.z), Quaternion.LookRotation(right, Vector3.up), p, "Flagstang", true); }
           // The library sits 20 units before the end of the course.
