@@ -350,8 +350,7 @@ public partial class VoxelWorld : MonoBehaviour {
         // IndreBy.Sandbox are both set.
         if (course.Kbh && IndreBy.Sandbox) landmarks += BuildChristiansborg(parent);
         if (course.Kbh && IndreBy.Sandbox) BuildIndreByVej(parent);
-        var cis = VolMesh(CisternVol(), "Cisternerne");
-        Spawn(cis, new Vector3(SmCistern.x, GroundAt(SmCistern.x, SmCistern.y) + 0.02f, SmCistern.y), Quaternion.identity, parent, "Cisternerne", true);
+        Spawn(VolMesh(CisternVol(), "Cisternerne"), new Vector3(SmCistern.x, GroundAt(SmCistern.x, SmCistern.y) + 0.02f, SmCistern.y), Quaternion.identity, parent, "Cisternerne", true);
         // Adds a fixed 9 to the counts from the block, house and Christiansborg builders.
         return 9 + landmarks;
     }
