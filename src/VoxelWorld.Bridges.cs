@@ -16,9 +16,9 @@ public partial class VoxelWorld : MonoBehaviour
         float gw = GroundAt(-1277.5f, -328f);
         float y0 = gw + 4.7f, y1 = y0 + 1.3f;
         Color32 conc = Col(0.26f, 0.32f, 0.3f, 1f), concD = Col(0.2f, 0.24f, 0.23f, 1f),
-            branchC = Col(0.52f, 0.32f, 0.25f, 1f), foliage = Col(0.3f, 0.48f, 0.2f, 1f),
-            ballast = Col(0.36f, 0.42f, 0.22f, 1f), bolt = Col(0.45f, 0.43f, 0.4f, 1f),
-            slab = Col(0.3f, 0.27f, 0.25f, 1f);
+            abutment = Col(0.52f, 0.32f, 0.25f, 1f), foliage = Col(0.3f, 0.48f, 0.2f, 1f),
+            ballast = Col(0.36f, 0.42f, 0.22f, 1f), railMet = Col(0.45f, 0.43f, 0.4f, 1f),
+            rail = Col(0.3f, 0.27f, 0.25f, 1f);
         // Makes six QN calls, one per face, each with four corners and that face's outward axis.
         // Callers keep x0<x1, ya<yb and z0<z1 so those directions point away from the box.
         Action<float, float, float, float, float, float, Color32> Box = delegate (float x0, float x1, float ya, float yb, float z0, float z1, Color32 c)
@@ -33,26 +33,26 @@ public partial class VoxelWorld : MonoBehaviour
         Box(-1285.5f, -1269.5f, y0, y1, -353.5f, -304.5f, conc);
         // The side walls are flush with the deck's x edges and reach 0.3 below the deck and 1.1
         // above it.
-        foreach (float zw in new float[] { -1285.5f, -1270.2f })
-            Box(zw, zw + .7f, y0 - .3f, y1 + 1.1f, -353.5f, -304.5f, concD);
+        foreach (float wx in new float[] { -1285.5f, -1270.2f })
+            Box(wx, wx + .7f, y0 - .3f, y1 + 1.1f, -353.5f, -304.5f, concD);
         // tz runs -352, -349, …, -307, which gives 16 strips, each 0.45 deep.
         for (float tz = -352; tz < -305; tz += 3f)
             Box(-1285f, -1270f, y0 - .45f, y0, tz, tz + .35f, concD);
-        Box(-1284.8f, -1270.9f, y1, y1 + .35f, -353.5f, -304.5f, bolt);
+        Box(-1284.8f, -1270.9f, y1, y1 + .35f, -353.5f, -304.5f, railMet);
         // These strips run from z -400 to -260, past both deck ends. Everything beneath them (the
         // deck layer, the end blocks and the embankment layer) tops out at y1+0.35, so they rest
         // level along their whole length.
         foreach (float px in new float[] { -1282.2f, -1280.8f, -1275.2f, -1273.8f })
-            Box(px, px + .12f, y1 + .35f, y1 + .55f, -400f, -260f, slab);
+            Box(px, px + .12f, y1 + .35f, y1 + .55f, -400f, -260f, rail);
         // Each block overlaps a deck end by 1.5 and reaches 1 below the sampled ground.
-        Box(-1288f, -1267f, gw - 1f, y1 + .35f, -306f, -296f, branchC);
-        Box(-1288f, -1267f, gw - 1f, y1 + .35f, -362f, -352f, branchC);
+        Box(-1288f, -1267f, gw - 1f, y1 + .35f, -306f, -296f, abutment);
+        Box(-1288f, -1267f, gw - 1f, y1 + .35f, -362f, -352f, abutment);
         Box(-1292f, -1263f, gw - 1f, y1 + .3f, -296f, -255f, ballast);
         // Starts at y1+0.29, which is 0.01 inside the ballast top.
         Box(-1287f, -1268f, y1 + .29f, y1 + .35f, -296f, -255f, foliage);
         Box(-1292f, -1263f, gw - 1f, y1 + .3f, -405f, -362f, ballast);
         Box(-1287f, -1268f, y1 + .29f, y1 + .35f, -405f, -362f, foliage);
-        Box(-1284.8f, -1270.9f, y1 + .3f, y1 + .35f, -405f, -255f, bolt);
+        Box(-1284.8f, -1270.9f, y1 + .3f, y1 + .35f, -405f, -255f, railMet);
         Spawn(MakeMesh("Banebro"), Vector3.zero, Quaternion.identity, parent, "Banebro");
 
         V.Clear();
@@ -80,8 +80,8 @@ public partial class VoxelWorld : MonoBehaviour
         float gy = GroundAt(cx, -1201.5f) + 5.2f;
         float ty = gy + 1.4f;
         Color32 beam = Col(0.66f, 0.66f, 0.63f, 1f), beamD = Col(0.52f, 0.52f, 0.5f, 1f),
-            nervur = Col(0.9f, 0.9f, 0.87f, 1f), railMet = Col(0.45f, 0.43f, 0.4f, 1f),
-            rail = Col(0.3f, 0.27f, 0.25f, 1f), pile = Col(0.55f, 0.57f, 0.56f, 1f);
+            pileC = Col(0.9f, 0.9f, 0.87f, 1f), railMet = Col(0.45f, 0.43f, 0.4f, 1f),
+            rail = Col(0.3f, 0.27f, 0.25f, 1f), fence = Col(0.55f, 0.57f, 0.56f, 1f);
         Action<float, float, float, float, float, float, Color32> Box = delegate (float x0, float x1, float ya, float yb, float z0, float z1, Color32 c)
         {
             QN(new Vector3(x0, ya, z0), new Vector3(x0, yb, z0), new Vector3(x1, yb, z0), new Vector3(x1, ya, z0), Vector3.back, c);
@@ -103,15 +103,15 @@ public partial class VoxelWorld : MonoBehaviour
         foreach (float px in new float[] { cx + 8.6f, cx - 9.8f })
         {
             for (float pz = zS + 1.5f; pz < zN - 1f; pz += 4.5f)
-                Box(px - .45f, px + .45f, GroundAt(px, pz) - .5f, gy - .6f, pz - .6f, pz + .6f, nervur);
+                Box(px - .45f, px + .45f, GroundAt(px, pz) - .5f, gy - .6f, pz - .6f, pz + .6f, pileC);
             // The fence sits 2.4 beyond its pile row, on the side away from cx. One ground height,
             // taken at mid z, serves its whole length.
             float fx = px + (px > cx ? 2.4f : -2.4f);
             float fy = GroundAt(fx, (zS + zN) * .5f);
-            Box(fx - .05f, fx + .05f, fy + 1f, fy + 1.1f, zS, zN, pile);
+            Box(fx - .05f, fx + .05f, fy + 1f, fy + 1.1f, zS, zN, fence);
             // Posts go from -1222 to -1182 inclusive, 21 in all.
             for (float fz = zS; fz <= zN; fz += 2f)
-                Box(fx - .05f, fx + .05f, fy, fy + 1.1f, fz, fz + .08f, pile);
+                Box(fx - .05f, fx + .05f, fy, fy + 1.1f, fz, fz + .08f, fence);
             // End blocks, 1.2 by 0.6, stand at both z ends and run from below the fence ground up
             // to gy.
             Box(fx - .6f, fx + .6f, fy - .5f, gy, zS, zS + .6f, beamD);
@@ -119,12 +119,12 @@ public partial class VoxelWorld : MonoBehaviour
         }
         // This layer is inset 0.4 between the 0.3-deep end beams, leaving a 0.1 gap at each end.
         Box(wW, wE, ty, ty + .3f, zS + .4f, zN - .4f, railMet);
-        // Each sx gives two strips 1.5 apart. The last pair ends at -1184.88, still inside this
+        // Each rz gives two strips 1.5 apart. The last pair ends at -1184.88, still inside this
         // layer.
-        foreach (float sx in new float[] { -1218f, -1213.5f, -1206f, -1201.5f, -1196f, -1191.5f, -1186.5f })
+        foreach (float rz in new float[] { -1218f, -1213.5f, -1206f, -1201.5f, -1196f, -1191.5f, -1186.5f })
         {
-            Box(wW, wE, ty + .3f, ty + .5f, sx, sx + .12f, rail);
-            Box(wW, wE, ty + .3f, ty + .5f, sx + 1.5f, sx + 1.62f, rail);
+            Box(wW, wE, ty + .3f, ty + .5f, rz, rz + .12f, rail);
+            Box(wW, wE, ty + .3f, ty + .5f, rz + 1.5f, rz + 1.62f, rail);
         }
         Spawn(MakeMesh("HvidovreBanebro"), Vector3.zero, Quaternion.identity, parent, "HvidovreBanebro");
         V.Clear();
