@@ -32,7 +32,7 @@ public partial class VoxelWorld : MonoBehaviour
         // along d, half-width w along s, height h. d is a unit heading (0.1587² + 0.9873² ≈ 1),
         // and s is d turned a quarter turn on the ground, (0.9873, 0, -0.1587). A wheel call with
         // a=.33, w=.12, h=.66 gives a block 0.66 long, 0.24 wide and 0.66 tall.
-        System.Action<Vector3,float,float,float,Color32> tromle = (p,a,w,h,col) =>
+        System.Action<Vector3,float,float,float,Color32> kasse = (p,a,w,h,col) =>
         {
             var du = Vector3.up * h;
             var v0 = p - d*a - s*w; var v1 = p + d*a - s*w; var v2 = p + d*a + s*w; var v3 = p - d*a + s*w;
@@ -40,27 +40,27 @@ public partial class VoxelWorld : MonoBehaviour
             QN(v2, v3, v3 + du, v2 + du, s, col);  QN(v3, v0, v0 + du, v3 + du, -d, col);
             QN(v0 + du, v1 + du, v2 + du, v3 + du, Vector3.up, col);
         };
-        var mørk = Col(.16f,.20f,.24f); var jord = Col(.08f,.08f,.08f);
-        // farver is indexed by car number, so it must hold at least as many colours as træer has
+        var mørk = Col(.16f,.20f,.24f); var dæk = Col(.08f,.08f,.08f);
+        // farver is indexed by car number, so it must hold at least as many colours as biler has
         // positions.
         var farver = new[] { Col(.15f,.25f,.55f), Col(.12f,.12f,.13f), Col(.85f,.85f,.86f) };  // blå, sort, hvid
-        var træer = new[] { new Vector2(340.97f,-541.23f), new Vector2(340.17f,-546.23f), new Vector2(339.37f,-551.23f) };
-        for (int i = 0; i < træer.Length; i++)
+        var biler = new[] { new Vector2(340.97f,-541.23f), new Vector2(340.17f,-546.23f), new Vector2(339.37f,-551.23f) };
+        for (int i = 0; i < biler.Length; i++)
         {
             // The base point sits 1.5 cm below the road surface, so the wheel bottoms tuck into
             // it.
-            var c = new Vector3(træer[i].x, course.RoadSurfaceY(træer[i].x, træer[i].y) - .015f, træer[i].y);
+            var c = new Vector3(biler[i].x, course.RoadSurfaceY(biler[i].x, biler[i].y) - .015f, biler[i].y);
             var s2 = new Vector3(-d.z, 0, d.x);
             // Wheels sit at ±1.4 along the heading and ±0.8 across, near the corners of the 4.4 ×
             // 1.8 body.
             foreach (float a in new[] { -1.4f, 1.4f }) foreach (float w in new[] { -.8f, .8f })
-                tromle(c + d*a + s2*w, .33f, .12f, .66f, jord);                       // hjul
+                kasse(c + d*a + s2*w, .33f, .12f, .66f, dæk);                       // hjul
             // The body spans 0.30 to 1.05 above the base and overlaps the wheel tops at 0.66. The
             // cabin starts at 1.05, shifted 0.2 along -d, and the thin roof sits on the cabin top
             // at 1.05 + 0.55 = 1.60.
-            tromle(c + Vector3.up*.30f, 2.2f, .9f, .75f, farver[i]);                    // karrosseri
-            tromle(c + Vector3.up*1.05f - d*.2f, 1.2f, .8f, .55f, mørk);                // kabine
-            tromle(c + Vector3.up*1.60f - d*.2f, 1.1f, .78f, .06f, farver[i]);          // tag
+            kasse(c + Vector3.up*.30f, 2.2f, .9f, .75f, farver[i]);                    // karrosseri
+            kasse(c + Vector3.up*1.05f - d*.2f, 1.2f, .8f, .55f, mørk);                // kabine
+            kasse(c + Vector3.up*1.60f - d*.2f, 1.1f, .78f, .06f, farver[i]);          // tag
         }
         }
         // All three cars go into this one mesh.
@@ -89,18 +89,18 @@ public partial class VoxelWorld : MonoBehaviour
             new Vector2(-598.00f, -1273.08f), new Vector2(-597.43f, -1277.04f),
             new Vector2(-596.86f, -1281.00f), new Vector2(-596.29f, -1284.96f),
             new Vector2(-595.72f, -1288.92f) };
-        var toft = Col(.74f, .74f, .72f);       // kantsten
-        var chaus = Col(.50f, .49f, .46f);      // rabattens top
-        var grüv = Col(.09f, .09f, .10f);       // tynde stænger og håndliste
+        var kantsten = Col(.74f, .74f, .72f);       // kantsten
+        var rabat = Col(.50f, .49f, .46f);      // rabattens top
+        var tynd = Col(.09f, .09f, .10f);       // tynde stænger og håndliste
         var stærkt = Col(.07f, .07f, .08f);     // kraftige stolper
         // Uses the land-arm height where LandArmSurface reports one, otherwise the road surface,
         // so the kerb follows whichever surface exists at that spot.
         System.Func<Vector2,float> overfladen = pp =>
             course.LandArmSurface(pp.x, pp.y, out float ly) ? ly : course.RoadSurfaceY(pp.x, pp.y);
-        // samletid is the length of all finished segments, and grøftstid is the running distance
+        // tilbagelagt is the length of all finished segments, and næsteStolpe is the running distance
         // at which the next heavy post is due. Together they keep heavy-post spacing continuous
-        // across segment joins; starting grøftstid at 0 makes the very first post heavy.
-        float samletid = 0f, grøftstid = 0f;
+        // across segment joins; starting næsteStolpe at 0 makes the very first post heavy.
+        float tilbagelagt = 0f, næsteStolpe = 0f;
         for (int i0 = 0; i0 + 1 < midp.Length; i0++)
         {
             var A = midp[i0]; var B = midp[i0 + 1];
@@ -123,14 +123,14 @@ public partial class VoxelWorld : MonoBehaviour
                 const float hø = .13f;
                 var a0 = new Vector3(A2.x, yA, A2.y); var b1 = new Vector3(B2.x, yB, B2.y);
                 var p = s2 * .6f; var up = Vector3.up * hø; var ned = Vector3.up * .10f;
-                QN(a0 - p + up, a0 + p + up, b1 + p + up, b1 - p + up, Vector3.up, chaus);
-                QN(a0 - p - ned, a0 - p + up, b1 - p + up, b1 - p - ned, -s2, toft);
-                QN(b1 + p - ned, b1 + p + up, a0 + p + up, a0 + p - ned, s2, toft);
+                QN(a0 - p + up, a0 + p + up, b1 + p + up, b1 - p + up, Vector3.up, rabat);
+                QN(a0 - p - ned, a0 - p + up, b1 - p + up, b1 - p - ned, -s2, kantsten);
+                QN(b1 + p - ned, b1 + p + up, a0 + p + up, a0 + p - ned, s2, kantsten);
                 // End caps close only the outer ends of the whole strip. The start face goes on
                 // the first piece of the first segment, and the end face on the last piece of the
                 // last segment (index midp.Length - 2).
-                if (i0 == 0 && a == 0) QN(a0 + p - ned, a0 + p + up, a0 - p + up, a0 - p - ned, -nor, toft);
-                if (i0 == midp.Length - 2 && b >= seglen - .001f) QN(b1 - p - ned, b1 - p + up, b1 + p + up, b1 + p - ned, nor, toft);
+                if (i0 == 0 && a == 0) QN(a0 + p - ned, a0 + p + up, a0 - p + up, a0 - p - ned, -nor, kantsten);
+                if (i0 == midp.Length - 2 && b >= seglen - .001f) QN(b1 - p - ned, b1 - p + up, b1 + p + up, b1 + p - ned, nor, kantsten);
                 // lodrette stænger for hver 12 cm
                 for (float t0 = a; t0 < b - .001f; t0 += .12f)
                 {
@@ -142,14 +142,14 @@ public partial class VoxelWorld : MonoBehaviour
                     // The first segment ends at 1.993 m. In the second segment, t0 = 0 gives 1.993
                     // < 2, a thin bar. t0 = 0.12 gives 2.113 ≥ 2, a heavy post, after which the
                     // next heavy post is due at 4.
-                    bool rebe = samletid + t0 >= grøftstid;
-                    if (samletid + t0 >= grøftstid) grøftstid += 2f;     // hver anden meter en kraftigere og højere stolpe
+                    bool kraftig = tilbagelagt + t0 >= næsteStolpe;
+                    if (tilbagelagt + t0 >= næsteStolpe) næsteStolpe += 2f;     // hver anden meter en kraftigere og højere stolpe
                     // Heavy posts are 9 cm square and 1.08 tall; thin bars are 2.4 cm square and
                     // 1.0 tall.
-                    float bag = rebe ? .045f : .012f, højd = rebe ? 1.08f : 1.0f;
-                    var farve = rebe ? stærkt : grüv;
-                    var l0 = pos - nor * bag - s2 * bag; var r0 = pos + nor * bag - s2 * bag;
-                    var r1 = pos + nor * bag + s2 * bag; var l1 = pos - nor * bag + s2 * bag;
+                    float halv = kraftig ? .045f : .012f, højd = kraftig ? 1.08f : 1.0f;
+                    var farve = kraftig ? stærkt : tynd;
+                    var l0 = pos - nor * halv - s2 * halv; var r0 = pos + nor * halv - s2 * halv;
+                    var r1 = pos + nor * halv + s2 * halv; var l1 = pos - nor * halv + s2 * halv;
                     var o = Vector3.up * højd;
                     QN(l0, l0 + o, r0 + o, r0, -s2, farve);
                     QN(r1, r1 + o, l1 + o, l1, s2, farve);
@@ -162,14 +162,14 @@ public partial class VoxelWorld : MonoBehaviour
                     var c0 = a0 + up + Vector3.up * ez;
                     var c1 = b1 + up + Vector3.up * ez;
                     var s = s2 * .02f; var ft = Vector3.up * .05f;
-                    QN(c0 - s, c0 - s + ft, c1 - s + ft, c1 - s, -s2, grüv);
-                    QN(c1 + s, c1 + s + ft, c0 + s + ft, c0 + s, s2, grüv);
-                    QN(c0 - s + ft, c0 + s + ft, c1 + s + ft, c1 - s + ft, Vector3.up, grüv);
+                    QN(c0 - s, c0 - s + ft, c1 - s + ft, c1 - s, -s2, tynd);
+                    QN(c1 + s, c1 + s + ft, c0 + s + ft, c0 + s, s2, tynd);
+                    QN(c0 - s + ft, c0 + s + ft, c1 + s + ft, c1 - s + ft, Vector3.up, tynd);
                 }
             }
-            // Adding the segment length only after its loop keeps samletid + t0 a distance along
+            // Adding the segment length only after its loop keeps tilbagelagt + t0 a distance along
             // the whole median.
-            samletid += seglen;
+            tilbagelagt += seglen;
         }
         Spawn(MakeMesh("ToftegaardMidterrabat"), Vector3.zero, Quaternion.identity, parent, "ToftegaardMidterrabat");
         }
@@ -177,9 +177,9 @@ public partial class VoxelWorld : MonoBehaviour
         V.Clear(); Cc.Clear(); I.Clear();
         // Teglfliser i en 2 m bred bræmme på polygonens yderside; ligger på banearmen, hvor den findes.
         {
-        // grus is the edge the tiles run along. kcentrum is used only to decide which side is
+        // kant is the edge the tiles run along. kcentrum is used only to decide which side is
         // outward.
-        var grus = new[] {
+        var kant = new[] {
             new Vector2(-813.8f,-2107.6f), new Vector2(-829.8f,-2142.2f),
             new Vector2(-789.8f,-2170.2f) };
         var kcentrum = new Vector2(-800, -2135);
@@ -195,9 +195,9 @@ public partial class VoxelWorld : MonoBehaviour
             }
             return GroundAt(p.x, p.y) + .02f;
         };
-        for (int g = 0; g + 1 < grus.Length; g++)
+        for (int g = 0; g + 1 < kant.Length; g++)
         {
-            var A = grus[g]; var B = grus[g + 1];
+            var A = kant[g]; var B = kant[g + 1];
             float gseg = Vector2.Distance(A, B); var dir = (B - A) / gseg;
             var nor = new Vector2(-dir.y, dir.x);
             // The left-hand normal is flipped when it points toward kcentrum, judged from the
@@ -218,10 +218,10 @@ public partial class VoxelWorld : MonoBehaviour
                     // Hash is keyed by tile index along the segment, row index plus 10 per
                     // segment, and 83. For example, p = 1.5, q = 1.0 in segment 1 gives (3, 12,
                     // 83). The result scales all three colour channels alike.
-                    float hue = .88f + .18f * Hash((int)(p * 2 + .5f), (int)(q * 2 + .5f) + 10 * g, 83);
+                    float tone = .88f + .18f * Hash((int)(p * 2 + .5f), (int)(q * 2 + .5f) + 10 * g, 83);
                     QN(new Vector3(a0.x, t, a0.y), new Vector3(a3.x, t, a3.y),
                        new Vector3(a2.x, t, a2.y), new Vector3(a1.x, t, a1.y), Vector3.up,
-                       Col(.58f * hue, .27f * hue, .20f * hue));
+                       Col(.58f * tone, .27f * tone, .20f * tone));
                 }
             }
         }
@@ -415,18 +415,18 @@ public partial class VoxelWorld : MonoBehaviour
             go.transform.localScale = Vector3.one * .5f;
         }
         // Husene placeres på terrænet midt i deres udstrækning.
-        System.Action<Mesh,float,float,float,float,string> utendørs = (m, xmin, xmax, zmin, zmax, name) =>
+        System.Action<Mesh,float,float,float,float,string> placer = (m, xmin, xmax, zmin, zmax, name) =>
         {
             float x = .5f * (xmin + xmax), z = .5f * (zmin + zmax);
             Spawn(m, new Vector3(x, GroundAt(x, z) - 1f + .05f, z), Quaternion.identity, parent, name);
         };
-        utendørs.Invoke(VolMesh(OrangeHouseVol(80, 24), "RunddelHusNord"), 319f, 361f, -25f, -11f, "RunddelHusNord");
-        utendørs.Invoke(VolMesh(OrangeHouseVol(72, 24), "RunddelHusSyd"), 319f, 357f, -60f, -46f, "RunddelHusSyd");
+        placer.Invoke(VolMesh(OrangeHouseVol(80, 24), "RunddelHusNord"), 319f, 361f, -25f, -11f, "RunddelHusNord");
+        placer.Invoke(VolMesh(OrangeHouseVol(72, 24), "RunddelHusSyd"), 319f, 357f, -60f, -46f, "RunddelHusSyd");
         float x0 = 316f, x1 = 318f, z0 = -46.5f, z1 = -26.5f;
         // The 20 m span gives RoundToInt(20 × 2) = 40, which is passed to HaveGateVol. The gate is
         // centred at (317, -36.5), between the two houses' z ranges.
         int havePorte = Mathf.RoundToInt((z1 - z0) * 2f);
         var portMesh = VolMesh(HaveGateVol(havePorte), "HavePort");
-        utendørs.Invoke(portMesh, x0, x1, z0, z1, "HavePort");
+        placer.Invoke(portMesh, x0, x1, z0, z1, "HavePort");
     }
 }
