@@ -407,7 +407,7 @@ public partial class VoxelWorld : MonoBehaviour
         // Busskur ved vejkanten.
         V.Clear(); Cc.Clear(); I.Clear();
         {
-            var vol = BusShelterVol(); var mesh = VolMesh(vol, "Busskur");
+            var mesh = VolMesh(BusShelterVol(), "Busskur");
             // The shelter is set 0.1 above the road at that spot, lowered 0.5, turned -6° and
             // spawned at half scale.
             var pos = new Vector3(425.5f, course.RoadSurfaceY(425.5f, -64.6f) + .1f - .5f, -64.6f);
@@ -425,8 +425,7 @@ public partial class VoxelWorld : MonoBehaviour
         float x0 = 316f, x1 = 318f, z0 = -46.5f, z1 = -26.5f;
         // The 20 m span gives RoundToInt(20 × 2) = 40, which is passed to HaveGateVol. The gate is
         // centred at (317, -36.5), between the two houses' z ranges.
-        int havePorte = Mathf.RoundToInt((z1 - z0) * 2f);
-        var portMesh = VolMesh(HaveGateVol(havePorte), "HavePort");
+        var portMesh = VolMesh(HaveGateVol(Mathf.RoundToInt((z1 - z0) * 2f)), "HavePort");
         placer.Invoke(portMesh, x0, x1, z0, z1, "HavePort");
     }
 }
