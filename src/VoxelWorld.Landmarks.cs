@@ -106,27 +106,24 @@ public partial class VoxelWorld : MonoBehaviour
                     o.Set(x, 15 + f, z, Col(0.66f, 0.31f, 0.2f, 0.88f + 0.14f * Hash(x, z, f) + (f % 2 == 0 ? 0f : 0.05f)));
 
         // ---- four clock faces on the z=3 side ----
-        foreach (int clockCenter in new[] { 10, 19, 28, 37 })
+        foreach (int cx in new[] { 10, 19, 28, 37 })
         {
-            // Here the loop variable dz walks the volume x axis and the loop variable x walks the
-            // volume z axis (3..7), as the Set(dz, y, x) calls below show.
-            int cx = clockCenter;
-            for (int dz = cx - 2; dz <= cx + 2; dz++)
+            for (int x = cx - 2; x <= cx + 2; x++)
                 for (int y = 16; y <= 21; y++)
-                    for (int x = 3; x <= 7; x++)
+                    for (int z = 3; z <= 7; z++)
                     {
                         // Only cells at z 3 belong to the dial face. Rows y 20 and 21 form a
                         // terracotta hood, and the columns at cx ± 2 form the side rims, both
                         // running back to z 7.
-                        bool caseFace = x == 3;
-                        bool lit = y >= 20;
-                        // Inside the rim (dz cx-1..cx+1, y 17..19) the dial is slate with a white
+                        bool caseFace = z == 3;
+                        bool hood = y >= 20;
+                        // Inside the rim (x cx-1..cx+1, y 17..19) the dial is slate with a white
                         // hand in the centre column. At z 3, row y 16 and the edge columns fall
                         // through to the white rim colour.
-                        if (caseFace && !lit && dz > cx - 2 && dz < cx + 2 && y > 16)
-                            o.Set(dz, y, x, dz == cx ? wh : trim);                  // dial with a white hand
-                        else if (caseFace || lit || dz == cx - 2 || dz == cx + 2)
-                            o.Set(dz, y, x, caseFace && !lit ? wh : terra);           // rim
+                        if (caseFace && !hood && x > cx - 2 && x < cx + 2 && y > 16)
+                            o.Set(x, y, z, x == cx ? wh : trim);                  // dial with a white hand
+                        else if (caseFace || hood || x == cx - 2 || x == cx + 2)
+                            o.Set(x, y, z, caseFace && !hood ? wh : terra);           // rim
                     }
         }
 
