@@ -145,8 +145,7 @@ public partial class VoxelWorld : MonoBehaviour
     /// <summary>
     /// Splits the record into four '|' fields, builds a palette and expands the byte runs. Cells
     /// fill x fastest, then the third dims value, then the second; for dims 4,3,2 the run index 9
-    /// lands at x 1, depth 0, height 1. The loop variable iy holds depth and iz holds height, which
-    /// is why Set receives (ix, iz, iy).
+    /// lands at x 1, depth 0, height 1.
     /// </summary>
     private static Vol DecodeModel(string s, out string name, int tile)
     {
@@ -175,18 +174,18 @@ public partial class VoxelWorld : MonoBehaviour
             for (int t = 0; t < len; t++, idx++)
             {
                 if (pi == 0) continue;
-                int ix = idx % x, iy = (idx / x) % z, iz = idx / (x * z);
+                int ix = idx % x, iz = (idx / x) % z, iy = idx / (x * z);
                 // The noise factor is centred on 1. For a noise value of 20 percent it is 0.9 plus
                 // 0.2 times the hash, so an entry of 0 gives a flat factor of 1.
-                float subdK = pal[pi, 3] / 100f;
+                float noiseAmt = pal[pi, 3] / 100f;
                 // per-cube noise; optional per-tile noise for big surfaces
                 // (walls) so the tonal variation is coarse curtains rather
                 // than per-cube confetti
                 float noise = tile > 1
-                    ? 1f - subdK * 0.5f + subdK * Hash((ix / tile) * 7 + (iy / tile), iz / tile, 11)
-                    : 1f - subdK * 0.5f + subdK * Hash(ix * 7 + iy, iz, 11);
+                    ? 1f - noiseAmt * 0.5f + noiseAmt * Hash((ix / tile) * 7 + (iz / tile), iy / tile, 11)
+                    : 1f - noiseAmt * 0.5f + noiseAmt * Hash(ix * 7 + iz, iy, 11);
                 // Colour channels are stored as 0..255 and scaled to 0..1 here.
-                o.Set(ix, iz, iy, Col(pal[pi, 0] / 255f, pal[pi, 1] / 255f, pal[pi, 2] / 255f, noise));
+                o.Set(ix, iy, iz, Col(pal[pi, 0] / 255f, pal[pi, 1] / 255f, pal[pi, 2] / 255f, noise));
             }
         }
         return o;
