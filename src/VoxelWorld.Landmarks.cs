@@ -214,7 +214,7 @@ public partial class VoxelWorld : MonoBehaviour
         // L. Arc lengths below zero or past the course end therefore still resolve.
         L = course.TotalLength;
         float a, b;
-        Func<float, Vector3> Pt, tanner;
+        Func<float, Vector3> Pt, side;
         // Both road points must resolve or nothing is built. They are swapped if needed so the
         // loop runs with increasing arc length.
         if (!Road(-500f, -357f, out _, out a)) return;
@@ -224,7 +224,7 @@ public partial class VoxelWorld : MonoBehaviour
         Pt = s => course.GetPosition(Mathf.Repeat(s, L));
         // The tangent is a central difference over ±1 m with its height removed. Rotating it to
         // (t.z, 0, -t.x) turns a +z heading into +x.
-        tanner = s => // rightward unit normal of the travel tangent
+        side = s => // rightward unit normal of the travel tangent
         {
             var t = Pt(s + 1f) - Pt(s - 1f);
             t.y = 0f;
@@ -241,7 +241,7 @@ public partial class VoxelWorld : MonoBehaviour
         for (float s = a; s < b - 0.01f; s += 0.5f)
         {
             float s2 = Mathf.Min(s + 0.5f, b);
-            var n1 = tanner(s); var n2 = tanner(s2);
+            var n1 = side(s); var n2 = side(s2);
             // The outer face sits 0.25 m beyond PavedExtent's value for side -1, and the inner
             // face sits 0.45 m further out. Ground heights are taken at each run end, so the wall
             // follows the road surface.
@@ -250,8 +250,8 @@ public partial class VoxelWorld : MonoBehaviour
             float g1 = course.RoadSurfaceY(p1.x, p1.z) + 0.1f;
             float g2 = course.RoadSurfaceY(p2.x, p2.z) + 0.1f;
             Vector3 inner = p1 + n1 * 0.45f, inner2 = p2 + n2 * 0.45f;
-            float jag = 0.9f + 0.14f * Hash((int)(s * 2f), 3, 7);      // per-run block shade
-            var sndst = Col(0.62f, 0.3f, 0.22f, 1f * jag);
+            float shade = 0.9f + 0.14f * Hash((int)(s * 2f), 3, 7);      // per-run block shade
+            var sndst = Col(0.62f, 0.3f, 0.22f, 1f * shade);
 
             // posts every 7 m
             float u = Mathf.Repeat(s - a, 7f);
@@ -378,14 +378,14 @@ public partial class VoxelWorld : MonoBehaviour
                    new Vector3(i1.x, g1 + topH, i1.z), new Vector3(i1.x, g1 - 0.4f, i1.z), n, blk);
                 QN(new Vector3(o1.x, g1 - 0.4f, o1.z) - n * 0.03f, new Vector3(o1.x, g1 + 0.35f, o1.z) - n * 0.03f,
                    new Vector3(o2.x, g2 + 0.35f, o2.z) - n * 0.03f, new Vector3(o2.x, g2 - 0.4f, o2.z) - n * 0.03f, -n, stone);
-                float cz = topH + (post ? 0.22f : 0.14f);             // flat block caps
+                float capTop = topH + (post ? 0.22f : 0.14f);             // flat block caps
                 var c1o = o1 - n * 0.07f; var c2o = o2 - n * 0.07f;
                 var d1i = i1 + n * 0.07f; var d2i = i2 + n * 0.07f;
                 Color32 capC = post ? stone : cap;                     // posts capped in stone
-                QN(new Vector3(c1o.x, g1 + topH, c1o.z), new Vector3(c1o.x, g1 + cz, c1o.z), new Vector3(c2o.x, g2 + cz, c2o.z), new Vector3(c2o.x, g2 + topH, c2o.z), -n, capC);
-                QN(new Vector3(d2i.x, g2 + topH, d2i.z), new Vector3(d2i.x, g2 + cz, d2i.z), new Vector3(d1i.x, g1 + cz, d1i.z), new Vector3(d1i.x, g1 + topH, d1i.z), n, capC);
-                QN(new Vector3(c1o.x, g1 + cz, c1o.z), new Vector3(d1i.x, g1 + cz, d1i.z), new Vector3(d2i.x, g2 + cz, d2i.z), new Vector3(c2o.x, g2 + cz, c2o.z), Vector3.up, capC);
-                QN(new Vector3(c2o.x, g2 + cz, c2o.z), new Vector3(d2i.x, g2 + cz, d2i.z), new Vector3(d1i.x, g1 + cz, d1i.z), new Vector3(c1o.x, g1 + cz, c1o.z), Vector3.up, capC);
+                QN(new Vector3(c1o.x, g1 + topH, c1o.z), new Vector3(c1o.x, g1 + capTop, c1o.z), new Vector3(c2o.x, g2 + capTop, c2o.z), new Vector3(c2o.x, g2 + topH, c2o.z), -n, capC);
+                QN(new Vector3(d2i.x, g2 + topH, d2i.z), new Vector3(d2i.x, g2 + capTop, d2i.z), new Vector3(d1i.x, g1 + capTop, d1i.z), new Vector3(d1i.x, g1 + topH, d1i.z), n, capC);
+                QN(new Vector3(c1o.x, g1 + capTop, c1o.z), new Vector3(d1i.x, g1 + capTop, d1i.z), new Vector3(d2i.x, g2 + capTop, d2i.z), new Vector3(c2o.x, g2 + capTop, c2o.z), Vector3.up, capC);
+                QN(new Vector3(c2o.x, g2 + capTop, c2o.z), new Vector3(d2i.x, g2 + capTop, d2i.z), new Vector3(d1i.x, g1 + capTop, d1i.z), new Vector3(c1o.x, g1 + capTop, c1o.z), Vector3.up, capC);
                 // The start and end faces of each segment are emitted once each, facing -d and +d,
                 // and the flush only applies to the first and last runs.
                 if (s == 0f)                                       // close the segment ends
