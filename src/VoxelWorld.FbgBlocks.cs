@@ -295,7 +295,7 @@ public partial class VoxelWorld : MonoBehaviour
                 }
             }
 
-            bool hipped = false;
+            bool gabled = false;
             if (kind == 'v')
             {
                 // For villas, each edge direction is tried as the axis of a bounding rectangle,
@@ -334,7 +334,7 @@ public partial class VoxelWorld : MonoBehaviour
                 // rectangle; otherwise the block gets a flat cap.
                 if (Mathf.Abs(SignedArea(pts)) / Mathf.Max(1f, bestArea) > 0.8f)
                 {
-                    hipped = true;
+                    gabled = true;
                     Vector2 axisU = bestDir;
                     Vector2 axisV = new Vector2(-axisU.y, axisU.x);
                     // This keeps the ridge along the longer side: the axes turn by 90 degrees and
@@ -371,7 +371,7 @@ public partial class VoxelWorld : MonoBehaviour
                     Color32 tileCol = roofIdx == 0 ? Col(0.22f, 0.22f, 0.24f, 1f) : Col(0.62f, 0.28f, 0.2f, 1f);
                     float eaveY = top - 0.15f;
                     // Each slope is emitted twice with opposite winding, so both its faces are
-                    // drawn; the hipped path takes its tile colour from roofIdx alone, 0 or
+                    // drawn; the gabled path takes its tile colour from roofIdx alone, 0 or
                     // non-zero.
                     Q(P(eaveU0, eaveV0, eaveY), P(eaveU0, ridgeV, eaveY + rise), P(eaveU1, ridgeV, eaveY + rise), P(eaveU1, eaveV0, eaveY), tileCol);
                     Q(P(eaveU1, eaveV0, eaveY), P(eaveU1, ridgeV, eaveY + rise), P(eaveU0, ridgeV, eaveY + rise), P(eaveU0, eaveV0, eaveY), tileCol);
@@ -387,7 +387,7 @@ public partial class VoxelWorld : MonoBehaviour
                     }
                 }
             }
-            if (!hipped)
+            if (!gabled)
                 RoofCap(pts, top, roofCol);
             built++;
             // The size check runs only between blocks, so one mesh can pass 60000 entries by up to
