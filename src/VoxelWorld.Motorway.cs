@@ -30,10 +30,10 @@ public partial class VoxelWorld : MonoBehaviour
         // k+1.
         int n = HolbaekMotorvej.X.Length;
 
-        var steel = Col(0.30f, 0.30f, 0.31f, 1f);
+        var asphalt = Col(0.30f, 0.30f, 0.31f, 1f);
         var white = Col(0.92f, 0.92f, 0.90f, 1f);
-        var wet = Col(0.70f, 0.70f, 0.67f, 1f);
-        var wetDark = Col(0.56f, 0.56f, 0.53f, 1f);
+        var concrete = Col(0.70f, 0.70f, 0.67f, 1f);
+        var concreteDark = Col(0.56f, 0.56f, 0.53f, 1f);
         var rail = Col(0.72f, 0.74f, 0.76f, 1f);
         var railDark = Col(0.45f, 0.46f, 0.47f, 1f);
         var soil = Col(0.36f, 0.56f, 0.22f, 1f);
@@ -77,10 +77,10 @@ public partial class VoxelWorld : MonoBehaviour
         };
         // Each polyline gets one extra leading point 8 units beyond its first point, continuing
         // the direction of its first segment.
-        Vector2 extEnd = (P7x[0] - P7x[1]).normalized * 8f;
-        Vector2 extStart = (P7o[0] - P7o[1]).normalized * 8f;
-        var P7xl = new List<Vector2>(P7x); P7xl.Insert(0, P7x[0] + extEnd); P7x = P7xl.ToArray();
-        var P7ol = new List<Vector2>(P7o); P7ol.Insert(0, P7o[0] + extStart); P7o = P7ol.ToArray();
+        Vector2 extX = (P7x[0] - P7x[1]).normalized * 8f;
+        Vector2 extO = (P7o[0] - P7o[1]).normalized * 8f;
+        var P7xl = new List<Vector2>(P7x); P7xl.Insert(0, P7x[0] + extX); P7x = P7xl.ToArray();
+        var P7ol = new List<Vector2>(P7o); P7ol.Insert(0, P7o[0] + extO); P7o = P7ol.ToArray();
 
         // Joining P7x with P7o reversed closes a single ring, which PointDeckZone tests against.
         var deckPoly = new List<Vector2>(P7x);
@@ -126,9 +126,9 @@ public partial class VoxelWorld : MonoBehaviour
 
             // The three surface strips sit 0.06 above the floor; the four 0.3-wide white lines sit
             // at 0.075, 1.5 cm higher, so they lie over the surface.
-            Deck(k, axN - railInset, bn, bxN - railInset, bn2, 0.06f, steel);
-            Deck(k, bs, axS + railInset, bs2, bxS + railInset, 0.06f, steel);
-            Deck(k, bn, bs, bn2, bs2, 0.06f, wetDark);
+            Deck(k, axN - railInset, bn, bxN - railInset, bn2, 0.06f, asphalt);
+            Deck(k, bs, axS + railInset, bs2, bxS + railInset, 0.06f, asphalt);
+            Deck(k, bn, bs, bn2, bs2, 0.06f, concreteDark);
             Deck(k, axN + 0.15f, axN + 0.45f, bxN + 0.15f, bxN + 0.45f, 0.075f, white);
             Deck(k, bn - 0.65f, bn - 0.35f, bn2 - 0.65f, bn2 - 0.35f, 0.075f, white);
             Deck(k, bs + 0.35f, bs + 0.65f, bs2 + 0.35f, bs2 + 0.65f, 0.075f, white);
@@ -165,8 +165,8 @@ public partial class VoxelWorld : MonoBehaviour
             // is two 0.85-high faces 0.6 apart plus a cap, and the pillars below start at that
             // same height.
             float midN = bn + (bs - bn) * 0.5f, midS = bn2 + (bs2 - bn2) * 0.5f;
-            Side(k, midN - 0.30f, midS - 0.30f, H[k], H[k] + 0.85f, H[k + 1], H[k + 1] + 0.85f, -1f, wet);
-            Side(k, midN + 0.30f, midS + 0.30f, H[k], H[k] + 0.85f, H[k + 1], H[k + 1] + 0.85f, 1f, wet);
+            Side(k, midN - 0.30f, midS - 0.30f, H[k], H[k] + 0.85f, H[k + 1], H[k + 1] + 0.85f, -1f, concrete);
+            Side(k, midN + 0.30f, midS + 0.30f, H[k], H[k] + 0.85f, H[k + 1], H[k + 1] + 0.85f, 1f, concrete);
             Deck(k, midN - .3f, midN + .3f, midS - .3f, midS + .3f, .85f, Col(.78f,.78f,.75f,1f));
 
             for (int side = -1; side <= 1; side += 2)
@@ -184,12 +184,12 @@ public partial class VoxelWorld : MonoBehaviour
                     const float underDepth = 1.33f;
                     // If either end of the side edge lies within 0.5 of the deck ring, the wall
                     // only rises to 1.33 below the road surface there, and no berm is built.
-                    bool overmatch = PointDeckZone(S0.x, S0.z, .5f) || PointDeckZone(S1.x, S1.z, .5f);
-                    if (overmatch)
+                    bool nearDeck = PointDeckZone(S0.x, S0.z, .5f) || PointDeckZone(S1.x, S1.z, .5f);
+                    if (nearDeck)
                     {
                         float u0 = course.RoadSurfaceY(S0.x, S0.z) - underDepth;
                         float u1 = course.RoadSurfaceY(S1.x, S1.z) - underDepth;
-                        Side(k, su, su2, H[k] - .3f, u0, H[k + 1] - .3f, u1, -side, wet);
+                        Side(k, su, su2, H[k] - .3f, u0, H[k + 1] - .3f, u1, -side, concrete);
                     }
                     else
                     {
@@ -200,8 +200,8 @@ public partial class VoxelWorld : MonoBehaviour
                         // and a 0.5-wide cap closes them.
                         float mt0 = Mathf.Max(H[k] + 1.2f, course.GroundNoCut(E0.x, E0.z));
                         float mt1 = Mathf.Max(H[k + 1] + 1.2f, course.GroundNoCut(E1.x, E1.z));
-                        Side(k, su, su2, H[k] - .3f, mt0 + .9f, H[k + 1] - .3f, mt1 + .9f, -side, wet);
-                        Side(k, su + side * .5f, su2 + side * .5f, mt0, mt0 + .9f, mt1, mt1 + .9f, side, wetDark);
+                        Side(k, su, su2, H[k] - .3f, mt0 + .9f, H[k + 1] - .3f, mt1 + .9f, -side, concrete);
+                        Side(k, su + side * .5f, su2 + side * .5f, mt0, mt0 + .9f, mt1, mt1 + .9f, side, concreteDark);
                         Vector3 b0 = P(k, 0f, su), b05 = P(k, 0f, su + side * .5f);
                         Vector3 b1 = P(k + 1, 0f, su2), b15 = P(k + 1, 0f, su2 + side * .5f);
                         QN(new Vector3(b0.x, mt0 + .9f, b0.z), new Vector3(b05.x, mt0 + .9f, b05.z), new Vector3(b15.x, mt1 + .9f, b15.z), new Vector3(b1.x, mt1 + .9f, b1.z), Vector3.up, Col(.80f,.80f,.77f,1f));
@@ -220,9 +220,9 @@ public partial class VoxelWorld : MonoBehaviour
                         bool epa = k == 0 || !(side < 0 ? HolbaekMotorvej.WallN[k - 1] : HolbaekMotorvej.WallS[k - 1]) || HolbaekMotorvej.Depth[k - 1] < 1.2f;
                         bool epb = k + 2 >= n || !(side < 0 ? HolbaekMotorvej.WallN[k + 2] : HolbaekMotorvej.WallS[k + 2]) || HolbaekMotorvej.Depth[k + 2] < 1.2f;
                         if (epa)
-                            QN(new Vector3(m0.x, H[k] - 0.3f, m0.z), new Vector3(m0.x, mt0, m0.z), new Vector3(E2.x, et0, E2.z), new Vector3(E2.x, H[k] - 0.3f, E2.z), new Vector3(-HolbaekMotorvej.NZ[k], 0f, HolbaekMotorvej.NX[k]), wet);
+                            QN(new Vector3(m0.x, H[k] - 0.3f, m0.z), new Vector3(m0.x, mt0, m0.z), new Vector3(E2.x, et0, E2.z), new Vector3(E2.x, H[k] - 0.3f, E2.z), new Vector3(-HolbaekMotorvej.NZ[k], 0f, HolbaekMotorvej.NX[k]), concrete);
                         if (epb)
-                            QN(new Vector3(m1.x, H[k + 1] - 0.3f, m1.z), new Vector3(m1.x, mt1, m1.z), new Vector3(E3.x, et1, E3.z), new Vector3(E3.x, H[k + 1] - 0.3f, E3.z), new Vector3(HolbaekMotorvej.NZ[k], 0f, -HolbaekMotorvej.NX[k]), wet);
+                            QN(new Vector3(m1.x, H[k + 1] - 0.3f, m1.z), new Vector3(m1.x, mt1, m1.z), new Vector3(E3.x, et1, E3.z), new Vector3(E3.x, H[k + 1] - 0.3f, E3.z), new Vector3(HolbaekMotorvej.NZ[k], 0f, -HolbaekMotorvej.NX[k]), concrete);
                     }
                     continue;
                 }
@@ -230,10 +230,10 @@ public partial class VoxelWorld : MonoBehaviour
                 // Without a terrain wall, a strip 0.45 to 0.8 above the floor stands 0.6 outside
                 // the edge. One post per segment stands at station k, made of two crossed
                 // 0.16-wide quads aligned to the world axes, not to the road.
-                const float SideNicheDepth = 0.45f;
+                const float SideBottomHeight = 0.45f;
                 const float SideTopHeight = 0.8f;
                 float sideX = side < 0 ? axN - 0.6f : axS + 0.6f, sideX2 = side < 0 ? bxN - 0.6f : bxS + 0.6f;
-                Side(k, sideX, sideX2, H[k] + SideNicheDepth, H[k] + SideTopHeight, H[k + 1] + SideNicheDepth, H[k + 1] + SideTopHeight, -side, rail);
+                Side(k, sideX, sideX2, H[k] + SideBottomHeight, H[k] + SideTopHeight, H[k + 1] + SideBottomHeight, H[k + 1] + SideTopHeight, -side, rail);
                 Vector3 A0 = P(k, 0f, sideX + side * .15f);
                 QN(new Vector3(A0.x - .08f, H[k], A0.z), new Vector3(A0.x - .08f, H[k] + .78f, A0.z), new Vector3(A0.x + .08f, H[k] + .78f, A0.z), new Vector3(A0.x + .08f, H[k], A0.z), Vector3.back, railDark);
                 QN(new Vector3(A0.x, H[k], A0.z - .08f), new Vector3(A0.x, H[k] + .78f, A0.z - .08f), new Vector3(A0.x, H[k] + .78f, A0.z + .08f), new Vector3(A0.x, H[k], A0.z + .08f), Vector3.left, railDark);
@@ -270,15 +270,15 @@ public partial class VoxelWorld : MonoBehaviour
             float ya1 = course.RoadSurfaceY(a1.x, a1.y) - 0.03f, yb1 = course.RoadSurfaceY(b1.x, b1.y) - 0.03f;
             float ya2 = course.RoadSurfaceY(a2.x, a2.y) - 0.03f, yb2 = course.RoadSurfaceY(b2.x, b2.y) - 0.03f;
             QN(new Vector3(a1.x, ya1, a1.y), new Vector3(a2.x, ya2, a2.y), new Vector3(b2.x, yb2, b2.y), new Vector3(b1.x, yb1, b1.y), Vector3.up, Col(.62f,.62f,.60f,1f));
-            QN(new Vector3(a1.x, ya1 - deckBase, a1.y), new Vector3(a2.x, ya2 - deckBase, a2.y), new Vector3(b2.x, yb2 - deckBase, b2.y), new Vector3(b1.x, yb1 - deckBase, b1.y), Vector3.down, wetDark);
+            QN(new Vector3(a1.x, ya1 - deckBase, a1.y), new Vector3(a2.x, ya2 - deckBase, a2.y), new Vector3(b2.x, yb2 - deckBase, b2.y), new Vector3(b1.x, yb1 - deckBase, b1.y), Vector3.down, concreteDark);
             // Each side normal is the perpendicular of its edge, flipped if it points toward the
             // other edge, so both faces look outward. The faces rise 0.05 above the top.
             Vector3 n1 = new Vector3(-(b1.y - a1.y), 0, b1.x - a1.x).normalized;
             if (Vector3.Dot(n1, new Vector3(a1.x - a2.x, 0, a1.y - a2.y)) < 0) n1 = -n1;
-            QN(new Vector3(a1.x, ya1 - deckBase, a1.y), new Vector3(a1.x, ya1 + .05f, a1.y), new Vector3(b1.x, yb1 + .05f, b1.y), new Vector3(b1.x, yb1 - deckBase, b1.y), n1, wet);
+            QN(new Vector3(a1.x, ya1 - deckBase, a1.y), new Vector3(a1.x, ya1 + .05f, a1.y), new Vector3(b1.x, yb1 + .05f, b1.y), new Vector3(b1.x, yb1 - deckBase, b1.y), n1, concrete);
             Vector3 n2 = new Vector3(-(b2.y - a2.y), 0, b2.x - a2.x).normalized;
             if (Vector3.Dot(n2, new Vector3(a2.x - a1.x, 0, a2.y - a1.y)) < 0) n2 = -n2;
-            QN(new Vector3(a2.x, ya2 - deckBase, a2.y), new Vector3(a2.x, ya2 + .05f, a2.y), new Vector3(b2.x, yb2 + .05f, b2.y), new Vector3(b2.x, yb2 - deckBase, b2.y), n2, wet);
+            QN(new Vector3(a2.x, ya2 - deckBase, a2.y), new Vector3(a2.x, ya2 + .05f, a2.y), new Vector3(b2.x, yb2 + .05f, b2.y), new Vector3(b2.x, yb2 - deckBase, b2.y), n2, concrete);
         }
 
         // Pillars are tried at stations 150 to 158, midway between BN and BS. A pillar is kept
@@ -289,23 +289,23 @@ public partial class VoxelWorld : MonoBehaviour
             float u = .5f * (HolbaekMotorvej.BN[k] + HolbaekMotorvej.BS[k]);
             Vector3 p = P(k, 0f, u);
             Vector2 pp = new Vector2(p.x, p.z);
-            float best = 1e9f, wallTop = 0f;
+            float best = 1e9f, deckUnder = 0f;
             for (int i = 0; i <= SegCount; i++)
             {
                 float f = i / (float)SegCount;
                 Vector2 a = At(P7x, f), d = At(P7o, f) - a;
                 float t = Mathf.Clamp01(Vector2.Dot(pp-a,d)/d.sqrMagnitude), ds = Vector2.Distance(pp,a+d*t);
-                // wallTop is measured at the pillar position p itself, so every closer hit sets
+                // deckUnder is measured at the pillar position p itself, so every closer hit sets
                 // the same value.
-                if (ds < best) { best = ds; wallTop = course.RoadSurfaceY(p.x, p.z) - deckBase - .03f; }
+                if (ds < best) { best = ds; deckUnder = course.RoadSurfaceY(p.x, p.z) - deckBase - .03f; }
             }
             if (best > .8f) continue;
             // The 1.1-wide column rises from the barrier top, H[k]+0.85, to the deck underside.
             float y0 = H[k] + .85f, s = .55f;
-            QN(new Vector3(p.x-s,y0,p.z-s), new Vector3(p.x-s,wallTop,p.z-s), new Vector3(p.x+s,wallTop,p.z-s), new Vector3(p.x+s,y0,p.z-s), Vector3.back, wet);
-            QN(new Vector3(p.x+s,y0,p.z+s), new Vector3(p.x+s,wallTop,p.z+s), new Vector3(p.x-s,wallTop,p.z+s), new Vector3(p.x-s,y0,p.z+s), Vector3.forward, wet);
-            QN(new Vector3(p.x-s,y0,p.z+s), new Vector3(p.x-s,wallTop,p.z+s), new Vector3(p.x-s,wallTop,p.z-s), new Vector3(p.x-s,y0,p.z-s), Vector3.left, wetDark);
-            QN(new Vector3(p.x+s,y0,p.z-s), new Vector3(p.x+s,wallTop,p.z-s), new Vector3(p.x+s,wallTop,p.z+s), new Vector3(p.x+s,y0,p.z+s), Vector3.right, wetDark);
+            QN(new Vector3(p.x-s,y0,p.z-s), new Vector3(p.x-s,deckUnder,p.z-s), new Vector3(p.x+s,deckUnder,p.z-s), new Vector3(p.x+s,y0,p.z-s), Vector3.back, concrete);
+            QN(new Vector3(p.x+s,y0,p.z+s), new Vector3(p.x+s,deckUnder,p.z+s), new Vector3(p.x-s,deckUnder,p.z+s), new Vector3(p.x-s,y0,p.z+s), Vector3.forward, concrete);
+            QN(new Vector3(p.x-s,y0,p.z+s), new Vector3(p.x-s,deckUnder,p.z+s), new Vector3(p.x-s,deckUnder,p.z-s), new Vector3(p.x-s,y0,p.z-s), Vector3.left, concreteDark);
+            QN(new Vector3(p.x+s,y0,p.z-s), new Vector3(p.x+s,deckUnder,p.z-s), new Vector3(p.x+s,deckUnder,p.z+s), new Vector3(p.x+s,y0,p.z+s), Vector3.right, concreteDark);
         }
         Spawn(MakeMesh("HolbaekBro"), Vector3.zero, Quaternion.identity, parent, "HolbaekBro", true);
         V.Clear(); Cc.Clear(); I.Clear();
