@@ -132,13 +132,13 @@ public partial class VoxelWorld : MonoBehaviour {
 
         System.Random trng = new System.Random(4150);
         Color trunk = new Color(0.33f, 0.27f, 0.2f);
-        Color[] tright = { new Color(0.26f, 0.5f, 0.16f), new Color(0.32f, 0.56f, 0.18f), new Color(0.22f, 0.44f, 0.13f) };
+        Color[] leaves = { new Color(0.26f, 0.5f, 0.16f), new Color(0.32f, 0.56f, 0.18f), new Color(0.22f, 0.44f, 0.13f) };
         var varieties = new List<Mesh>();
         // The four tree varieties draw from trng before any tree does, so the per-tree rotations
         // always start at the same point in the sequence.
         for (int v = 0; v < 4; v++)
             varieties.Add(VolMesh(Broadleaf(trng, 9 + trng.Next(4), 6 + trng.Next(3),
-                tright, trunk, false), "HvTrae"));
+                leaves, trunk, false), "HvTrae"));
         // Traeer holds x, z and a scale for each tree.
         float[] trT = HvGroent.Traeer;
         for (int j = 0; j + 2 < trT.Length; j += 3) {
@@ -358,9 +358,9 @@ public partial class VoxelWorld : MonoBehaviour {
         dir.Normalize();
         Vector3 outv = new Vector3(-dir.z, 0f, dir.x);
 
-        Color32 white = Col(0.55f, 0.66f, 0.72f, 1f);
+        Color32 wall = Col(0.55f, 0.66f, 0.72f, 1f);
         Color32 stripe = Col(0.3f, 0.32f, 0.34f, 1f);
-        Color32 rail = Col(0.24f, 0.25f, 0.27f, 1f);
+        Color32 roof = Col(0.24f, 0.25f, 0.27f, 1f);
         Color32 tie = Col(0.1f, 0.1f, 0.11f, 1f);
         Color32 handrail = Col(0.62f, 0.62f, 0.6f, 1f);
 
@@ -378,8 +378,8 @@ public partial class VoxelWorld : MonoBehaviour {
             // open. Each wall is emitted with both normals and gets a 0.15 m stripe band at the
             // top.
             if (i != 3) {
-                QN(a, b, b + Vector3.up*h, a + Vector3.up*h, n, white);
-                QN(a, b, b + Vector3.up*h, a + Vector3.up*h, -n, white);
+                QN(a, b, b + Vector3.up*h, a + Vector3.up*h, n, wall);
+                QN(a, b, b + Vector3.up*h, a + Vector3.up*h, -n, wall);
                 QN(a + Vector3.up*(h - 0.15f), b + Vector3.up*(h - 0.15f), b + Vector3.up*h, a + Vector3.up*h, n, stripe);
             }
         }
@@ -387,9 +387,9 @@ public partial class VoxelWorld : MonoBehaviour {
         // The roof overhangs by 0.4 m along dir and 0.3 m across, and it is emitted with an up and
         // a down normal.
         QN(corners[0] + top - dir*0.4f - outv*0.3f, corners[1] + top + dir*0.4f - outv*0.3f,
-           corners[2] + top + dir*0.4f + outv*0.3f, corners[3] + top - dir*0.4f + outv*0.3f, Vector3.up, rail);
+           corners[2] + top + dir*0.4f + outv*0.3f, corners[3] + top - dir*0.4f + outv*0.3f, Vector3.up, roof);
         QN(corners[0] + top - dir*0.4f - outv*0.3f, corners[1] + top + dir*0.4f - outv*0.3f,
-           corners[2] + top + dir*0.4f + outv*0.3f, corners[3] + top - dir*0.4f + outv*0.3f, Vector3.down, rail);
+           corners[2] + top + dir*0.4f + outv*0.3f, corners[3] + top - dir*0.4f + outv*0.3f, Vector3.down, roof);
         // Guard rail with two posts.
         var guardBase = ctr - outv*7.5f;
         guardBase.y = GroundAt(guardBase.x, guardBase.z);
@@ -414,20 +414,20 @@ public partial class VoxelWorld : MonoBehaviour {
             Col(0.55f, 0.57f, 0.6f, 1f), Col(0.7f, 0.1f, 0.1f, 1f),
             Col(0.15f, 0.25f, 0.55f, 1f), Col(0.95f, 0.95f, 0.95f, 1f) };
         V.Clear(); Cc.Clear(); I.Clear();
-        // Draws a box on base_ with half-length front along right and half-width side across it,
+        // Draws a box on base_ with half-length front along fwd and half-width side across it,
         // rising h. It has four sides and a top but no bottom face.
         System.Action<Vector3, Vector3, float, float, float, Color32> box =
-            (base_, right, front, side, h, col) => {
-                Vector3 left = new Vector3(-right.z, 0f, right.x);
+            (base_, fwd, front, side, h, col) => {
+                Vector3 left = new Vector3(-fwd.z, 0f, fwd.x);
                 Vector3 up = Vector3.up*h;
-                var p0 = base_ - right*front - left*side;
-                var p1 = base_ + right*front - left*side;
-                var p2 = base_ + right*front + left*side;
-                var p3 = base_ - right*front + left*side;
+                var p0 = base_ - fwd*front - left*side;
+                var p1 = base_ + fwd*front - left*side;
+                var p2 = base_ + fwd*front + left*side;
+                var p3 = base_ - fwd*front + left*side;
                 QN(p0, p1, p1 + up, p0 + up, -left, col);
-                QN(p1, p2, p2 + up, p1 + up, right, col);
+                QN(p1, p2, p2 + up, p1 + up, fwd, col);
                 QN(p2, p3, p3 + up, p2 + up, left, col);
-                QN(p3, p0, p0 + up, p3 + up, -right, col);
+                QN(p3, p0, p0 + up, p3 + up, -fwd, col);
                 QN(p0 + up, p1 + up, p2 + up, p3 + up, Vector3.up, col);
             };
         // Tries at most 400 random stations to park up to 34 vehicles. Rejected stations still use
@@ -437,14 +437,14 @@ public partial class VoxelWorld : MonoBehaviour {
             int i = 14 + rnd.Next(n - 30);
             if (HolbaekMotorvej.Depth[i] < 0.3f) continue;
             bool north = rnd.NextDouble() < 0.5;
-            float edgeN = north ? HolbaekMotorvej.EN[i] : HolbaekMotorvej.ES[i];
-            float branchN = north ? HolbaekMotorvej.BN[i] : HolbaekMotorvej.BS[i];
-            float sAbs = Mathf.Abs(branchN - edgeN);
+            float edge = north ? HolbaekMotorvej.EN[i] : HolbaekMotorvej.ES[i];
+            float branch = north ? HolbaekMotorvej.BN[i] : HolbaekMotorvej.BS[i];
+            float sAbs = Mathf.Abs(branch - edge);
             // The strip between the edge and branch offsets is cut into 3.5 m lots. A 12 m strip
             // gives 3 lots, and lot 1 sits halfway across it.
             int lots = Mathf.Max(1, Mathf.FloorToInt(sAbs/3.5f));
             int lot = rnd.Next(lots);
-            float s = Mathf.Lerp(edgeN, branchN, (lot + 0.5f)/lots);
+            float s = Mathf.Lerp(edge, branch, (lot + 0.5f)/lots);
             var sp = HolbaekMotorvej.At(i, 0.5f, s);
             var sp2 = HolbaekMotorvej.At(i + 1, 0.5f, s);
             Vector3 dir = new Vector3(sp2.x - sp.x, 0f, sp2.y - sp.y).normalized;
@@ -453,14 +453,14 @@ public partial class VoxelWorld : MonoBehaviour {
             var pos = new Vector3(sp.x, groundY, sp.y);
             bool truck = rnd.NextDouble() < 0.2;
             Color32 body = paints[rnd.Next(paints.Length)];
-            var g = Col(0.08f, 0.08f, 0.08f, 1f);
+            var tyre = Col(0.08f, 0.08f, 0.08f, 1f);
             var glass = Col(0.16f, 0.2f, 0.24f, 1f);
             // The wheels sit ±1.4 m along dir and ±0.8 m across, each 0.66 m long, 0.24 m wide and
             // 0.66 m tall.
-            foreach (float side in new[] { -1.4f, 1.4f }) {
-                foreach (float rearFlat in new[] { -0.8f, 0.8f }) {
-                    box(pos + dir*side + new Vector3(-dir.z, 0f, dir.x)*rearFlat,
-                        dir, 0.33f, 0.12f, 0.66f, g); // wheels
+            foreach (float along in new[] { -1.4f, 1.4f }) {
+                foreach (float across in new[] { -0.8f, 0.8f }) {
+                    box(pos + dir*along + new Vector3(-dir.z, 0f, dir.x)*across,
+                        dir, 0.33f, 0.12f, 0.66f, tyre); // wheels
                 }
             }
             if (truck) {
