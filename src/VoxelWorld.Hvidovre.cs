@@ -58,10 +58,10 @@ public partial class VoxelWorld : MonoBehaviour {
         // Flagpoles; skipped where the position leaves the R7 band.
         Mesh flag = VolMesh(FlagVol(), "Flagstang");
         foreach (float fB in new[] { 3f, 6.5f, 10f, 13.5f }) {
-            if (!R7At(ObjCell + fB, out var fc, out var ft, out var fn)) continue;
-            // Each pole stands SmPlazaR beyond the R7 edge at its own station, and its height
+            if (!R7At(64f + fB, out var fc, out var ft, out var fn)) continue;
+            // Each pole stands 19 beyond the R7 edge at its own station, and its height
             // comes from the ground under that one point instead of a footprint maximum.
-            Vector3 fPtr = fc + fn*(R7Edge(ObjCell + fB) + SmPlazaR);
+            Vector3 fPtr = fc + fn*(R7Edge(64f + fB) + 19f);
             Spawn(flag, new Vector3(fPtr.x, GroundAt(fPtr.x, fPtr.z) + 0.5f,
                   fPtr.z), Quaternion.LookRotation(fn), root,
                   "Flagstang", true);
