@@ -27,13 +27,13 @@ public partial class VoxelWorld : MonoBehaviour
         Color32 KERB2      = Col(0.580f, 0.500f, 0.380f);
         Color32 TARMAC     = Col(0.400f, 0.400f, 0.420f);
         Color32 SLAB       = Col(0.700f, 0.690f, 0.660f);
-        Color32 HEDGE      = Col(0.300f, 0.480f, 0.620f);
-        Color32 ARBOR      = Col(0.220f, 0.260f, 0.220f);
-        Color32 ARBOR2     = Col(0.500f, 0.360f, 0.220f);
-        Color32 GUARD      = Col(0.160f, 0.170f, 0.180f);
-        Color32 GUARD_YLW  = Col(0.920f, 0.720f, 0.120f);
+        Color32 PLANTING   = Col(0.300f, 0.480f, 0.620f);
+        Color32 STATUE     = Col(0.220f, 0.260f, 0.220f);
+        Color32 BENCH      = Col(0.500f, 0.360f, 0.220f);
+        Color32 BENCH_LEG  = Col(0.160f, 0.170f, 0.180f);
+        Color32 DIGGER     = Col(0.920f, 0.720f, 0.120f);
         Color32 IRON       = Col(0.120f, 0.120f, 0.130f);
-        Color32 LONGI      = Col(0.240f, 0.360f, 0.260f);
+        Color32 CABINET    = Col(0.240f, 0.360f, 0.260f);
         Color32 CHALK      = Col(0.920f, 0.920f, 0.900f);
 
         // ---- an open box: footprint centred on p, half length a along u,
@@ -180,7 +180,7 @@ public partial class VoxelWorld : MonoBehaviour
                 QN(o0 + hh, o1 + hh, g1 + hh, g0 + hh, Vector3.up, SLAB);
                 // The fourth corner repeats the third, so each piece is a wedge from the centre to
                 // the inner rim at 0.30; the 28 wedges cover the planting disc.
-                QN(new Vector3(c.x, by + 0.30f, c.y), g0 + Vector3.up * 0.30f, g1 + Vector3.up * 0.30f, g1 + Vector3.up * 0.30f, Vector3.up, HEDGE);
+                QN(new Vector3(c.x, by + 0.30f, c.y), g0 + Vector3.up * 0.30f, g1 + Vector3.up * 0.30f, g1 + Vector3.up * 0.30f, Vector3.up, PLANTING);
             }
             // The pedestal rises from the planting surface at 0.30 to 1.4, which is exactly where
             // the 1.2 m square cap below starts.
@@ -193,11 +193,11 @@ public partial class VoxelWorld : MonoBehaviour
                 VOX(new Vector3(at.x, gy2, at.z), Vector3.right, 0.7f, 0.7f, 1.1f, SLAB);
                 // Plinth 1.4 m square and 1.1 high, then a body of height at.y on top; for at.y
                 // 1.8 the body spans gy2+1.1 to gy2+2.9.
-                VOX(new Vector3(at.x, gy2 + 1.1f, at.z), Vector3.right, 0.35f, 0.25f, at.y, ARBOR);
+                VOX(new Vector3(at.x, gy2 + 1.1f, at.z), Vector3.right, 0.35f, 0.25f, at.y, STATUE);
                 // With u = forward this crosspiece is 0.4 along z and 0.9 across x, placed at 55%
                 // of the body height (gy2+2.09 for the first statue).
-                VOX(new Vector3(at.x + 0.15f, gy2 + 1.1f + at.y * .55f, at.z), Vector3.forward, 0.2f, 0.45f, 0.18f, ARBOR);
-                VOX(new Vector3(at.x, gy2 + 1.1f + at.y, at.z), Vector3.right, 0.15f, 0.15f, 0.3f, ARBOR);
+                VOX(new Vector3(at.x + 0.15f, gy2 + 1.1f + at.y * .55f, at.z), Vector3.forward, 0.2f, 0.45f, 0.18f, STATUE);
+                VOX(new Vector3(at.x, gy2 + 1.1f + at.y, at.z), Vector3.right, 0.15f, 0.15f, 0.3f, STATUE);
             }
 
             // ---- benches: two legs, a seat and a backrest, facing a centre point ----
@@ -216,14 +216,14 @@ public partial class VoxelWorld : MonoBehaviour
                 // the facing direction while the backrest sits 0.22 behind, away from the centre
                 // point.
                 Vector3 ee = new Vector3(dd.z, 0, -dd.x); Vector3 nn = ee.normalized; Vector3 along = dd.normalized;
-                VOX(p - nn * 0.75f, nn, 0.04f, 0.2f, 0.42f, GUARD); VOX(p + nn * 0.75f, nn, 0.04f, 0.2f, 0.42f, GUARD);
-                VOX(p + Vector3.up * 0.42f, nn, 0.9f, 0.22f, 0.06f, ARBOR2); VOX(p - along * 0.22f + Vector3.up * 0.5f, nn, 0.9f, 0.03f, 0.4f, ARBOR2);
+                VOX(p - nn * 0.75f, nn, 0.04f, 0.2f, 0.42f, BENCH_LEG); VOX(p + nn * 0.75f, nn, 0.04f, 0.2f, 0.42f, BENCH_LEG);
+                VOX(p + Vector3.up * 0.42f, nn, 0.9f, 0.22f, 0.06f, BENCH); VOX(p - along * 0.22f + Vector3.up * 0.5f, nn, 0.9f, 0.03f, 0.4f, BENCH);
             }
 
             // ---- a green cabinet with a dark lid ----
             Vector3 cab = new Vector3(-523.3f, 0, -1435.9f); cab.y = GroundAt(cab.x, cab.z);
             // A 2.8 by 2.0 m body 2.6 high; the lid overhangs it by 0.2 on every side.
-            VOX(cab, Vector3.right, 1.4f, 1.0f, 2.6f, LONGI);
+            VOX(cab, Vector3.right, 1.4f, 1.0f, 2.6f, CABINET);
             VOX(cab + Vector3.up * 2.6f, Vector3.right, 1.6f, 1.2f, 0.15f, IRON);
 
             // ---- steel fence around the second paved area, closed back to its first point.
@@ -239,9 +239,9 @@ public partial class VoxelWorld : MonoBehaviour
             Vector3 lat = new Vector3(-ne.z, 0, ne.x);
             VOX(bo + lat * 1.1f, ne, 1.9f, 0.35f, 0.8f, IRON);
             VOX(bo - lat * 1.1f, ne, 1.9f, 0.35f, 0.8f, IRON);
-            VOX(bo + Vector3.up * 0.8f, ne, 1.5f, 1.3f, 1.2f, GUARD_YLW);
+            VOX(bo + Vector3.up * 0.8f, ne, 1.5f, 1.3f, 1.2f, DIGGER);
             // The cab stands on the body, whose top is at 0.8+1.2 = 2.0.
-            VOX(bo + Vector3.up * 2f + ne * 0.6f + lat * 0.6f, ne, 0.6f, 0.55f, 1.3f, GUARD_YLW);
+            VOX(bo + Vector3.up * 2f + ne * 0.6f + lat * 0.6f, ne, 0.6f, 0.55f, 1.3f, DIGGER);
             // The window box is 0.02 m longer at the front than the cab and slightly narrower, so
             // only its front face shows past the cab.
             VOX(bo + Vector3.up * 2.05f + ne * 0.62f + lat * 0.6f, ne, 0.62f, 0.5f, 1.0f, Col(0.25f,0.32f,0.38f));
@@ -251,7 +251,7 @@ public partial class VoxelWorld : MonoBehaviour
                 // u runs 0 to 1 over eight blocks; height is 2.2 plus 2.2·sin(2.6u), peaking near
                 // 4.39 at k=4 and ending near 3.33 at k=7, while reach grows from 1.4 to 5.8.
                 Vector3 r2 = bo + Vector3.up * (2.2f + Mathf.Sin(u * 2.6f) * 2.2f) + ne * (1.4f + u * 4.4f);
-                VOX(r2, ne, 0.35f, 0.2f, 0.4f, GUARD_YLW); }
+                VOX(r2, ne, 0.35f, 0.2f, 0.4f, DIGGER); }
             // The bucket sits on the ground 6.2 m ahead.
             VOX(bo + ne * 6.2f, ne, 0.5f, 0.5f, 0.7f, IRON);
             // stacked material blocks; y holds the stack height.
@@ -270,14 +270,14 @@ public partial class VoxelWorld : MonoBehaviour
 
             // ---- trees: one shared crown mesh, randomly turned and scaled. ----
             V.Clear(); Cc.Clear(); I.Clear();
-            Color naat = new Color(0.330f, 0.270f, 0.220f);    // trunk bark
+            Color bark = new Color(0.330f, 0.270f, 0.220f);    // trunk bark
             // Built once and reused for every tree; rnd is handed to Broadleaf before any yaw or
             // scale is drawn.
             Mesh TR = VolMesh(Broadleaf(rnd, 8, 5, P(new float[] {
                  0.28f, 0.52f, 0.17f,
                  0.34f, 0.58f, 0.19f,
                  0.24f, 0.46f, 0.14f
-                 }), naat, false), "TgPladsTrae");
+                 }), bark, false), "TgPladsTrae");
             float[] tr = { -543, -1542, -561, -1579, -558, -1574, -551, -1556, -568, -1596,
                         -563, -1584, -566, -1590, -547, -1549, -556, -1568, -553, -1562,
                         -528, -1480, -536, -1482, -532, -1481, -523, -1479,
