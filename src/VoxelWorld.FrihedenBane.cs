@@ -44,7 +44,7 @@ public partial class VoxelWorld : MonoBehaviour
             QN(b[0], b[3], b[2], b[1], Vector3.down, c);
         };
         // kasse fra punktet: retningen, den halve længde, den halve bredde og højden
-        System.Action<Vector3, Vector3, float, float, float, Color32> list = delegate (Vector3 p, Vector3 u,
+        System.Action<Vector3, Vector3, float, float, float, Color32> kasse = delegate (Vector3 p, Vector3 u,
             float a, float w, float h, Color32 c)
         {
             // n is u turned a quarter turn about the vertical, so the box runs a along u and w
@@ -76,7 +76,7 @@ public partial class VoxelWorld : MonoBehaviour
             };
             // Leftover distance to the next cross piece, carried from segment to segment so the
             // .65 spacing continues over joins.
-            float joevn = 0;
+            float rest = 0;
             for (int k = 0; k + 1 < n; k++)
             {
                 Vector3 a = P(k), b3 = P(k + 1), ua = ud(k), ub = ud(k + 1);
@@ -103,9 +103,9 @@ public partial class VoxelWorld : MonoBehaviour
                         // point gets none.
                         Vector3 a2 = a + ua * (2.75f * sd) + Vector3.down * .55f,
                                 b2 = b3 + ub * (2.75f * sd) + Vector3.down * .55f;
-                        list((a2 + b2) * .5f + Vector3.up * 1.0f, seg, len * .5f, .04f, .08f, røR);
-                        list((a2 + b2) * .5f + Vector3.up * .5f, seg, len * .5f, .03f, .05f, røR);
-                        list(a2, seg, .04f, .04f, 1.08f, røR); // stolpe
+                        kasse((a2 + b2) * .5f + Vector3.up * 1.0f, seg, len * .5f, .04f, .08f, røR);
+                        kasse((a2 + b2) * .5f + Vector3.up * .5f, seg, len * .5f, .03f, .05f, røR);
+                        kasse(a2, seg, .04f, .04f, 1.08f, røR); // stolpe
                     }
                 }
                 else
@@ -139,33 +139,33 @@ public partial class VoxelWorld : MonoBehaviour
                                  b3 + ub * 1.6f + Vector3.down * .2f, a + ua * 1.6f + Vector3.down * .2f };
                 prisme(g, fl, pladsC);
                 // fuger i fladen på tværs af strygningen
-                for (; joevn < len; joevn += .65f)
+                for (; rest < len; rest += .65f)
                 {
-                    float t = joevn / len;
+                    float t = rest / len;
                     Vector3 c = Vector3.Lerp(a, b3, t) + Vector3.down * .2f;
                     // ua turned a quarter turn is the along-track direction, so each piece is .24
                     // along the track and 2.6 across.
-                    list(c, new Vector3(-ua.z, 0, ua.x), .12f, 1.3f, .06f, jord);
+                    kasse(c, new Vector3(-ua.z, 0, ua.x), .12f, 1.3f, .06f, jord);
                 }
-                joevn -= len;
+                rest -= len;
                 // Two rails, .72 either side of the centre and .14 tall. The extra .02 of
                 // half-length overlaps the neighbouring segments, so bends show no gap.
                 foreach (float sd in new[] { -.72f, .72f })
                 {
-                    list((a + ua * sd + Vector3.down * .14f + b3 + ub * sd + Vector3.down * .14f) * .5f,
+                    kasse((a + ua * sd + Vector3.down * .14f + b3 + ub * sd + Vector3.down * .14f) * .5f,
                         seg, len * .5f + .02f, .04f, .14f, fod);
                 }
                 // Where paved and unpaved points meet, an end block stands at the unpaved point.
                 // Its top is 6.8 wide just under the deck. Its base widens by 1.5 per unit of
-                // grea.y - .55 above dyg, e.g. 4 gives a half-width of 3.4 + 6 = 9.4. It is 1.2
+                // ende.y - .55 above dyg, e.g. 4 gives a half-width of 3.4 + 6 = 9.4. It is 1.2
                 // long along the segment.
                 if (pavet(k) != pavet(k + 1))
                 {
-                    Vector3 grea = pavet(k) ? b3 : a;
+                    Vector3 ende = pavet(k) ? b3 : a;
                     Vector3 ug = pavet(k) ? ub : ua;
-                    float dyg = GroundAt(grea.x, grea.z) - .5f;
-                    float h = 3.4f + 1.5f * Mathf.Max(0, grea.y - .55f - dyg);
-                    Vector3 gb = new Vector3(grea.x, dyg, grea.z), gt = new Vector3(grea.x, grea.y - .45f, grea.z);
+                    float dyg = GroundAt(ende.x, ende.z) - .5f;
+                    float h = 3.4f + 1.5f * Mathf.Max(0, ende.y - .55f - dyg);
+                    Vector3 gb = new Vector3(ende.x, dyg, ende.z), gt = new Vector3(ende.x, ende.y - .45f, ende.z);
                     Vector3[] gbs = { gb - seg * .6f - ug * h, gb + seg * .6f - ug * h,
                                       gb + seg * .6f + ug * h, gb - seg * .6f + ug * h },
                               gts = { gt - seg * .6f - ug * 3.4f, gt + seg * .6f - ug * 3.4f,
@@ -187,7 +187,7 @@ public partial class VoxelWorld : MonoBehaviour
                 // fixed level 8.99 to 1.85 under the track, the deck's underside.
                 const float bundKote = 8.99f;
                 foreach (float sd in new[] { -1.4f, 1.4f })
-                    list(new Vector3(p.x, bundKote, p.z) + tv * sd, u, .45f, .45f, p.y - 1.85f - bundKote, beton);
+                    kasse(new Vector3(p.x, bundKote, p.z) + tv * sd, u, .45f, .45f, p.y - 1.85f - bundKote, beton);
             }
         }
         // søjlerne under banen
@@ -198,7 +198,7 @@ public partial class VoxelWorld : MonoBehaviour
         {
             Vector3 u = new Vector3(soe[k + 3], 0, soe[k + 4]);
             float y = GroundAt(soe[k], soe[k + 1]) - .5f;
-            list(new Vector3(soe[k], y, soe[k + 1]), u, .45f, .45f, soe[k + 2] - y, beton);
+            kasse(new Vector3(soe[k], y, soe[k + 1]), u, .45f, .45f, soe[k + 2] - y, beton);
         }
         // skiltet med S, hvor banen passerer nulpunktet
         foreach (float[] side in new[] { FrihedenBane.N, FrihedenBane.S })
@@ -228,7 +228,7 @@ public partial class VoxelWorld : MonoBehaviour
                 // Board centre is 2.95 out and 1.2 down. The red board spans .7 above and below
                 // it, 1.4 wide and .12 thick along ud.
                 Vector3 sk = p + ud * 2.95f + Vector3.down * 1.2f;
-                list(sk + Vector3.down * .7f, ud, .06f, .7f, 1.4f, standR);
+                kasse(sk + Vector3.down * .7f, ud, .06f, .7f, 1.4f, standR);
                 // Letter cells start .07 out, just past the board face at .06. si runs across the
                 // board.
                 Vector3 fo = sk + ud * .07f, si = new Vector3(-ud.z, 0, ud.x);
@@ -240,19 +240,19 @@ public partial class VoxelWorld : MonoBehaviour
                 // within the 1.4 board.
                 for (int r = 0; r < 7; r++) for (int kk = 0; kk < 5; kk++)
                         if (g[r][kk] == '1')
-                            list(fo + si * ((kk - 2) * .16f) + Vector3.up * ((3 - r) * .16f - .08f),
+                            kasse(fo + si * ((kk - 2) * .16f) + Vector3.up * ((3 - r) * .16f - .08f),
                                  ud, .02f, .08f, .16f, standH);
                 break;
             }
         }
-        float[] h2 = FrihedenBane.Helle;
+        float[] helle = FrihedenBane.Helle;
         const float kote = 8.99f - .2f;
         List<Vector3> tb = new List<Vector3>(), tt = new List<Vector3>();
         for (int k = 0; k < 4; k++)
         {
             // Four x, z corner pairs taken in order make a .35 thick slab whose underside lies .2
             // below the pillar level 8.99.
-            tb.Add(new Vector3(h2[2 * k], kote, h2[2 * k + 1])); tt.Add(new Vector3(h2[2 * k], kote, h2[2 * k + 1]) + Vector3.up * .35f);
+            tb.Add(new Vector3(helle[2 * k], kote, helle[2 * k + 1])); tt.Add(new Vector3(helle[2 * k], kote, helle[2 * k + 1]) + Vector3.up * .35f);
         }
         prisme(tb.ToArray(), tt.ToArray(), beton);
 
@@ -298,7 +298,7 @@ public partial class VoxelWorld : MonoBehaviour
                     if (k % 4 == 0)
                     {
                         Vector3 pu = (om - pm).normalized;
-                        list(pm, pu, .12f, .12f, 3.3f, mørkC);
+                        kasse(pm, pu, .12f, .12f, 3.3f, mørkC);
                     }
                 }
             }
@@ -316,8 +316,8 @@ public partial class VoxelWorld : MonoBehaviour
                 // The foot goes .3 under the lower of p.y and the ground, and the top always ends
                 // 6.5 above p. The arm sits 6.2 to 6.32 above p and reaches 3.8 along u when u is
                 // unit length.
-                list(new Vector3(p.x, y - .3f, p.z), u, .15f, .15f, p.y + 3.4f * 2 - y, metal);
-                list(p + Vector3.up * 6.2f + u * 1.9f, u, 1.9f, .05f, .12f, metal); // udligger
+                kasse(new Vector3(p.x, y - .3f, p.z), u, .15f, .15f, p.y + 3.4f * 2 - y, metal);
+                kasse(p + Vector3.up * 6.2f + u * 1.9f, u, 1.9f, .05f, .12f, metal); // udligger
             }
             // The table coordinates are used as world positions, so the mesh is placed at the
             // origin unrotated.
@@ -329,8 +329,8 @@ public partial class VoxelWorld : MonoBehaviour
     void BuildSTog(Transform parent)
     {
         // With Kbh the train is parked at station 0. With only Land it runs on VeksoeTracks.
-        bool folk = !course.Kbh && course.Land;
-        if (!course.Kbh && !folk) return;
+        bool kunLand = !course.Kbh && course.Land;
+        if (!course.Kbh && !kunLand) return;
 
         // S-toget: otte vogne i rød og grå med en førervogn i hver ende
         Color32 røH = Col(.78f, .1f, .12f, 1), græS = Col(.55f, .56f, .57f, 1), mørkS = Col(.18f, .18f, .2f, 1),
@@ -351,15 +351,15 @@ public partial class VoxelWorld : MonoBehaviour
             QN(new Vector3(x0, ya, z1), new Vector3(x0, ya, z0), new Vector3(x1, ya, z0), new Vector3(x1, ya, z1), Vector3.down, c);
         };
 
-        // én vogn; med pan bliver den en førervogn med skrå frontrude
-        System.Func<bool, Mesh> mag = pan =>
+        // én vogn; med førerrum bliver den en førervogn med skrå frontrude
+        System.Func<bool, Mesh> vognMesh = førerrum =>
         {
             // Cleared per car, so the front and plain car meshes each hold only their own parts.
             V.Clear(); Cc.Clear(); I.Clear();
             const float z0 = -5.2f;
             // A plain body runs z -5.2 to 5.2. A front car stops at 4.2 and its cab adds the last
             // metre, so both are 10.4 long.
-            float z1 = 5.2f - (pan ? 1 : 0);
+            float z1 = 5.2f - (førerrum ? 1 : 0);
             boks(-1.2f, 1.2f, .25f, 1.0f, z0 + .6f, z1 - .6f, mørkS);
             // bogierne som korte klodser under bunden
             foreach (float bx in new[] { z0 + 1.6f, z1 - 1.6f })
@@ -388,7 +388,7 @@ public partial class VoxelWorld : MonoBehaviour
                 sid(.045f, 2.15f, 3.05f, -.7f, -.08f, sort);
                 sid(.045f, 2.15f, 3.05f, .08f, .7f, sort);
             }
-            if (pan)
+            if (førerrum)
             {
                 // førerrummet med den skrå frontrude
                 float wb = z1, wc = z1 + 1;
@@ -417,10 +417,10 @@ public partial class VoxelWorld : MonoBehaviour
                 // A plain car gets a dark end plate instead of a cab.
                 boks(-1.1f, 1.1f, 1.4f, 3.3f, z1, z1 + .15f, mørkS);
             }
-            return MakeMesh(pan ? "SToget_Front" : "SToget_Vogn");
+            return MakeMesh(førerrum ? "SToget_Front" : "SToget_Vogn");
         };
 
-        Mesh front = mag(true), vogn = mag(false);
+        Mesh front = vognMesh(true), vogn = vognMesh(false);
         GameObject root = new GameObject("SToget");
         root.transform.SetParent(parent, false);
         Transform[] cars = new Transform[8];
@@ -438,6 +438,6 @@ public partial class VoxelWorld : MonoBehaviour
         s.cars = cars;
         // Matches a car's length from z -5.2 to 5.2.
         s.carLen = 10.4f;
-        if (folk) s.UseTracks(course.VeksoeTracks()); else s.PlaceAtStation(0);
+        if (kunLand) s.UseTracks(course.VeksoeTracks()); else s.PlaceAtStation(0);
     }
 }
