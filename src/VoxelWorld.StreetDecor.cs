@@ -59,7 +59,7 @@ public partial class VoxelWorld : MonoBehaviour
         // Even-odd ray test: edges crossed to the +x side of (x, z) are counted, and an odd count
         // means inside. An edge is used only when it straddles z, so P[j].y - P[i].y is never zero
         // in the division.
-        System.Func<float, float, bool> Ib = (x, z) => {
+        System.Func<float, float, bool> Inside = (x, z) => {
             bool inside = false;
             for (int i = 0, j = P.Length - 1; i < P.Length; j = i++)
                 if (P[i].y > z != P[j].y > z && x < (P[j].x - P[i].x) * (z - P[i].y) / (P[j].y - P[i].y) + P[i].x) inside = !inside;
@@ -70,7 +70,7 @@ public partial class VoxelWorld : MonoBehaviour
         // is kept only when its centre (x+1, z+1) lies inside the polygon.
         for (float x = Mathf.Floor(x0 / 2f) * 2f; x < x1; x += 2f)
             for (float z = Mathf.Floor(z0 / 2f) * 2f; z < z1; z += 2f)
-                if (Ib(x + 1f, z + 1f))
+                if (Inside(x + 1f, z + 1f))
                 {
                     // Each tile takes the ground height at its own centre plus 0.10, so
                     // neighbouring tiles can differ in height on slopes.
@@ -80,7 +80,7 @@ public partial class VoxelWorld : MonoBehaviour
                     // tests need the polygon to reach 4 m beyond the tile centre on both sides in
                     // z. The inner loop runs exactly once per tile (2 < 2.5), giving one 0.12 m
                     // stripe on the tile's low-x edge, 0.01 above the paving.
-                    if (Mathf.Repeat(z, 12f) < 2f && Ib(x + 1f, z - 3f) && Ib(x + 1f, z + 5f))
+                    if (Mathf.Repeat(z, 12f) < 2f && Inside(x + 1f, z - 3f) && Inside(x + 1f, z + 5f))
                         for (float d = x; d < x + 2f; d += 2.5f)
                             QN(new Vector3(d, yy + 0.01f, z), new Vector3(d, yy + 0.01f, z + 2f), new Vector3(d + 0.12f, yy + 0.01f, z + 2f), new Vector3(d + 0.12f, yy + 0.01f, z), Vector3.up, sln);
                 }
@@ -253,52 +253,52 @@ public partial class VoxelWorld : MonoBehaviour
         }
         // Caféborde med stole og gæster
         System.Random rnd = new System.Random(77);
-        Color32 skaft = Col(0.92f, 0.92f, 0.9f, 1f), vase = Col(0.20f, 0.20f, 0.22f, 1f), huud = Col(0.86f, 0.7f, 0.58f, 1f), kjole = Col(0.18f, 0.2f, 0.26f, 1f);
-        Color32[] aere = {
+        Color32 skaft = Col(0.92f, 0.92f, 0.9f, 1f), stel = Col(0.20f, 0.20f, 0.22f, 1f), huud = Col(0.86f, 0.7f, 0.58f, 1f), kjole = Col(0.18f, 0.2f, 0.26f, 1f);
+        Color32[] toej = {
             Col(0.75f,0.20f,0.18f,1f), Col(0.20f,0.35f,0.65f,1f), Col(0.90f,0.86f,0.75f,1f), Col(0.25f,0.45f,0.30f,1f),
             Col(0.95f,0.80f,0.30f,1f), Col(0.55f,0.35f,0.55f,1f), Col(0.15f,0.15f,0.16f,1f) };
-        Color32[] blade = { Col(0.10f,0.42f,0.24f,1f), Col(0.10f,0.42f,0.24f,1f), Col(0.86f,0.80f,0.66f,1f), Col(0.12f,0.36f,0.22f,1f) };
+        Color32[] skaerme = { Col(0.10f,0.42f,0.24f,1f), Col(0.10f,0.42f,0.24f,1f), Col(0.86f,0.80f,0.66f,1f), Col(0.12f,0.36f,0.22f,1f) };
         // CafeBorde is read as triples of x, z and side, and a trailing partial triple is ignored.
         // Tables with side 1 use the disc height, the others road height plus 0.17. Side also
-        // indexes blade, so it must be 0–3. The fixed seed makes the guests repeat on every build.
+        // indexes skaerme, so it must be 0–3. The fixed seed makes the guests repeat on every build.
         for (int k = 0; k + 2 < CafeBorde.Length; k += 3)
         {
             float gx = CafeBorde[k], gz = CafeBorde[k + 1];
             int side = (int)CafeBorde[k + 2];
             float gy = side == 1 ? wy : course.RoadSurfaceY(gx, gz) + 0.17f;
-            Blok(new Vector3(gx - 0.05f, gy, gz - 0.05f), new Vector3(gx + 0.05f, gy + 0.72f, gz + 0.05f), vase);
+            Blok(new Vector3(gx - 0.05f, gy, gz - 0.05f), new Vector3(gx + 0.05f, gy + 0.72f, gz + 0.05f), stel);
             Blok(new Vector3(gx - 0.38f, gy + 0.72f, gz - 0.38f), new Vector3(gx + 0.38f, gy + 0.77f, gz + 0.38f), skaft);
             // k moves in steps of 3, so k % 2 == 0 holds for every second triple (k = 0, 6, 12…).
             // Tables with side 2 never get a parasol.
             if (side != 2 && k % 2 == 0)                                           // parasol ved hvert andet bord
             {
                 Blok(new Vector3(gx - 0.03f, gy + 0.77f, gz - 0.03f), new Vector3(gx + 0.03f, gy + 2.3f, gz + 0.03f), skaft);
-                Blok(new Vector3(gx - 1.3f, gy + 2.3f, gz - 1.3f), new Vector3(gx + 1.3f, gy + 2.45f, gz + 1.3f), blade[side]);
+                Blok(new Vector3(gx - 1.3f, gy + 2.3f, gz - 1.3f), new Vector3(gx + 1.3f, gy + 2.45f, gz + 1.3f), skaerme[side]);
             }
             for (int s = 0; s < 4; s++)
             {
                 // Four chairs sit 0.65 m to the right, left, front and back of the table centre.
                 Vector3 drt = s == 0 ? Vector3.right : s == 1 ? Vector3.left : s == 2 ? Vector3.forward : Vector3.back;
-                Vector3 src = new Vector3(gx, gy, gz) + drt * 0.65f;
-                Blok(src + new Vector3(-0.2f, 0, -0.2f), src + new Vector3(0.2f, 0.45f, 0.2f), vase);           // stolesæde
-                Vector3 rc = src + drt * 0.2f;
+                Vector3 seat = new Vector3(gx, gy, gz) + drt * 0.65f;
+                Blok(seat + new Vector3(-0.2f, 0, -0.2f), seat + new Vector3(0.2f, 0.45f, 0.2f), stel);           // stolesæde
+                Vector3 rc = seat + drt * 0.2f;
                 // The back rests 0.2 further out than the seat centre. Its ±0.03 change along drt
                 // is small against the ±0.2 box, so lo stays the minimum corner.
-                Blok(rc + new Vector3(-0.2f, 0.45f, -0.2f) + drt * -0.03f, rc + new Vector3(0.2f, 0.95f, 0.2f) + drt * 0.03f - new Vector3(drt.x, 0, drt.z) * 0f, vase); // ryglæn
+                Blok(rc + new Vector3(-0.2f, 0.45f, -0.2f) + drt * -0.03f, rc + new Vector3(0.2f, 0.95f, 0.2f) + drt * 0.03f - new Vector3(drt.x, 0, drt.z) * 0f, stel); // ryglæn
                 // Each guest consumes two rnd draws (this test and the colour), and an empty chair
                 // one, so changing table data shifts every later guest.
                 if (rnd.NextDouble() < 0.55)
                 {
-                    Vector3 d2 = src - drt * 0.35f;
+                    Vector3 d2 = seat - drt * 0.35f;
                     // The thigh box spans from the seat centre 0.35 toward the table. Min/Max keep
                     // the corners ordered when drt is negative.
-                    Blok(Vector3.Min(src, d2) + new Vector3(-0.17f, 0.45f, -0.17f), Vector3.Max(src, d2) + new Vector3(0.17f, 0.6f, 0.17f), kjole);
+                    Blok(Vector3.Min(seat, d2) + new Vector3(-0.17f, 0.45f, -0.17f), Vector3.Max(seat, d2) + new Vector3(0.17f, 0.6f, 0.17f), kjole);
                     Blok(d2 + new Vector3(-0.15f, 0, -0.15f), d2 + new Vector3(0.15f, 0.5f, 0.15f), kjole);
-                    Color32 blom = aere[rnd.Next(aere.Length)];
+                    Color32 bluse = toej[rnd.Next(toej.Length)];
                     // The torso runs from 0.6 to 1.25 above the table base and the head from 1.25
                     // to 1.5, both shifted 0.05 outward from the seat.
-                    Blok(src + new Vector3(-0.2f, 0.6f, -0.2f) + drt * 0.05f, src + new Vector3(0.2f, 1.25f, 0.2f) + drt * 0.05f, blom);
-                    Blok(src + new Vector3(-0.12f, 1.25f, -0.12f) + drt * 0.05f, src + new Vector3(0.12f, 1.5f, 0.12f) + drt * 0.05f, huud);
+                    Blok(seat + new Vector3(-0.2f, 0.6f, -0.2f) + drt * 0.05f, seat + new Vector3(0.2f, 1.25f, 0.2f) + drt * 0.05f, bluse);
+                    Blok(seat + new Vector3(-0.12f, 1.25f, -0.12f) + drt * 0.05f, seat + new Vector3(0.12f, 1.5f, 0.12f) + drt * 0.05f, huud);
                 }
             }
         }
@@ -323,7 +323,7 @@ public partial class VoxelWorld : MonoBehaviour
         Spawn(MakeMesh("KirkegaardMure"), Vector3.zero, Quaternion.identity, parent, "KirkegaardMure", true);
         V.Clear(); Cc.Clear(); I.Clear();
         // Gravsten på kirkegården, samlet i meshes på højst ca. 12000 flader
-        int ti = 0, fil = 0;
+        int ti = 0, flader = 0;
         Color32[] palet = { Col(0.62f, 0.62f, 0.6f, 1f), Col(0.78f, 0.77f, 0.74f, 1f), Col(0.30f, 0.30f, 0.32f, 1f), Col(0.52f, 0.48f, 0.44f, 1f) };
         for (float z = -620f; z < -15f; z += 2.6f)        // 2,6 m i z-retningen, 1,4 m i x-retningen
             for (float x = -1175f; x < -410f; x += 1.4f)
@@ -347,12 +347,12 @@ public partial class VoxelWorld : MonoBehaviour
                     // Five faces are counted per stone. When the count passes 12000, the current
                     // batch is spawned with index ti and the lists are cleared; for example, stone
                     // 2401 brings it to 12005 and triggers Gravsten0.
-                    fil += 5;
-                    if (fil > 12000) { Spawn(MakeMesh("Gravsten" + ti), Vector3.zero, Quaternion.identity, parent, "Gravsten" + ti, true); ti++; fil = 0; V.Clear(); Cc.Clear(); I.Clear(); }
+                    flader += 5;
+                    if (flader > 12000) { Spawn(MakeMesh("Gravsten" + ti), Vector3.zero, Quaternion.identity, parent, "Gravsten" + ti, true); ti++; flader = 0; V.Clear(); Cc.Clear(); I.Clear(); }
                 }
         // Any remainder becomes the last numbered mesh. If the final batch was just flushed, no
         // empty mesh is made.
-        if (fil > 0) Spawn(MakeMesh("Gravsten" + ti), Vector3.zero, Quaternion.identity, parent, "Gravsten" + ti, true);
+        if (flader > 0) Spawn(MakeMesh("Gravsten" + ti), Vector3.zero, Quaternion.identity, parent, "Gravsten" + ti, true);
         V.Clear(); Cc.Clear(); I.Clear();
     }
 }
