@@ -11,41 +11,41 @@ public partial class VoxelWorld : MonoBehaviour {
         float s = 0f, next = 0f;
         for (int k = 0; k < P.Length - 1; k++) {
             Vector2 a = P[k], b = P[k + 1];
-            float L = Vector2.Distance(a, b);
-            if (L < 0.01f) continue;
-            Vector2 t = (b - a) / L;
+            float len = Vector2.Distance(a, b);
+            if (len < 0.01f) continue;
+            Vector2 t = (b - a) / len;
             Vector3 right = new Vector3(-t.y, 0, t.x);
             Vector3 fwd = new Vector3(t.x, 0, t.y);
-            for (float w = 0f; w < L - 0.001f; w += 0.12f) {
-                float u1 = Mathf.Min(w + 0.12f, L);
+            for (float w = 0f; w < len - 0.001f; w += 0.12f) {
+                float u1 = Mathf.Min(w + 0.12f, len);
                 Vector2 pa = a + t * w, pb = a + t * u1;
                 float y1 = GroundAt(pa.x, pa.y) - 0.15f + baseY, y2 = GroundAt(pb.x, pb.y) - 0.15f + baseY;
-                Vector3 A = new Vector3(pa.x, 0, pa.y), Bx = new Vector3(pb.x, 0, pb.y);
-                bool post_ = s + w >= next;
-                if (post_) next += 2f;
-                float th = post_ ? 0.09f : 0.022f, top = post_ ? h + 0.12f : h - 0.05f;
-                Color32 cc = post_ ? post : mesh;
-                Vector3 o = right * (post_ ? 0.045f : 0.011f);
+                Vector3 A = new Vector3(pa.x, 0, pa.y), B = new Vector3(pb.x, 0, pb.y);
+                bool stolpe = s + w >= next;
+                if (stolpe) next += 2f;
+                float th = stolpe ? 0.09f : 0.022f, top = stolpe ? h + 0.12f : h - 0.05f;
+                Color32 cc = stolpe ? post : mesh;
+                Vector3 o = right * (stolpe ? 0.045f : 0.011f);
                 QN(new Vector3(A.x, y1, A.z) - o, new Vector3(A.x, y1 + top, A.z) - o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) - o, new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th) - o, -right, cc);
                 QN(new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th) + o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) + o, new Vector3(A.x, y1 + top, A.z) + o, new Vector3(A.x, y1, A.z) + o, right, cc);
                 QN(new Vector3(A.x, y1, A.z) + o, new Vector3(A.x, y1 + top, A.z) + o, new Vector3(A.x, y1 + top, A.z) - o, new Vector3(A.x, y1, A.z) - o, -fwd, cc);
                 QN(new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th) - o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) - o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) + o, new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th) + o, fwd, cc);
-                if (post_) QN(new Vector3(A.x, y1 + top, A.z) - o, new Vector3(A.x, y1 + top, A.z) + o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) + o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) - o, Vector3.up, cc);
+                if (stolpe) QN(new Vector3(A.x, y1 + top, A.z) - o, new Vector3(A.x, y1 + top, A.z) + o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) + o, new Vector3(A.x + fwd.x * th, y1 + top, A.z + fwd.z * th) - o, Vector3.up, cc);
                 float[] rails = { 0.10f, h - 0.16f };
                 for (int j = 0; j < 2; j++) {
-                    Vector3 A2 = new Vector3(A.x, y1 + rails[j], A.z), B2 = new Vector3(Bx.x, y2 + rails[j], Bx.z);
+                    Vector3 A2 = new Vector3(A.x, y1 + rails[j], A.z), B2 = new Vector3(B.x, y2 + rails[j], B.z);
                     Vector3 u = Vector3.up * 0.06f, x = right * 0.025f;
                     QN(A2 - x, A2 - x + u, B2 - x + u, B2 - x, -right, post);
                     QN(B2 + x, B2 + x + u, A2 + x + u, A2 + x, right, post);
                     QN(A2 - x + u, A2 + x + u, B2 + x + u, B2 - x + u, Vector3.up, post);
                 }
             }
-            s += L;
+            s += len;
         }
     }
     private void BuildRoskildevejNord(Transform parent) {
         L = course.TotalLength; V.Clear(); Cc.Clear(); I.Clear();
-        Vector2[] gelan = {
+        Vector2[] plankevaerk = {
             new Vector2(340.43f,-417.97f), new Vector2(339.66f,-422.06f), new Vector2(331.90f,-466.60f),
             new Vector2(331.20f,-468.90f), new Vector2(329.81f,-470.15f), new Vector2(327.78f,-471.12f),
             new Vector2(306.01f,-468.27f), new Vector2(299.43f,-467.40f), new Vector2(291.20f,-466.24f),
@@ -53,14 +53,14 @@ public partial class VoxelWorld : MonoBehaviour {
         Color32 planke = Col(0.22f, 0.23f, 0.24f, 1);
         Color32 kant = Col(0.15f, 0.15f, 0.16f, 1);
         float s = 0f;
-        for (int k = 0; k + 1 < gelan.Length; k++) {
-            Vector2 a = gelan[k], b = gelan[k + 1];
-            float L = Vector2.Distance(a, b);
-            if (L < 0.01f) continue;
-            Vector2 t = (b - a) / L;
+        for (int k = 0; k + 1 < plankevaerk.Length; k++) {
+            Vector2 a = plankevaerk[k], b = plankevaerk[k + 1];
+            float len = Vector2.Distance(a, b);
+            if (len < 0.01f) continue;
+            Vector2 t = (b - a) / len;
             Vector3 right = new Vector3(-t.y, 0, t.x);
-            for (float w = 0f; w < L - 0.01f; w += 0.5f) {
-                float u1 = Mathf.Min(w + 0.5f, L);
+            for (float w = 0f; w < len - 0.01f; w += 0.5f) {
+                float u1 = Mathf.Min(w + 0.5f, len);
                 Vector2 pa = a + t * w, pb = a + t * u1;
                 float y1 = GroundAt(pa.x, pa.y) - 0.30f, y2 = GroundAt(pb.x, pb.y) - 0.30f;
                 Vector3 A = new Vector3(pa.x, 0, pa.y), B = new Vector3(pb.x, 0, pb.y);
@@ -83,7 +83,7 @@ public partial class VoxelWorld : MonoBehaviour {
                     QN(new Vector3(R1.x, y1, R1.z), new Vector3(R1.x, y1 + hk + 0.05f, R1.z), new Vector3(R1.x + g.x, y1 + hk + 0.05f, R1.z + g.z), new Vector3(R1.x + g.x, y1, R1.z + g.z), right, kant);
                 }
             }
-            s += L;
+            s += len;
         }
         Spawn(MakeMesh("KroegersPlankevaerk"), Vector3.zero, Quaternion.identity, parent, "KroegersPlankevaerk", true);
         V.Clear(); Cc.Clear(); I.Clear();
@@ -96,11 +96,11 @@ public partial class VoxelWorld : MonoBehaviour {
         s = 0f;
         for (int k = 0; k + 1 < kb.Length; k++) {
             Vector2 a = kb[k], b = kb[k + 1];
-            float L = Vector2.Distance(a, b);
-            Vector2 t = (b - a) / L;
+            float len = Vector2.Distance(a, b);
+            Vector2 t = (b - a) / len;
             Vector3 right = new Vector3(-t.y, 0, t.x);
             Vector3 fwd = new Vector3(t.x, 0, t.y);
-            for (float w = 0f; w < L - 0.01f; w += 0.25f) {
+            for (float w = 0f; w < len - 0.01f; w += 0.25f) {
                 Vector2 pa = a + t * w;
                 float y1 = GroundAt(pa.x, pa.y) - 0.10f;
                 Vector3 A = new Vector3(pa.x, 0, pa.y);
@@ -109,7 +109,7 @@ public partial class VoxelWorld : MonoBehaviour {
                 Color32 cc = stolpe ? groen : traad;
                 QN(new Vector3(A.x, y1, A.z), new Vector3(A.x, y1 + 3f, A.z), new Vector3(A.x + fwd.x * th, y1 + 3f, A.z + fwd.z * th), new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th), -right, cc);
                 QN(new Vector3(A.x + fwd.x * th, y1, A.z + fwd.z * th) + right * 0.02f, new Vector3(A.x + fwd.x * th, y1 + 3f, A.z + fwd.z * th) + right * 0.02f, new Vector3(A.x, y1 + 3f, A.z) + right * 0.02f, new Vector3(A.x, y1, A.z) + right * 0.02f, right, cc);
-                float u1 = Mathf.Min(w + 0.25f, L);
+                float u1 = Mathf.Min(w + 0.25f, len);
                 Vector2 pb = a + t * u1;
                 float y2 = GroundAt(pb.x, pb.y) - 0.10f;
                 Vector3 B = new Vector3(pb.x, 0, pb.y);
@@ -125,7 +125,7 @@ public partial class VoxelWorld : MonoBehaviour {
                             QN(new Vector3(Ab.x, y1 + ty, Ab.z) - right * 0.005f, new Vector3(Ab.x, y1 + ty + 0.12f, Ab.z) - right * 0.005f, new Vector3(Bb.x, y2 + ty + 0.12f, Bb.z) - right * 0.005f, new Vector3(Bb.x, y2 + ty, Bb.z) - right * 0.005f, -right, hvid);
                 }
             }
-            s += L;
+            s += len;
         }
         Spawn(MakeMesh("KBTraadhegn"), Vector3.zero, Quaternion.identity, parent, "KBTraadhegn", true);
         V.Clear(); Cc.Clear(); I.Clear();
@@ -157,14 +157,14 @@ public partial class VoxelWorld : MonoBehaviour {
     /// <summary>Fa Kirkegaard: mur mod kirkegården og en promenade mellem muren og banen.</summary>
     private void BuildFaKirkegaard(Transform parent) {
         L = course.TotalLength; V.Clear(); Cc.Clear(); I.Clear();
-        Func<float, float> sxOf = x => -75f - 0.17362f * (x - 458.83f);
-        BrickWallPoly(new[] { new Vector2(624f, sxOf(624f)), new Vector2(462f, sxOf(462f)) },
+        Func<float, float> murZ = x => -75f - 0.17362f * (x - 458.83f);
+        BrickWallPoly(new[] { new Vector2(624f, murZ(624f)), new Vector2(462f, murZ(462f)) },
             0f, 2.2f, false, 0.84f, 0.68f, 0.61f, Col(0.62f, 0.52f, 0.48f, 1f), false);
         Spawn(MakeMesh("FaKirkegaardMur"), Vector3.zero, Quaternion.identity, parent, "FaKirkegaardMur", true);
         V.Clear(); Cc.Clear(); I.Clear();
         // Promenade mellem muren og banen
         float cA, cB;
-        if (!Road(624f, sxOf(624f) + 15f, out _, out cA) || !Road(462f, sxOf(462f) + 15f, out _, out cB)) return;
+        if (!Road(624f, murZ(624f) + 15f, out _, out cA) || !Road(462f, murZ(462f) + 15f, out _, out cB)) return;
         if (cB < cA) { var tt = cA; cA = cB; cB = tt; }
         Func<float, Vector3> Pt = s => course.GetPosition(Mathf.Repeat(s, L));
         Func<float, Vector3> R = s => {
@@ -179,8 +179,8 @@ public partial class VoxelWorld : MonoBehaviour {
             Vector3 p0 = Pt(s), p1 = Pt(s1);
             Vector3 A = p0 + r0 * (course.PavedExtent(Mathf.Repeat(s, L), 1) - 0.05f), B = p1 + r1 * (course.PavedExtent(Mathf.Repeat(s1, L), 1) - 0.05f);
             // Afstand langs sideretningen til murens linje
-            float off = (sxOf(p0.x) - p0.z) / (r0.z + 0.17362f * r0.x);
-            float off1 = (sxOf(p1.x) - p1.z) / (r1.z + 0.17362f * r1.x);
+            float off = (murZ(p0.x) - p0.z) / (r0.z + 0.17362f * r0.x);
+            float off1 = (murZ(p1.x) - p1.z) / (r1.z + 0.17362f * r1.x);
             Vector3 A2 = p0 + r0 * (off - 0.02f), B2 = p1 + r1 * (off1 - 0.02f);
             if (off < course.PavedExtent(Mathf.Repeat(s, L), 1) + 0.2f) continue;
             float y0 = course.RoadSurfaceY(A.x, A.z) + 0.11f, y1 = course.RoadSurfaceY(B.x, B.z) + 0.11f;
@@ -197,7 +197,7 @@ public partial class VoxelWorld : MonoBehaviour {
     private void BuildPileAlle(Transform parent) {
         L = course.TotalLength;
         if (!Road(410f, -49f, out _, out float s0)) return;
-        Road(412f, -103f, out _, out float sxk);
+        Road(412f, -103f, out _, out float sLaage);
         Func<float, Vector3> Pt = s => course.GetPosition(Mathf.Repeat(s, L));
         Func<float, Vector3> R = s => {
             Vector3 d = Pt(s + 1f) - Pt(s - 1f);
@@ -205,19 +205,19 @@ public partial class VoxelWorld : MonoBehaviour {
             d.Normalize();
             return new Vector3(-d.z, 0, d.x);
         };
-        Road(409f, -119.5f, out _, out float ss1);
-        if (ss1 < s0 + 20f) ss1 = s0 + 60f;
+        Road(409f, -119.5f, out _, out float sSlut);
+        if (sSlut < s0 + 20f) sSlut = s0 + 60f;
         V.Clear(); Cc.Clear(); I.Clear();
         Color32 stone = Col(0.95f, 0.95f, 0.93f, 1f);
-        for (float s = s0 + 12f; s < ss1 - 0.6f; s += 0.5f) {
-            if (Mathf.Abs(s - sxk) < 2.6f || Mathf.Abs(s + 0.5f - sxk) < 2.6f) continue; // låge
+        for (float s = s0 + 12f; s < sSlut - 0.6f; s += 0.5f) {
+            if (Mathf.Abs(s - sLaage) < 2.6f || Mathf.Abs(s + 0.5f - sLaage) < 2.6f) continue; // låge
             Vector3 r0 = R(s), r1 = R(s + 0.5f);
             float o0 = course.PavedExtent(Mathf.Repeat(s, L), 1) + 0.25f, o1 = course.PavedExtent(Mathf.Repeat(s + 0.5f, L), 1) + 0.25f;
             Vector3 A = Pt(s) + r0 * o0, B = Pt(s + 0.5f) + r1 * o1;
             float y0 = course.RoadSurfaceY(A.x, A.z) + 0.10f, y1 = course.RoadSurfaceY(B.x, B.z) + 0.10f;
             Vector3 A2 = A + r0 * 0.45f, B2 = B + r1 * 0.45f;
-			float hue = 0.92f + 0.12f * Hash((int)(s * 2f), 1, 5);
-            Color32 c = Col(0.88f, 0.60f, 0.50f, hue), dark = Col(0.70f, 0.48f, 0.40f, 1f);
+			float shade = 0.92f + 0.12f * Hash((int)(s * 2f), 1, 5);
+            Color32 c = Col(0.88f, 0.60f, 0.50f, shade), dark = Col(0.70f, 0.48f, 0.40f, 1f);
             Q(new Vector3(A.x, y0 - 0.4f, A.z), new Vector3(A.x, y0 + 1.75f, A.z), new Vector3(B.x, y1 + 1.75f, B.z), new Vector3(B.x, y1 - 0.4f, B.z), c);
             Q(new Vector3(B2.x, y1 - 0.4f, B2.z), new Vector3(B2.x, y1 + 1.75f, B2.z), new Vector3(A2.x, y0 + 1.75f, A2.z), new Vector3(A2.x, y0 - 0.4f, A2.z), c);
             Q(new Vector3(A.x, y0 - 0.4f, A.z) - r0 * 0.02f, new Vector3(A.x, y0 + 0.15f, A.z) - r0 * 0.02f, new Vector3(B.x, y1 + 0.15f, B.z) - r1 * 0.02f, new Vector3(B.x, y1 - 0.4f, B.z) - r1 * 0.02f, dark);
@@ -235,7 +235,7 @@ public partial class VoxelWorld : MonoBehaviour {
         // Lygter på hver side af lågen
         Mesh lamp = VolMesh(GateLampVol(), "KirkeLaageLygte");
         foreach (float dl in new[] { -2.6f, 2.6f }) {
-            float sl = sxk + dl;
+            float sl = sLaage + dl;
             Vector3 lp = Pt(sl) + R(sl) * (course.PavedExtent(Mathf.Repeat(sl, L), 1) + 0.6f);
             Spawn(lamp, new Vector3(lp.x, course.RoadSurfaceY(lp.x, lp.z) + 0.10f - 1f, lp.z), Quaternion.identity, parent, "KirkeLaageLygte", true);
         }
