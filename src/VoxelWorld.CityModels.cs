@@ -44,7 +44,7 @@ public partial class VoxelWorld : MonoBehaviour
         }
         V.Clear(); Cc.Clear(); I.Clear();
         // pladen deles i felter på omkring en meter, hver med sin nuance
-        Func<float, float, Vector3> cut = (float a, float b) =>
+        Func<float, float, Vector3> toWorld = (float a, float b) =>
         {
             Vector2 p = c + exz * a + ezz * b;
             return new Vector3(p.x, y, p.y);
@@ -63,11 +63,11 @@ public partial class VoxelWorld : MonoBehaviour
                 // w scales the base grey per cell from Hash(ix, jz, 61), so neighbouring tiles
                 // differ slightly in shade.
                 float w = 0.92f + 0.10f * Hash(ix, jz, 61);
-                Vector3 mid = cut(0.5f * (x0 + x1), 0.5f * (z0 + z1));
+                Vector3 mid = toWorld(0.5f * (x0 + x1), 0.5f * (z0 + z1));
                 // The test uses the cell centre, so a cell that is only partly over the deck is
                 // kept or dropped as a whole.
                 if (course.LandArmPaved(mid.x, mid.z, 2.6f)) continue;
-                QN(cut(x0, z0), cut(x0, z1), cut(x1, z1), cut(x1, z0),
+                QN(toWorld(x0, z0), toWorld(x0, z1), toWorld(x1, z1), toWorld(x1, z0),
                     Vector3.up, Col(0.66f * w, 0.65f * w, 0.62f * w, 1));
             }
         // soklen følger pladens rand og går 1,4 m ned under terrænet
@@ -88,7 +88,7 @@ public partial class VoxelWorld : MonoBehaviour
             {
                 Vector2 q0 = Vector2.Lerp(p0, p1, (float)st / steps);
                 Vector2 q1 = Vector2.Lerp(p0, p1, (float)(st + 1) / steps);
-                Vector3 t0 = cut(q0.x, q0.y), t1 = cut(q1.x, q1.y);
+                Vector3 t0 = toWorld(q0.x, q0.y), t1 = toWorld(q1.x, q1.y);
                 Vector3 midL = 0.5f * (t0 + t1);
                 if (course.LandArmPaved(midL.x, midL.z, 2.6f)) continue;
                 // The bottom is 1.4 m below the lower of ground and plate height, so the wall
@@ -525,11 +525,11 @@ public partial class VoxelWorld : MonoBehaviour
     {
         // A roadY below −1e8 means there is no road, and H is left unchanged.
         if (roadY < -1e8f) return;
-        // lift is the number of colVs steps that fit below 1 m under the road. With roadY = 10 and
-        // colVs = 0.5, lift = 18. H is only ever lowered, never raised.
-        int lift = Mathf.FloorToInt((roadY - 1f) / colVs);
+        // maxH is the number of colVs steps that fit below 1 m under the road. With roadY = 10 and
+        // colVs = 0.5, maxH = 18. H is only ever lowered, never raised.
+        int maxH = Mathf.FloorToInt((roadY - 1f) / colVs);
         // søjlen når højst op til 1 m under vejfladen
-        if (H > lift) H = lift;
+        if (H > maxH) H = maxH;
     }
 
     /// <summary>Højden for en landmodels pivot: laveste terræn af ni punkter over grundplanen (hjørner,
