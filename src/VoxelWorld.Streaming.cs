@@ -334,15 +334,15 @@ public partial class VoxelWorld : MonoBehaviour
     void SplitFar(MeshRenderer mr, MeshFilter mf)
     {
         var m = mf.sharedMesh;
-        var w2l = mr.transform.localToWorldMatrix;
+        var l2w = mr.transform.localToWorldMatrix;
         // Normals, UVs and colours are copied only when their arrays match the vertex count.
         // Otherwise they are left out, and normals are recalculated later.
         var src = m.vertices; var nml = m.normals; var uv = m.uv; var col = m.colors32;
-        bool HasN = nml != null && nml.Length == src.Length, HasUV = uv != null && uv.Length == src.Length, CCol = col != null && col.Length == src.Length;
+        bool HasN = nml != null && nml.Length == src.Length, HasUV = uv != null && uv.Length == src.Length, HasCol = col != null && col.Length == src.Length;
         var wv = new Vector3[src.Length];
         // Vertices are baked into world space, so the pieces carry the source transform in their
         // geometry.
-        for (int i = 0; i < src.Length; i++) wv[i] = w2l.MultiplyPoint3x4(src[i]);
+        for (int i = 0; i < src.Length; i++) wv[i] = l2w.MultiplyPoint3x4(src[i]);
         int subs = m.subMeshCount;
         var cells = new Dictionary<long, (Dictionary<int, int> idxMap, List<Vector3> v, List<Vector3> n, List<Vector2> u, List<Color32> c, List<int>[] tris)>();
         var tv = new int[3];
@@ -364,7 +364,7 @@ public partial class VoxelWorld : MonoBehaviour
                     int o = tv[q];
                     // idxMap renumbers source vertices within each cell. A vertex shared by
                     // triangles in two cells is copied into both pieces.
-                    if (!d.idxMap.TryGetValue(o, out var id)) { id = d.v.Count; d.idxMap[o] = id; d.v.Add(wv[o]); if (HasN) d.n.Add(w2l.MultiplyVector(nml[o]).normalized); if (HasUV) d.u.Add(uv[o]); if (CCol) d.c.Add(col[o]); }
+                    if (!d.idxMap.TryGetValue(o, out var id)) { id = d.v.Count; d.idxMap[o] = id; d.v.Add(wv[o]); if (HasN) d.n.Add(l2w.MultiplyVector(nml[o]).normalized); if (HasUV) d.u.Add(uv[o]); if (HasCol) d.c.Add(col[o]); }
                     d.tris[s].Add(id);
                 }
             }
@@ -378,7 +378,7 @@ public partial class VoxelWorld : MonoBehaviour
             if (d.v.Count > 65000) nm.indexFormat = IndexFormat.UInt32;
             nm.SetVertices(d.v);
             if (HasUV) nm.SetUVs(0, d.u);
-            if (CCol) nm.SetColors(d.c);
+            if (HasCol) nm.SetColors(d.c);
             nm.subMeshCount = subs;
             for (int s = 0; s < subs; s++) nm.SetTriangles(d.tris[s], s);
             if (HasN) nm.SetNormals(d.n); else nm.RecalculateNormals();
