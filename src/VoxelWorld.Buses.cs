@@ -32,10 +32,10 @@ public partial class VoxelWorld
         }
         Color32 cBody = Col(0.98f, 0.70f, 0.08f, 1f);     // indisk gul
         Color32 cWin = Col(0.05f, 0.06f, 0.08f, 1f);      // tonet glas
-        Color32 cSand = Col(0.18f, 0.55f, 0.25f, 1f);
-        Color32 cSand2 = Col(0.45f, 0.46f, 0.47f, 1f);
-        Color32 cSand3 = Col(1f, 0.97f, 0.88f, 1f);
-        Color32 cL1 = Col(1f, 0.55f, 0.10f, 1f);          // orange
+        Color32 cGreen = Col(0.18f, 0.55f, 0.25f, 1f);
+        Color32 cHub = Col(0.45f, 0.46f, 0.47f, 1f);
+        Color32 cLamp = Col(1f, 0.97f, 0.88f, 1f);
+        Color32 cOrange = Col(1f, 0.55f, 0.10f, 1f);          // orange
         Color32 cTyre = Col(0.10f, 0.10f, 0.11f, 1f);
 
         V.Clear(); Cc.Clear(); I.Clear();
@@ -51,7 +51,7 @@ public partial class VoxelWorld
                 // body side at x = ±1.27, so their outer face is at ±1.44.
                 Box(s * 1.27f - 0.17f, s * 1.27f + 0.17f, 0f, 1f, az - 0.5f, az + 0.5f, cTyre);
                 // A 0.02 m hub disc placed on that outer tyre face at ±1.44.
-                Box(s * 1.44f - 0.01f, s * 1.44f + 0.01f, 0.3f, 0.7f, az - 0.2f, az + 0.2f, cSand2);
+                Box(s * 1.44f - 0.01f, s * 1.44f + 0.01f, 0.3f, 0.7f, az - 0.2f, az + 0.2f, cHub);
             }
         // Adds a 0.02 m slab just outside the side of the body given by s.
         void Panel(float s, float ya, float yb, float za, float zb, Color32 c)
@@ -65,16 +65,16 @@ public partial class VoxelWorld
         // window strip.
         Panel(1f, 1.45f, 2.80f, -5.6f, -0.9f, cWin);
         Panel(1f, 1.45f, 2.80f, 0.9f, 1.4f, cWin);
-        Panel(1f, 0.45f, 2.85f, 1.45f, 3.75f, cSand);
+        Panel(1f, 0.45f, 2.85f, 1.45f, 3.75f, cGreen);
         Panel(1f, 0.45f, 2.85f, 4.45f, 5.6f, cWin);
         Panel(1f, 0.45f, 2.85f, -0.8f, 0.8f, cWin);
         Panel(1f, 2f, 2.80f, 3.80f, 4.40f, cWin);
         // Frontrude og orange skilt
         Box(-1.19f, 1.19f, 1.05f, 2.75f, 6f, 6.03f, cWin);
         Box(-1.12f, 1.12f, 2.78f, 3.00f, 6f, 6.03f, cWin);
-        Box(-1.02f, -0.30f, 2.82f, 2.96f, 6.03f, 6.04f, cL1);
+        Box(-1.02f, -0.30f, 2.82f, 2.96f, 6.03f, 6.04f, cOrange);
         foreach (float x in new[] { -0.95f, 0.95f })
-            Box(x - 0.2f, x + 0.2f, 0.6f, 0.75f, 6f, 6.04f, cSand3);
+            Box(x - 0.2f, x + 0.2f, 0.6f, 0.75f, 6f, 6.04f, cLamp);
         // Two small boxes that stick out from the sides near the front, from ±1.27 to ±1.62.
         Box(-1.62f, -1.27f, 2.1f, 2.6f, 5.8f, 5.9f, cWin);
         Box(1.27f, 1.62f, 2.1f, 2.6f, 5.8f, 5.9f, cWin);
@@ -192,17 +192,17 @@ public partial class VoxelWorld
         // Hal-bygningerne: flade tage med tagkant
         V.Clear(); Cc.Clear(); I.Clear();
         float[] gkl = GklData.Heller;
-        int go = 0;
-        // Each record in GklData.Heller is [count, baseY, x0, z0, x1, z1, ...], and go moves past
+        int ofs = 0;
+        // Each record in GklData.Heller is [count, baseY, x0, z0, x1, z1, ...], and ofs moves past
         // 2 + 2*count values for each record.
-        while (go + 1 < gkl.Length)
+        while (ofs + 1 < gkl.Length)
         {
-            int np = (int)gkl[go];
-            float baseY = gkl[go + 1];
+            int np = (int)gkl[ofs];
+            float baseY = gkl[ofs + 1];
             var pr = new List<Vector2>();
             for (int k = 0; k < np; k++)
-                pr.Add(new Vector2(gkl[go + 2 + 2 * k], gkl[go + 3 + 2 * k]));
-            go += 2 + 2 * np;
+                pr.Add(new Vector2(gkl[ofs + 2 + 2 * k], gkl[ofs + 3 + 2 * k]));
+            ofs += 2 + 2 * np;
             // Reverses the outline when its signed area is negative, so every outline reaches
             // RoofCap and the edge normals with the same winding.
             if (SignedArea(pr) < 0f)
