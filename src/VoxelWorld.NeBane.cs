@@ -20,9 +20,9 @@ public partial class VoxelWorld
         Color32 stone = Col(0.47f, 0.45f, 0.42f, 1f);
         Color32 stoneShaded = Col(0.40f, 0.38f, 0.35f, 1f);
         Color32 stoneDark = Col(0.36f, 0.33f, 0.30f, 1f);
-        Color32 wing = Col(0.42f, 0.40f, 0.38f, 1f);
-        Color32 impact = Col(0.66f, 0.66f, 0.63f, 1f);
-        Color32 railSteel = Col(0.55f, 0.55f, 0.52f, 1f);
+        Color32 rail = Col(0.42f, 0.40f, 0.38f, 1f);
+        Color32 concrete = Col(0.66f, 0.66f, 0.63f, 1f);
+        Color32 deckUnder = Col(0.55f, 0.55f, 0.52f, 1f);
         Color32 railShadow = Col(0.20f, 0.20f, 0.21f, 1f);
         Color32 railCap = Col(0.70f, 0.68f, 0.64f, 1f);
         Color32 soeBeton = Col(0.45f, 0.48f, 0.50f, 1f);
@@ -89,9 +89,9 @@ public partial class VoxelWorld
                     // Rails sit 0.72 m either side of the centreline. Each rail is a 0.07 m wide
                     // top face with two 0.16 m deep side faces and no bottom.
                     Vector3 ra = p0 + perp * s, rb = p1 + perp * s;
-                    QN(ra - perp * 0.035f, ra + perp * 0.035f, rb + perp * 0.035f, rb - perp * 0.035f, Vector3.up, wing);
-                    QN(ra + perp * 0.035f, ra + perp * 0.035f - Vector3.up * 0.16f, rb + perp * 0.035f - Vector3.up * 0.16f, rb + perp * 0.035f, perp, wing);
-                    QN(ra - perp * 0.035f, ra - perp * 0.035f - Vector3.up * 0.16f, rb - perp * 0.035f - Vector3.up * 0.16f, rb - perp * 0.035f, -perp, wing);
+                    QN(ra - perp * 0.035f, ra + perp * 0.035f, rb + perp * 0.035f, rb - perp * 0.035f, Vector3.up, rail);
+                    QN(ra + perp * 0.035f, ra + perp * 0.035f - Vector3.up * 0.16f, rb + perp * 0.035f - Vector3.up * 0.16f, rb + perp * 0.035f, perp, rail);
+                    QN(ra - perp * 0.035f, ra - perp * 0.035f - Vector3.up * 0.16f, rb - perp * 0.035f - Vector3.up * 0.16f, rb - perp * 0.035f, -perp, rail);
                 }
                 // Kontaktledningen 5,6 m over sporet, og sviller hver 0,65 m.
                 quads(p0 + Vector3.up * 5.60f, p0 + Vector3.up * 5.66f, p1 + Vector3.up * 5.66f, p1 + Vector3.up * 5.60f, perp, railShadow);
@@ -159,22 +159,22 @@ public partial class VoxelWorld
             alongHorizontal.Normalize();
             Vector3 left = new Vector3(-alongHorizontal.z, 0f, alongHorizontal.x);
 
-            float ground;
-            float endY;
+            float surf0;
+            float y0;
             // The height at each end of a section comes from course.LandArmSurface when it returns
-            // true; otherwise natural ground is used. The value read into leftEdge is just that
+            // true; otherwise natural ground is used. The value read into surf1 is just that
             // surface height at next.
-            if (course.LandArmSurface(pos.x, pos.z, out ground))
-                endY = ground;
+            if (course.LandArmSurface(pos.x, pos.z, out surf0))
+                y0 = surf0;
             else
-                endY = natY(pos.x, pos.z);
+                y0 = natY(pos.x, pos.z);
 
-            float leftEdge;
-            float rightEdge;
-            if (course.LandArmSurface(next.x, next.z, out leftEdge))
-                rightEdge = leftEdge;
+            float surf1;
+            float y1;
+            if (course.LandArmSurface(next.x, next.z, out surf1))
+                y1 = surf1;
             else
-                rightEdge = natY(next.x, next.z);
+                y1 = natY(next.x, next.z);
 
             float left1 = bro[4 * i + 2];
             float right1 = bro[4 * i + 3];
@@ -185,32 +185,32 @@ public partial class VoxelWorld
             Vector3 rightGround = pos - left * right1;
             Vector3 leftGround2 = next + left * left2;
             Vector3 rightGround2 = next - left * right2;
-            Vector3 alongThickness = Vector3.up * 1.10f;
+            Vector3 deckDepth = Vector3.up * 1.10f;
 
             // The deck underside lies 1.10 m below the surface heights, faces down, and follows
-            // the slope from endY to rightEdge.
+            // the slope from y0 to y1.
             QN(
-                new Vector3(leftGround.x, endY, leftGround.z) - alongThickness,
-                new Vector3(rightGround.x, endY, rightGround.z) - alongThickness,
-                new Vector3(rightGround2.x, rightEdge, rightGround2.z) - alongThickness,
-                new Vector3(leftGround2.x, rightEdge, leftGround2.z) - alongThickness,
-                Vector3.down, railSteel);
+                new Vector3(leftGround.x, y0, leftGround.z) - deckDepth,
+                new Vector3(rightGround.x, y0, rightGround.z) - deckDepth,
+                new Vector3(rightGround2.x, y1, rightGround2.z) - deckDepth,
+                new Vector3(leftGround2.x, y1, leftGround2.z) - deckDepth,
+                Vector3.down, deckUnder);
 
             foreach (int side in new[] { 1, -1 })
             {
                 Vector3 edge = side > 0 ? leftGround : rightGround;
                 Vector3 edge2 = side > 0 ? leftGround2 : rightGround2;
                 Vector3 wingDir = left * side;
-                edge.y = endY;
-                edge2.y = rightEdge;
+                edge.y = y0;
+                edge2.y = y1;
 
                 // The outer wall runs from 1.10 m below the surface to 0.12 m above it, facing
                 // outward (wingDir).
-                QN(edge - alongThickness,
+                QN(edge - deckDepth,
                     edge + Vector3.up * 0.12f,
                     edge2 + Vector3.up * 0.12f,
-                    edge2 - alongThickness,
-                    wingDir, impact);
+                    edge2 - deckDepth,
+                    wingDir, concrete);
 
                 // The cap strip at 0.105 m reaches 0.7 m inward from the edge.
                 QN(edge + Vector3.up * 0.105f,
@@ -248,7 +248,7 @@ public partial class VoxelWorld
         }
 
         // Soyler under brua ved hver Soejler-posisjon.
-        foreach (float brySoil in NeBane.Soejler)
+        foreach (float soejle in NeBane.Soejler)
         {
             // For each NeBane.Soejler value, this finds the bridge point whose NeBane.Local(...).y
             // is closest to it. Values with no point within 2.5 m get no pillars.
@@ -257,7 +257,7 @@ public partial class VoxelWorld
             for (int i = 0; i < nBro; i++)
             {
                 float s = NeBane.Local(bro[4 * i], bro[4 * i + 1]).y;
-                if (Mathf.Abs(s - brySoil) < bestDd) { bestDd = Mathf.Abs(s - brySoil); bestIdx = i; }
+                if (Mathf.Abs(s - soejle) < bestDd) { bestDd = Mathf.Abs(s - soejle); bestIdx = i; }
             }
             if (bestIdx < 0 || bestDd > 2.5f) continue;
             // Forward is taken between the neighbours on either side of the chosen point, which
@@ -268,8 +268,8 @@ public partial class VoxelWorld
             Vector3 fwd = new Vector3(bro[4 * hi] - bro[4 * lo], 0f,
                 bro[4 * hi + 1] - bro[4 * lo + 1]).normalized;
             Vector3 left = new Vector3(-fwd.z, 0f, fwd.x);
-            float gratY;
-            float gratSurf = course.LandArmSurface(p.x, p.z, out gratY) ? gratY : natY(p.x, p.z);
+            float armY;
+            float deckY = course.LandArmSurface(p.x, p.z, out armY) ? armY : natY(p.x, p.z);
             // Pillars run across the width every 6 m, starting 1.5 m in from the -left side and
             // stopping 1 m short of the +left side. Example: widths 8 and 7 give u = -5.5, 0.5 and
             // 6.5.
@@ -279,7 +279,7 @@ public partial class VoxelWorld
                 float surf = baseY(c.x, c.z) - 0.3f;
                 // A pillar starts 0.3 m below baseY and reaches the deck underside, which is 1.10
                 // m below the bridge surface height.
-                float h = gratSurf - 1.10f - surf;
+                float h = deckY - 1.10f - surf;
                 // 0,9 m bred soyle fra bakken opp til brodekket.
                 Vector3 k0 = c + fwd * 0.45f + left * 0.45f;
                 Vector3 k1 = c + fwd * 0.45f - left * 0.45f;
@@ -287,7 +287,7 @@ public partial class VoxelWorld
                 Vector3 k3 = c - fwd * 0.45f + left * 0.45f;
                 foreach (var (pa, pb, n) in new[] { (k0, k1, fwd), (k1, k2, -left), (k2, k3, -fwd), (k3, k0, left) })
                     QN(new Vector3(pa.x, surf, pa.z), new Vector3(pb.x, surf, pb.z),
-                        new Vector3(pb.x, surf + h, pb.z), new Vector3(pa.x, surf + h, pa.z), n, impact);
+                        new Vector3(pb.x, surf + h, pb.z), new Vector3(pa.x, surf + h, pa.z), n, concrete);
             }
         }
         Spawn(MakeMesh("NeBro"), Vector3.zero, Quaternion.identity, parent, "NeBro", true);
