@@ -284,8 +284,7 @@ public partial class VoxelWorld : MonoBehaviour
                     // where the arm surface starts. arR stays bd if none is found.
                     for (float t = 0; t < bd; t += 0.25f)
                     {
-                        float tAy;
-                        if (course.LandArmSurface(c0.x + toArm.x * t, c0.y + toArm.y * t, out tAy))
+                        if (course.LandArmSurface(c0.x + toArm.x * t, c0.y + toArm.y * t, out _))
                             { arR = t; break; }
                     }
                     // The foot is put 2.1 m before that start, but never closer than 0.5 m to the

@@ -297,8 +297,7 @@ public partial class VoxelWorld : MonoBehaviour
                     prisme(pb, pt, mørkC);
                     if (k % 4 == 0)
                     {
-                        Vector3 pu = (om - pm).normalized;
-                        kasse(pm, pu, .12f, .12f, 3.3f, mørkC);
+                        kasse(pm, (om - pm).normalized, .12f, .12f, 3.3f, mørkC);
                     }
                 }
             }

@@ -327,7 +327,7 @@ public partial class VoxelWorld : MonoBehaviour
         Color32[] palet = { Col(0.62f, 0.62f, 0.6f, 1f), Col(0.78f, 0.77f, 0.74f, 1f), Col(0.30f, 0.30f, 0.32f, 1f), Col(0.52f, 0.48f, 0.44f, 1f) };
         for (float z = -620f; z < -15f; z += 2.6f)        // 2,6 m i z-retningen, 1,4 m i x-retningen
             for (float x = -1175f; x < -410f; x += 1.4f)
-                if (InKirkegaard(x, z) && !KgSti(x, z) && !KgSti(x + 0.7f, z) && !KgSti(x, z + 1.2f) && Road(x, z, out float di, out float rzz) && di >= 10f && di <= 60f)
+                if (InKirkegaard(x, z) && !KgSti(x, z) && !KgSti(x + 0.7f, z) && !KgSti(x, z + 1.2f) && Road(x, z, out float di, out _) && di >= 10f && di <= 60f)
                 {
                     // About 28% of the points are dropped by h, and the same h also picks the
                     // colour. For example, h = 0.5 gives (int)48.5 = 48, and 48 % 4 = 0, the first
