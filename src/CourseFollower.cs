@@ -80,7 +80,7 @@ public class CourseFollower : MonoBehaviour
     public float SpeedMs { get; private set; }   // current speed along the track, m/s
     /// <summary>
     /// Counts from the speed alone, so it keeps counting at full speed during a U-turn even though
-    /// the position step is scaled by bob.
+    /// the position step is scaled by speedScale.
     /// </summary>
     public float Odometer { get; private set; }  // metres ridden
     /// <summary>
@@ -306,8 +306,8 @@ public class CourseFollower : MonoBehaviour
         }
 
         // Lap length, used to wrap distances on the main track only.
-        float board = course.TotalLength;
-        const float corner = 10f;
+        float lap = course.TotalLength;
+        const float spacing = 10f;
         Vector3 start = OnPath(p, s);
         var l = new System.Collections.Generic.List<Vector3> { start };
         float tot = 0f;
@@ -329,7 +329,7 @@ public class CourseFollower : MonoBehaviour
                     // the lap seam counts as ahead: with a 10000 m lap, s = 9900, gate = 100 and d
                     // = 1 give Repeat(-9800, 10000) = 200. On open paths a negative value means
                     // behind.
-                    float g = p == 0 ? Mathf.Repeat((f.gate - s) * d, board) : (f.gate - s) * d;
+                    float g = p == 0 ? Mathf.Repeat((f.gate - s) * d, lap) : (f.gate - s) * d;
                     // The 0.05 m margin skips the gate the route is standing on after the previous
                     // junction.
                     if (g > 0.05f && g < bestg) { bestg = g; bj = j; bl = k; }
@@ -345,10 +345,10 @@ public class CourseFollower : MonoBehaviour
                 bestg = Mathf.Max(0f, d > 0 ? PathLen(p) - s : s);
             }
             // Points up to the junction gate
-            bool half = false;
+            bool closed = false;
             // Samples every 10 m and always ends exactly at the gate: for bestg = 25 the steps are
             // 10, 20 and 25.
-            for (float o = corner; o < bestg + corner; o += corner)
+            for (float o = spacing; o < bestg + spacing; o += spacing)
             {
                 float step = Mathf.Min(o, bestg);
                 Vector3 q = OnPath(p, s + d * step);
@@ -358,13 +358,13 @@ public class CourseFollower : MonoBehaviour
                 if (tot + step > 1000f && Flat(q - start) < 12f)
                 {
                     tot += step;   // back at the start: the loop is closed
-                    half = true;
+                    closed = true;
                     break;
                 }
                 if (step >= bestg)
                     break;
             }
-            if (half)
+            if (closed)
                 break;
             // The full gap is counted even though the last sample step is capped to it.
             tot += bestg;
@@ -487,7 +487,7 @@ public class CourseFollower : MonoBehaviour
         }
 
         // Junction-to-junction links: distance along the path between them, plus a fixed turning cost
-        float board = course.TotalLength;
+        float lap = course.TotalLength;
         // For each leaving leg, the edge goes to the nearest other junction with an arriving gate
         // ahead on the same path. Its weight is the path distance between the gates plus 28 m for
         // turning.
@@ -510,7 +510,7 @@ public class CourseFollower : MonoBehaviour
                         if (l.path != o.path || l.outDir != -o.outDir)
                             continue;
                         // Same wrap rule as PlanRoute: only the main track wraps around the lap.
-                        float g = o.path == 0 ? Mathf.Repeat((l.gate - o.gate) * o.outDir, board) : (l.gate - o.gate) * o.outDir;
+                        float g = o.path == 0 ? Mathf.Repeat((l.gate - o.gate) * o.outDir, lap) : (l.gate - o.gate) * o.outDir;
                         if (g > 0.05f && g < bw)
                         {
                             bw = g;
@@ -553,7 +553,7 @@ public class CourseFollower : MonoBehaviour
         // Position in path terms: the bend's target gate, the main track distance within the lap,
         // or detS.
         float s = cur == 2 ? bendTo.gate : cur == 0 ? Mathf.Repeat(distanceMeters, course.TotalLength) : detS;
-        float board = course.TotalLength;
+        float lap = course.TotalLength;
 
         // Nearest junction ahead on the current path
         int bj = -1;
@@ -565,7 +565,7 @@ public class CourseFollower : MonoBehaviour
                 if (f.path != path || f.outDir != -d)
                     continue;
                 // Same gap rule as PlanRoute; only legs arrived at in the riding direction count.
-                float g = path == 0 ? Mathf.Repeat((f.gate - s) * d, board) : (f.gate - s) * d;
+                float g = path == 0 ? Mathf.Repeat((f.gate - s) * d, lap) : (f.gate - s) * d;
                 if (g > 0.05f && g < bestg)
                 {
                     bestg = g;
@@ -575,7 +575,7 @@ public class CourseFollower : MonoBehaviour
         // Without a junction ahead the line runs at most 3 km (or one lap) on the main track,
         // otherwise to the end of the open path.
         if (bj < 0)
-            bestg = path == 0 ? Mathf.Min(3000f, board) : Mathf.Max(0f, d > 0 ? PathLen(path) - s : s);
+            bestg = path == 0 ? Mathf.Min(3000f, lap) : Mathf.Max(0f, d > 0 ? PathLen(path) - s : s);
         // Adds Gate so the line reaches past the gate to the junction centre.
         bestg += bj >= 0 ? Gate : 0f;
         // Lines shorter than 20 m are not returned.
@@ -583,7 +583,7 @@ public class CourseFollower : MonoBehaviour
             return false;
 
         var l = new System.Collections.Generic.List<Vector3>();
-        float pl2 = PathLen(path);
+        float pathLen = PathLen(path);
         // Points every 5 m, the last exactly at bestg. Open paths are clamped, so a line running
         // past the end repeats the end point.
         for (float o = 0f; ; o += 5f)
@@ -591,7 +591,7 @@ public class CourseFollower : MonoBehaviour
             float go = Mathf.Min(o, bestg);
             float sg = s + d * go;
             if (path != 0)
-                sg = Mathf.Clamp(sg, 0f, pl2);   // open path: stop at its end
+                sg = Mathf.Clamp(sg, 0f, pathLen);   // open path: stop at its end
             l.Add(OnPath(path, sg));
             if (go >= bestg)
                 break;
@@ -740,27 +740,27 @@ public class CourseFollower : MonoBehaviour
             return false;
         }
         // Off route: Dijkstra over the junctions from the current path
-        int ni2 = juncs.Length;
+        int nj = juncs.Length;
         // Off route: dist holds the best known distance to each junction. It is seeded below from
         // the current position in both directions, so turning around is included.
-        float[] dist = new float[ni2];
-        for (int i = 0; i < ni2; i++)
+        float[] dist = new float[nj];
+        for (int i = 0; i < nj; i++)
             dist[i] = float.MaxValue;
         int ip = cur == 2 ? bendTo.path : cur;
         float si = cur == 2 ? bendTo.gate : cur == 0 ? Mathf.Repeat(distanceMeters, course.TotalLength) : detS;
-        float board = course.TotalLength;
+        float lap = course.TotalLength;
         // For each direction, seeds the nearest junction ahead with its gap plus Gate to the
         // centre; both directions share one dist array, and the smaller value wins.
         for (int d = -1; d <= 1; d += 2)
         {
             int bj = -1;
             float bg = 1e9f;
-            for (int j = 0; j < ni2; j++)
+            for (int j = 0; j < nj; j++)
                 foreach (Leg l in juncs[j].legs)
                 {
                     if (l.path != ip || l.outDir != -d)
                         continue;
-                    float g = ip == 0 ? Mathf.Repeat((l.gate - si) * d, board) : (l.gate - si) * d;
+                    float g = ip == 0 ? Mathf.Repeat((l.gate - si) * d, lap) : (l.gate - si) * d;
                     if (g > 0.05f && g < bg)
                     {
                         bg = g;
@@ -770,15 +770,15 @@ public class CourseFollower : MonoBehaviour
             if (bj >= 0)
                 dist[bj] = Mathf.Min(dist[bj], bg + Gate);
         }
-        bool[] done = new bool[ni2];
+        bool[] done = new bool[nj];
         float best = float.MaxValue;
         // Dijkstra with a linear search for the closest unfinished junction. It stops early once
         // that distance is no better than the best finish found.
-        for (int it = 0; it < ni2; it++)
+        for (int it = 0; it < nj; it++)
         {
             int k = -1;
             float bd = float.MaxValue;
-            for (int j = 0; j < ni2; j++)
+            for (int j = 0; j < nj; j++)
                 if (!done[j] && dist[j] < bd)
                 {
                     bd = dist[j];
@@ -1251,7 +1251,7 @@ public class CourseFollower : MonoBehaviour
     }
 
     /// <summary>Junction where road p's end meets the named main road at its nearest point.</summary>
-    private void GanJunction(List<Junc> jl, int p, string main, Vector3 e, bool atEnd, string legName, string fwdName, string backName)
+    private void AttachEndTo(List<Junc> jl, int p, string main, Vector3 e, bool atEnd, string legName, string fwdName, string backName)
     {
         // Resolves the main road. Hvst means path 4 only when hv was loaded; otherwise the name is
         // searched among the extra roads. Unlike AttachEnd, there is no distance limit.
@@ -1637,8 +1637,8 @@ public class CourseFollower : MonoBehaviour
             Vector3[] fp = xPts[flyv - 10];
             Vector3[] ip = xPts[flyI - 10];
             // Flyv's end and FlyI's start join FlyB at their nearest FlyB vertices.
-            GanJunction(fl, flyv, "FlyB", fp[fp.Length - 1], true, "Forbindelsen", "Startbanen (øst)", "Startbanen (vest)");
-            GanJunction(fl, flyI, "FlyB", ip[0], false, "Indre rullevej", "Startbanen (øst)", "Startbanen (vest)");
+            AttachEndTo(fl, flyv, "FlyB", fp[fp.Length - 1], true, "Forbindelsen", "Startbanen (øst)", "Startbanen (vest)");
+            AttachEndTo(fl, flyI, "FlyB", ip[0], false, "Indre rullevej", "Startbanen (øst)", "Startbanen (vest)");
             AttachArm(fl, "FlyS", "Stien (flyvepladsen)", "Stien (Veksø)");
             AttachArm(fl, "Fl6", "Skrå rullevej (banen)", "Skrå rullevej (rullevejen)");
             AttachArm(fl, "Fl2", "Tværvej (banen)", "Tværvej (rullevejen)");
@@ -1719,16 +1719,16 @@ public class CourseFollower : MonoBehaviour
         juncs = fl.ToArray();
 
         var gl = new List<Junc>(juncs);
-        // Each group is joined only when all its roads load: GanJunction at their ends on an
+        // Each group is joined only when all its roads load: AttachEndTo at their ends on an
         // existing road, and LinkEnds between partner roads.
         int gGan = AddXPath("GGan");
         int m09 = AddXPath("M09");
         if (gGan >= 0 && m09 >= 0)
         {
-            GanJunction(gl, m09, "Gmag", xPts[m09 - 10][0], false, "Gulddyssevej", "Gundsømagle Parkvej (Hove)", "Gundsømagle Parkvej (Gundsølille)");
+            AttachEndTo(gl, m09, "Gmag", xPts[m09 - 10][0], false, "Gulddyssevej", "Gundsømagle Parkvej (Hove)", "Gundsømagle Parkvej (Gundsølille)");
             LinkEnds(gl, m09, true, gGan, false, "Gulddyssevej (Gundsømagle)", "Gulddyssevej");
             Vector3[] gp = xPts[gGan - 10];
-            GanJunction(gl, gGan, "Veks", gp[gp.Length - 1], true, "Hesselvej", "Lyngevej (Kirke Værløse)", "Bygaden (Veksø)");
+            AttachEndTo(gl, gGan, "Veks", gp[gp.Length - 1], true, "Hesselvej", "Lyngevej (Kirke Værløse)", "Bygaden (Veksø)");
             Debug.Log("Gundsømagle–Ganløse: GGan " + Mathf.RoundToInt(XLen(gGan)) + " m");
         }
         int abbv = AddXPath("Abbv");
@@ -1736,9 +1736,9 @@ public class CourseFollower : MonoBehaviour
         int h05 = AddXPath("H05");
         if (abbv >= 0 && f29 >= 0 && h05 >= 0)
         {
-            GanJunction(gl, f29, "Luft", xPts[f29 - 10][0], false, "Kamstrupvej", "Brordrupvej (frem)", "Brordrupvej (tilbage)");
+            AttachEndTo(gl, f29, "Luft", xPts[f29 - 10][0], false, "Kamstrupvej", "Brordrupvej (frem)", "Brordrupvej (tilbage)");
             LinkEnds(gl, f29, true, abbv, false, "Kamstrupvej (Kamstrup)", "Kamstrupvej");
-            GanJunction(gl, h05, "Hvst", xPts[h05 - 10][0], false, "Himmelev Sognevej", "Herregårdsvej (frem)", "Herregårdsvej (tilbage)");
+            AttachEndTo(gl, h05, "Hvst", xPts[h05 - 10][0], false, "Himmelev Sognevej", "Herregårdsvej (frem)", "Herregårdsvej (tilbage)");
             LinkEnds(gl, abbv, true, h05, true, "Himmelev Sognevej (Sankt Hans)", "Himmelev Sognevej");
             Debug.Log("Abbetved: Abbv " + Mathf.RoundToInt(XLen(abbv)) + " m");
         }
@@ -1962,10 +1962,9 @@ public class CourseFollower : MonoBehaviour
         }
         else
             SpeedMs = speedKmh / 3.6f;
-        float mult = 1f;
-        Odometer += SpeedMs * dt * mult;
+        Odometer += SpeedMs * dt;
         // Turning around in place: the heading swings 180 degrees while the bike slows, stops and rolls back the other way
-        float tilt = 0f, bob = 1f;
+        float yaw = 0f, speedScale = 1f;
         // U on the keyboard starts a U-turn; the bike's long button press does the same through
         // OnBikeButton.
         if (UTurnKey() && !turning)
@@ -1975,20 +1974,20 @@ public class CourseFollower : MonoBehaviour
             turnT += dt / Mathf.Max(0.5f, turnSeconds);
             // SmoothStep eases the 0 to 1 progress at both ends.
             float u = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(turnT));
-            tilt = -180f * u;
-            // bob is 0.6, 0 and -0.6 at the start, middle and end of the turn. During the negative
+            yaw = -180f * u;
+            // speedScale is 0.6, 0 and -0.6 at the start, middle and end of the turn. During the negative
             // half the bike moves in the new direction while dir still holds the old one.
-            bob = Mathf.Cos(tilt * Mathf.Deg2Rad) * 0.6f;   // forward speed factor during the turn
+            speedScale = Mathf.Cos(yaw * Mathf.Deg2Rad) * 0.6f;   // forward speed factor during the turn
             lateral = Mathf.Lerp(turnFromLat, turnToLat, u);
-            // At the end dir flips and bob returns to 1, so the bike carries on in the new
+            // At the end dir flips and speedScale returns to 1, so the bike carries on in the new
             // direction.
             if (turnT >= 1f)
             {
                 turning = false;
                 dir = -dir;
                 lateral = turnToLat;
-                tilt = 0f;
-                bob = 1f;
+                yaw = 0f;
+                speedScale = 1f;
             }
         }
         else
@@ -2129,10 +2128,9 @@ public class CourseFollower : MonoBehaviour
             lateral = lateral < -900f ? want : Mathf.Lerp(lateral, want, 1f - Mathf.Exp(-4f * dt));
         }
 
-        float rollMult = 1f;
-        // Signed step along the path: dir gives the sign, and bob scales the step and can reverse
+        // Signed step along the path: dir gives the sign, and speedScale scales the step and can reverse
         // it during a U-turn.
-        float step = SpeedMs * dt * dir * bob * rollMult;
+        float step = SpeedMs * dt * dir * speedScale;
         // Position before the step, on the path ridden before it, so UpdateDetour can test gate
         // crossings.
         float prevS = onDet ? detS : distanceMeters;
@@ -2146,25 +2144,24 @@ public class CourseFollower : MonoBehaviour
         float s = onDet ? detS : distanceMeters;
         Vector3 roadP = PathPos(s);
         RoadPoint = roadP;   // centre line point, without the lateral offset
-        // Tangent over 4 m of the current path; gap is its right-hand normal, with a fallback when
+        // Tangent over 4 m of the current path; side is its right-hand normal, with a fallback when
         // the tangent vanishes.
         Vector3 tang = PathPos(s + 2f) - PathPos(s - 2f);
         tang.y = 0f;
-        Vector3 gap = tang.sqrMagnitude > 1e-6f ? new Vector3(tang.z, 0f, -tang.x).normalized : Vector3.right;
-        Vector3 p = roadP + gap * lateral;
-        int ldir = turning ? dir : dir;
+        Vector3 side = tang.sqrMagnitude > 1e-6f ? new Vector3(tang.z, 0f, -tang.x).normalized : Vector3.right;
+        Vector3 p = roadP + side * lateral;
         // A point 5 m ahead in the riding direction, at the same lateral offset, sets the heading.
-        Vector3 rideP = PathPos(s + ldir * 5f) + gap * lateral;
+        Vector3 rideP = PathPos(s + dir * 5f) + side * lateral;
         // Riding backwards on an extra road, a recorded opposite track may replace both points.
         if (onDet && cur >= 10 && dir < 0)
-            ModsatSpor(xName[cur - 10], s, ldir, ref p, ref rideP);
+            ModsatSpor(xName[cur - 10], s, dir, ref p, ref rideP);
 
         WorldOrigin.Follow(p);   // shift the origin before placing
         // Raised 0.88 m above the road line.
         transform.position = WorldOrigin.ToUnity(p) + Vector3.up * 0.88f;
         Vector3 ahead = rideP - p;
-        if (tilt != 0f)
-            ahead = Quaternion.AngleAxis(tilt, Vector3.up) * ahead;  // U-turn: the body turns with it
+        if (yaw != 0f)
+            ahead = Quaternion.AngleAxis(yaw, Vector3.up) * ahead;  // U-turn: the body turns with it
         // The heading from the last frame is kept when the two points coincide.
         if (ahead.sqrMagnitude > 0.0001f)
             transform.rotation = Quaternion.LookRotation(ahead);
@@ -2276,13 +2273,13 @@ public class CourseFollower : MonoBehaviour
         {
             // Editor shots go to a folder beside the project, builds to persistentDataPath. Any IO
             // error is caught and shown as a message for 4 s.
-            string dir = Application.isEditor
+            string folder = Application.isEditor
                 ? System.IO.Path.Combine(Application.dataPath, "..", "Tools", "kryds", "tester")
                 : System.IO.Path.Combine(Application.persistentDataPath, "screenshots");
-            System.IO.Directory.CreateDirectory(dir);
+            System.IO.Directory.CreateDirectory(folder);
             // The name is local time as HHmmss plus a two-digit counter.
             string name = "tester_" + System.DateTime.Now.ToString("HHmmss") + "_" + shotCount++.ToString("00");
-            ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(dir, name + ".png"));
+            ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(folder, name + ".png"));
             // Position, heading and camera mode per shot
             Vector3 wp = WorldOrigin.ToData(transform.position);
             Vector3 f = transform.forward;
@@ -2292,7 +2289,7 @@ public class CourseFollower : MonoBehaviour
             // One line per shot in _skud.txt, formatted with the invariant culture so decimals
             // always use a point; arguments 6 to 8 are the date, the arc length and the odometer
             // in km.
-            System.IO.File.AppendAllText(System.IO.Path.Combine(dir, "_skud.txt"),
+            System.IO.File.AppendAllText(System.IO.Path.Combine(folder, "_skud.txt"),
                 string.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "{0} x={1:F1} z={2:F1} y={3:F1} retning={4:F0} kamera={5} s={7:F0} km={8:F2} {6:yyyy-MM-dd HH:mm:ss}\n",
                     name, wp.x, wp.z, wp.y, hd, CamNames[camMode], System.DateTime.Now,
@@ -2396,7 +2393,7 @@ public class CourseFollower : MonoBehaviour
 
         var navStyle = new GUIStyle(GUI.skin.button) { fontSize = Mathf.RoundToInt(15f * u) };
 
-        float pw = ArrowDist * u, ph = 30f * u, pg = 8f * u;
+        float pw = 150f * u, ph = 30f * u, pg = 8f * u;
         float x0 = 12f * u + 3f * (pw + pg);
         float y = Screen.height - ph - 12f * u;
         x0 += pw + 60f * u + pg + pw + pg;
@@ -2645,33 +2642,33 @@ public class CourseFollower : MonoBehaviour
         // Fills the slots by Turn(...) + 1; when two legs turn the same way, the later one takes
         // the slot.
         for (int r = 0; r < 3; r++) arrowHas[r] = false;
-        int ana = 0, tri = 99;
+        int options = 0, defTurn = 99;
         for (int i = 0; i < jn.legs.Length; i++)
         {
             if (i == bl) continue;
             int t = Turn(jn, arrived, jn.legs[i]);
-            arrowOpt[t + 1] = jn.legs[i]; arrowHas[t + 1] = true; ana++;
+            arrowOpt[t + 1] = jn.legs[i]; arrowHas[t + 1] = true; options++;
             // Default highlight: the straight-through leg, else the first leg onto the main track
             // forwards.
-            if (jn.legs[i].path == arrived.path && jn.legs[i].outDir == -arrived.outDir || (tri == 99 && jn.legs[i].path == 0 && jn.legs[i].outDir == 1))
-                tri = t;   // default: straight through, else onto the main track
+            if (jn.legs[i].path == arrived.path && jn.legs[i].outDir == -arrived.outDir || (defTurn == 99 && jn.legs[i].path == 0 && jn.legs[i].outDir == 1))
+                defTurn = t;   // default: straight through, else onto the main track
         }
         // Otherwise straight if present, else left, else right.
-        if (tri == 99) tri = arrowHas[1] ? 0 : arrowHas[0] ? -1 : 1;
+        if (defTurn == 99) defTurn = arrowHas[1] ? 0 : arrowHas[0] ? -1 : 1;
         // When the plan names a leg here, it overrides the default highlight.
         int ti = PlanLeg(jn, bl);
         if (ti >= 0)
         {
-            tri = Turn(jn, arrived, jn.legs[ti]);
-            arrowOpt[tri + 1] = jn.legs[ti];   // the planned leg names its arrow, as Pass takes it
+            defTurn = Turn(jn, arrived, jn.legs[ti]);
+            arrowOpt[defTurn + 1] = jn.legs[ti];   // the planned leg names its arrow, as Pass takes it
         }
         // Arrows appear only with at least two choices, with their texts taken from ArrowText.
-        if (ana >= 2)
+        if (options >= 2)
             JunctionArrows.Show(arrowHas[0], arrowHas[1], arrowHas[2],
-                arrowHas[0] ? ArrowText(arrowOpt[0].name, jn.c) : null, arrowHas[1] ? ArrowText(arrowOpt[1].name, jn.c) : null, arrowHas[2] ? ArrowText(arrowOpt[2].name, jn.c) : null, tri);
+                arrowHas[0] ? ArrowText(arrowOpt[0].name, jn.c) : null, arrowHas[1] ? ArrowText(arrowOpt[1].name, jn.c) : null, arrowHas[2] ? ArrowText(arrowOpt[2].name, jn.c) : null, defTurn);
         else if (arrowJ >= 0)
             JunctionArrows.Hide();
-        pendingDef = tri;   // the default choice when the arrows are no longer showing
+        pendingDef = defTurn;   // the default choice when the arrows are no longer showing
     }
 
     // Sign texts for arrows: leg name and junction position (nearest within 60 m wins)

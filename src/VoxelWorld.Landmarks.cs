@@ -106,27 +106,24 @@ public partial class VoxelWorld : MonoBehaviour
                     o.Set(x, 15 + f, z, Col(0.66f, 0.31f, 0.2f, 0.88f + 0.14f * Hash(x, z, f) + (f % 2 == 0 ? 0f : 0.05f)));
 
         // ---- four clock faces on the z=3 side ----
-        foreach (int clockCenter in new[] { 10, 19, 28, 37 })
+        foreach (int cx in new[] { 10, 19, 28, 37 })
         {
-            // Here the loop variable dz walks the volume x axis and the loop variable x walks the
-            // volume z axis (3..7), as the Set(dz, y, x) calls below show.
-            int cx = clockCenter;
-            for (int dz = cx - 2; dz <= cx + 2; dz++)
+            for (int x = cx - 2; x <= cx + 2; x++)
                 for (int y = 16; y <= 21; y++)
-                    for (int x = 3; x <= 7; x++)
+                    for (int z = 3; z <= 7; z++)
                     {
                         // Only cells at z 3 belong to the dial face. Rows y 20 and 21 form a
                         // terracotta hood, and the columns at cx ± 2 form the side rims, both
                         // running back to z 7.
-                        bool caseFace = x == 3;
-                        bool lit = y >= 20;
-                        // Inside the rim (dz cx-1..cx+1, y 17..19) the dial is slate with a white
+                        bool caseFace = z == 3;
+                        bool hood = y >= 20;
+                        // Inside the rim (x cx-1..cx+1, y 17..19) the dial is slate with a white
                         // hand in the centre column. At z 3, row y 16 and the edge columns fall
                         // through to the white rim colour.
-                        if (caseFace && !lit && dz > cx - 2 && dz < cx + 2 && y > 16)
-                            o.Set(dz, y, x, dz == cx ? wh : trim);                  // dial with a white hand
-                        else if (caseFace || lit || dz == cx - 2 || dz == cx + 2)
-                            o.Set(dz, y, x, caseFace && !lit ? wh : terra);           // rim
+                        if (caseFace && !hood && x > cx - 2 && x < cx + 2 && y > 16)
+                            o.Set(x, y, z, x == cx ? wh : trim);                  // dial with a white hand
+                        else if (caseFace || hood || x == cx - 2 || x == cx + 2)
+                            o.Set(x, y, z, caseFace && !hood ? wh : terra);           // rim
                     }
         }
 
@@ -148,8 +145,7 @@ public partial class VoxelWorld : MonoBehaviour
     /// <summary>
     /// Splits the record into four '|' fields, builds a palette and expands the byte runs. Cells
     /// fill x fastest, then the third dims value, then the second; for dims 4,3,2 the run index 9
-    /// lands at x 1, depth 0, height 1. The loop variable iy holds depth and iz holds height, which
-    /// is why Set receives (ix, iz, iy).
+    /// lands at x 1, depth 0, height 1.
     /// </summary>
     private static Vol DecodeModel(string s, out string name, int tile)
     {
@@ -178,18 +174,18 @@ public partial class VoxelWorld : MonoBehaviour
             for (int t = 0; t < len; t++, idx++)
             {
                 if (pi == 0) continue;
-                int ix = idx % x, iy = (idx / x) % z, iz = idx / (x * z);
+                int ix = idx % x, iz = (idx / x) % z, iy = idx / (x * z);
                 // The noise factor is centred on 1. For a noise value of 20 percent it is 0.9 plus
                 // 0.2 times the hash, so an entry of 0 gives a flat factor of 1.
-                float subdK = pal[pi, 3] / 100f;
+                float noiseAmt = pal[pi, 3] / 100f;
                 // per-cube noise; optional per-tile noise for big surfaces
                 // (walls) so the tonal variation is coarse curtains rather
                 // than per-cube confetti
                 float noise = tile > 1
-                    ? 1f - subdK * 0.5f + subdK * Hash((ix / tile) * 7 + (iy / tile), iz / tile, 11)
-                    : 1f - subdK * 0.5f + subdK * Hash(ix * 7 + iy, iz, 11);
+                    ? 1f - noiseAmt * 0.5f + noiseAmt * Hash((ix / tile) * 7 + (iz / tile), iy / tile, 11)
+                    : 1f - noiseAmt * 0.5f + noiseAmt * Hash(ix * 7 + iz, iy, 11);
                 // Colour channels are stored as 0..255 and scaled to 0..1 here.
-                o.Set(ix, iz, iy, Col(pal[pi, 0] / 255f, pal[pi, 1] / 255f, pal[pi, 2] / 255f, noise));
+                o.Set(ix, iy, iz, Col(pal[pi, 0] / 255f, pal[pi, 1] / 255f, pal[pi, 2] / 255f, noise));
             }
         }
         return o;
@@ -218,7 +214,7 @@ public partial class VoxelWorld : MonoBehaviour
         // L. Arc lengths below zero or past the course end therefore still resolve.
         L = course.TotalLength;
         float a, b;
-        Func<float, Vector3> Pt, tanner;
+        Func<float, Vector3> Pt, side;
         // Both road points must resolve or nothing is built. They are swapped if needed so the
         // loop runs with increasing arc length.
         if (!Road(-500f, -357f, out _, out a)) return;
@@ -228,7 +224,7 @@ public partial class VoxelWorld : MonoBehaviour
         Pt = s => course.GetPosition(Mathf.Repeat(s, L));
         // The tangent is a central difference over ±1 m with its height removed. Rotating it to
         // (t.z, 0, -t.x) turns a +z heading into +x.
-        tanner = s => // rightward unit normal of the travel tangent
+        side = s => // rightward unit normal of the travel tangent
         {
             var t = Pt(s + 1f) - Pt(s - 1f);
             t.y = 0f;
@@ -245,7 +241,7 @@ public partial class VoxelWorld : MonoBehaviour
         for (float s = a; s < b - 0.01f; s += 0.5f)
         {
             float s2 = Mathf.Min(s + 0.5f, b);
-            var n1 = tanner(s); var n2 = tanner(s2);
+            var n1 = side(s); var n2 = side(s2);
             // The outer face sits 0.25 m beyond PavedExtent's value for side -1, and the inner
             // face sits 0.45 m further out. Ground heights are taken at each run end, so the wall
             // follows the road surface.
@@ -254,8 +250,8 @@ public partial class VoxelWorld : MonoBehaviour
             float g1 = course.RoadSurfaceY(p1.x, p1.z) + 0.1f;
             float g2 = course.RoadSurfaceY(p2.x, p2.z) + 0.1f;
             Vector3 inner = p1 + n1 * 0.45f, inner2 = p2 + n2 * 0.45f;
-            float jag = 0.9f + 0.14f * Hash((int)(s * 2f), 3, 7);      // per-run block shade
-            var sndst = Col(0.62f, 0.3f, 0.22f, 1f * jag);
+            float shade = 0.9f + 0.14f * Hash((int)(s * 2f), 3, 7);      // per-run block shade
+            var sndst = Col(0.62f, 0.3f, 0.22f, 1f * shade);
 
             // posts every 7 m
             float u = Mathf.Repeat(s - a, 7f);
@@ -382,14 +378,14 @@ public partial class VoxelWorld : MonoBehaviour
                    new Vector3(i1.x, g1 + topH, i1.z), new Vector3(i1.x, g1 - 0.4f, i1.z), n, blk);
                 QN(new Vector3(o1.x, g1 - 0.4f, o1.z) - n * 0.03f, new Vector3(o1.x, g1 + 0.35f, o1.z) - n * 0.03f,
                    new Vector3(o2.x, g2 + 0.35f, o2.z) - n * 0.03f, new Vector3(o2.x, g2 - 0.4f, o2.z) - n * 0.03f, -n, stone);
-                float cz = topH + (post ? 0.22f : 0.14f);             // flat block caps
+                float capTop = topH + (post ? 0.22f : 0.14f);             // flat block caps
                 var c1o = o1 - n * 0.07f; var c2o = o2 - n * 0.07f;
                 var d1i = i1 + n * 0.07f; var d2i = i2 + n * 0.07f;
                 Color32 capC = post ? stone : cap;                     // posts capped in stone
-                QN(new Vector3(c1o.x, g1 + topH, c1o.z), new Vector3(c1o.x, g1 + cz, c1o.z), new Vector3(c2o.x, g2 + cz, c2o.z), new Vector3(c2o.x, g2 + topH, c2o.z), -n, capC);
-                QN(new Vector3(d2i.x, g2 + topH, d2i.z), new Vector3(d2i.x, g2 + cz, d2i.z), new Vector3(d1i.x, g1 + cz, d1i.z), new Vector3(d1i.x, g1 + topH, d1i.z), n, capC);
-                QN(new Vector3(c1o.x, g1 + cz, c1o.z), new Vector3(d1i.x, g1 + cz, d1i.z), new Vector3(d2i.x, g2 + cz, d2i.z), new Vector3(c2o.x, g2 + cz, c2o.z), Vector3.up, capC);
-                QN(new Vector3(c2o.x, g2 + cz, c2o.z), new Vector3(d2i.x, g2 + cz, d2i.z), new Vector3(d1i.x, g1 + cz, d1i.z), new Vector3(c1o.x, g1 + cz, c1o.z), Vector3.up, capC);
+                QN(new Vector3(c1o.x, g1 + topH, c1o.z), new Vector3(c1o.x, g1 + capTop, c1o.z), new Vector3(c2o.x, g2 + capTop, c2o.z), new Vector3(c2o.x, g2 + topH, c2o.z), -n, capC);
+                QN(new Vector3(d2i.x, g2 + topH, d2i.z), new Vector3(d2i.x, g2 + capTop, d2i.z), new Vector3(d1i.x, g1 + capTop, d1i.z), new Vector3(d1i.x, g1 + topH, d1i.z), n, capC);
+                QN(new Vector3(c1o.x, g1 + capTop, c1o.z), new Vector3(d1i.x, g1 + capTop, d1i.z), new Vector3(d2i.x, g2 + capTop, d2i.z), new Vector3(c2o.x, g2 + capTop, c2o.z), Vector3.up, capC);
+                QN(new Vector3(c2o.x, g2 + capTop, c2o.z), new Vector3(d2i.x, g2 + capTop, d2i.z), new Vector3(d1i.x, g1 + capTop, d1i.z), new Vector3(c1o.x, g1 + capTop, c1o.z), Vector3.up, capC);
                 // The start and end faces of each segment are emitted once each, facing -d and +d,
                 // and the flush only applies to the first and last runs.
                 if (s == 0f)                                       // close the segment ends

@@ -231,19 +231,19 @@ public partial class VoxelWorld : MonoBehaviour
             }
 
         // Local variable; the name carries the chunk indices.
-        var chunkGo = new GameObject("Jord " + cx + "," + cz);
-        chunkGo.transform.SetParent(parent, false);
-        chunkGo.transform.localPosition = new Vector3(ox, 0, oz);
+        var go = new GameObject("Jord " + cx + "," + cz);
+        go.transform.SetParent(parent, false);
+        go.transform.localPosition = new Vector3(ox, 0, oz);
         // Marking it static lets Unity combine chunks into static batches.
-        chunkGo.isStatic = true;                               // til statisk batching
-        var mf = chunkGo.AddComponent<MeshFilter>();
-        var mr = chunkGo.AddComponent<MeshRenderer>();
+        go.isStatic = true;                               // til statisk batching
+        var mf = go.AddComponent<MeshFilter>();
+        var mr = go.AddComponent<MeshRenderer>();
         // Chunks both cast and receive shadows, using the shared material.
         mr.sharedMaterial = mat; mr.shadowCastingMode = ShadowCastingMode.On; mr.receiveShadows = true;
         // MakeMesh reads the buffers filled above, so this must come after every quad has been
         // added.
         mf.sharedMesh = MakeMesh("Jord");
-        return chunkGo;
+        return go;
     }
 
     // Blad som spids trekant: bredde w ved roden, spidsen forskudt med lean
@@ -306,11 +306,11 @@ public partial class VoxelWorld : MonoBehaviour
     {
         // Raps: stængler med gul blomst i toppen; ellers stængel med flad top
         var stalk = raps
-            ? new Color32((byte)70, (byte)120, (byte)40, 220)
+            ? new Color32(70, 120, 40, 220)
             : new Color32((byte)(tc.r * 0.85f), (byte)(tc.g * 0.85f), (byte)(tc.b * 0.7f), 220);
         // Non-raps tips brighten red and green but scale blue down to 0.95.
         var light = raps
-            ? new Color32((byte)250, (byte)225, (byte)40, 255)
+            ? new Color32(250, 225, 40, 255)
             : new Color32((byte)Mathf.Min(255f, tc.r * 1.12f), (byte)Mathf.Min(255f, tc.g * 1.08f),
                           (byte)(tc.b * 0.95f), 255);
         // Seeds 70–101 keep these hashes apart from the seeds Blades uses.
@@ -387,7 +387,7 @@ public partial class VoxelWorld : MonoBehaviour
     void BuildClouds()
     {
         // This is the middle of the grid given by gx0, gw, gz0 and gh.
-        float cx = gx0 + gw * 2f * 0.5f, cz = gz0 + gh * 2f * 0.5f;                   // gitterets centrum
+        float cx = gx0 + gw * Cell * 0.5f, cz = gz0 + gh * Cell * 0.5f;                   // gitterets centrum
         // Snapped to a multiple of 400; for example, 1234 becomes 1200.
         cx = Mathf.Round(cx / 400f) * 400f; cz = Mathf.Round(cz / 400f) * 400f;     // skyblokken ligger i blokgitteret
         V.Clear(); Cc.Clear(); I.Clear();
