@@ -10,12 +10,12 @@ public partial class VoxelWorld : MonoBehaviour
     int BuildGround()
     {
         // FloorToInt keeps negative coordinates in the correct chunk; for example, with ChunkSize
-        // 32 and cbx0 = -10, ccx0 is -1 rather than 0.
+        // 16 and cbx0 = -10, ccx0 is -1 rather than 0.
         ccx0 = Mathf.FloorToInt(cbx0 / ChunkSize);
         ccz0 = Mathf.FloorToInt(cbz0 / ChunkSize);
         // The width is a difference of floored indices, so the chunk holding cbx1 is not included;
-        // for example, cbx0 = -10 and cbx1 = 100 with ChunkSize 32 gives ccx0 = -1 and ccw = 3 -
-        // (-1) = 4, covering chunks -1 to 2.
+        // for example, cbx0 = -10 and cbx1 = 100 with ChunkSize 16 gives ccx0 = -1 and ccw = 6 -
+        // (-1) = 7, covering chunks -1 to 5.
         ccw = Mathf.FloorToInt(cbx1 / ChunkSize) - ccx0;
         cch = Mathf.FloorToInt(cbz1 / ChunkSize) - ccz0;
         // Row-major by z, one entry per chunk, read later by index jz * ccw + jx.
@@ -126,7 +126,7 @@ public partial class VoxelWorld : MonoBehaviour
         // Fine chunks use voxelSize and coarse chunks use coarseVoxelSize, so every height and
         // offset below is counted in cells of this size.
         float vs = lod == 0 ? voxelSize : coarseVoxelSize;
-        // For example, ChunkSize 32 with vs 0.5 gives 64 cells per axis.
+        // For example, ChunkSize 16 with vs 0.5 gives 32 cells per axis.
         int size = Mathf.RoundToInt(ChunkSize / vs);           // lokale celler pr. akse
         // The extra ring of cells is sampled from neighbouring ground, so AO and side walls at
         // chunk edges see real neighbour heights.
@@ -230,7 +230,7 @@ public partial class VoxelWorld : MonoBehaviour
                 }
             }
 
-        // Local variable; the name carries the chunk indices.
+        // The name carries the chunk indices.
         var go = new GameObject("Jord " + cx + "," + cz);
         go.transform.SetParent(parent, false);
         go.transform.localPosition = new Vector3(ox, 0, oz);
